@@ -1,0 +1,8 @@
+using ImageLib.Algorithm;
+
+namespace ImageLib.Algorithm
+{
+    public class MeasurementLength
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace ImageLib.EnumType
+{
+	public enum MATCH_ALGORITHM
+	{
+		MATCH_SAD,
+		MATCH_SSD,
+		MATCH_NCC,
+		MATCH_CIRCULAR,
+		MATCH_RADIAL,
+		MATCH_HOG,
+		MATCH_ALIGNMENT_CIRCULAR,
+		MATCH_OBJECT,
+	}
+}

@@ -1,0 +1,10 @@
+namespace ImageLib.Functions.ROI
+{
+	public interface ITypeConvertableArealROI
+	{
+
+		ROI_TYPE Type { get; }
+
+		ITypeConvertableArealROI TypeConvertTo(ROI_TYPE destType);
+	}
+}

@@ -1,0 +1,9 @@
+namespace ImageLib.Functions.ROI
+{
+	public enum ROI_RotateDirection
+	{
+		None,
+		ClockWise,
+		CounterClockWise
+	}
+}
