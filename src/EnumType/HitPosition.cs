@@ -15,5 +15,7 @@ namespace ImageLib.EnumType
         Rotation,
         Start,
         End,
+        Center,
+        None
     }
 }

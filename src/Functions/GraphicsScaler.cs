@@ -4,6 +4,8 @@ using System.Drawing.Drawing2D;
 
 namespace ImageLib.Functions
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     /// <summary>
     /// 그래픽 Scaler 클래스
     /// </summary>

@@ -5,8 +5,13 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
+using ImageLib.Functions.ROI;
+using ImageLib.Params;
+
 namespace ImageLib.Functions
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     public class InspectionROI_2
     {
         #region Data Field
@@ -33,7 +38,7 @@ namespace ImageLib.Functions
             _gpRectOut.AddRectangle(new RectangleF(0, 0, 1, 1));
             _roiType = EnumType.ROItype.ROI_RECTANGLE;
             
-            PolygonPoints = new PolygonGraphicsPathManager3(CAMERA_RESOLUTION_X, CAMERA_RESOLUTION_Y);
+            PolygonPoints = new PolygonPointManager(CAMERA_RESOLUTION_X, CAMERA_RESOLUTION_Y, SystemParam.MAX_POLYGON_POINTS_COUNT);
         }
 
         public InspectionROI_2(GraphicsPath gpTemp, EnumType.ROItype type)
@@ -41,7 +46,7 @@ namespace ImageLib.Functions
             _gpRect = gpTemp;
             _roiType = type;
 
-            PolygonPoints = new PolygonGraphicsPathManager3(CAMERA_RESOLUTION_X, CAMERA_RESOLUTION_Y);
+            PolygonPoints = new PolygonPointManager(CAMERA_RESOLUTION_X, CAMERA_RESOLUTION_Y, SystemParam.MAX_POLYGON_POINTS_COUNT);
         }
         #endregion
 
@@ -71,7 +76,7 @@ namespace ImageLib.Functions
             roi._alignROI = new RectangleF(_alignROI.Left, _alignROI.Top, _alignROI.Width, _alignROI.Height);
             roi.maxRotateCW = maxRotateCW;
             roi.maxRotateCCW = maxRotateCCW;
-            roi._polygonPoints = (PolygonGraphicsPathManager3)_polygonPoints.Clone();
+            roi._polygonPoints = (PolygonPointManager)_polygonPoints.Clone();
 
             return roi;
         }
@@ -1570,8 +1575,8 @@ namespace ImageLib.Functions
             set { _fOldAngle = value; }
         }
 
-        public PolygonGraphicsPathManager3 _polygonPoints;
-        public PolygonGraphicsPathManager3 PolygonPoints
+        public PolygonPointManager _polygonPoints;
+        public PolygonPointManager PolygonPoints
         {
             get { return _polygonPoints; }
             set { _polygonPoints = value; }

@@ -26,6 +26,8 @@ using System.ComponentModel;
 
 namespace ImageLib.Params
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     /// <summary>
     /// A step is duplicated through the private copy constructor behind Clone. ROIs, the GHT and
     /// the tag are cloned, result arrays and the point list are copied, and the counters and bound
@@ -72,9 +74,9 @@ namespace ImageLib.Params
         private WORK_TYPE _workType = WORK_TYPE.WORK_NONE;
         private string _name = "Work";
         private int _index = 0;
-        private COLOR_MODE _eAreaColorMode = COLOR_MODE.COLOR_MODE_RGB_COLOR;
-        private MATCH_ALGORITHM _eMatchAlgorithm = MATCH_ALGORITHM.MATCH_ALGORITHM_SOO_PIXEL;
-        private EDGE_CONTRAST _alignmentEdgeContrast = EDGE_CONTRAST.EDGE_CONTRAST_BRIGHT_TO_DARK;
+        private COLOR_MODE _eAreaColorMode = COLOR_MODE.DARK_ON_BRIGHT;
+        private MATCH_ALGORITHM _eMatchAlgorithm = MATCH_ALGORITHM.MATCH_SAD;
+        private EDGE_CONTRAST _alignmentEdgeContrast = EDGE_CONTRAST.EDGE_CONTRAST_LOW;
         private EDGE_DIRECTION _alignmentEdgeDirection = EDGE_DIRECTION.EDGE_DIRECTION_CURVE;
         /// <summary>
         /// Edge-strength window read by the edge algorithms, which receive this object. The
@@ -116,7 +118,7 @@ namespace ImageLib.Params
         /// angle; the diameter constructor branch sets it to 1.
         /// </summary>
         private int _toleranceAngle = 10;
-        private CIRCLE_DIRECTION _circleDirection = CIRCLE_DIRECTION.CIRCLE_DIRECTION_INNER;
+        private CIRCLE_DIRECTION _circleDirection = CIRCLE_DIRECTION.INSIDE_TO_OUTSIDE;
         /// <summary>
         /// Reference match position stored by a successful GHT teach. A run subtracts it from the
         /// new match to get the X/Y offset written to ROI.AlignInfo. It holds -1 before teaching or
@@ -214,7 +216,7 @@ namespace ImageLib.Params
         /// Colour space setting for the colour algorithms, which receive this object; nothing in
         /// this class reads it.
         /// </summary>
-        private COLOR_SPACE _colorSpace = COLOR_SPACE.COLOR_RGB;
+        private COLOR_SPACE _colorSpace = COLOR_SPACE.RGB;
 
         /// <summary>
         /// Created for the pattern rotation, SAD alignment, SAD matching and circular matching
@@ -938,7 +940,7 @@ namespace ImageLib.Params
         /// <summary>
         /// format of image, work requires
         /// </summary>
-        [DisplayName("Area Color"), Description("Area Color Mode"), DefaultValue(ImageLib.EnumType.COLOR_MODE.COLOR_MODE_RGB_COLOR)]
+        [DisplayName("Area Color"), Description("Area Color Mode"), DefaultValue(ImageLib.EnumType.COLOR_MODE.DARK_ON_BRIGHT)]
         public COLOR_MODE AreaColor
         {
             get { return _eAreaColorMode; }
@@ -947,9 +949,9 @@ namespace ImageLib.Params
 
         /// <summary>
         /// method of pattern matching algorithm
-        /// default is MATCH_ALGORITHM.MATCH_ALGORITHM_SOO_PIXEL
+        /// default is MATCH_ALGORITHM.MATCH_SAD
         /// </summary>
-        [DisplayName("Match Algorithm"), Description("Matching Algorithm"), DefaultValue(ImageLib.EnumType.MATCH_ALGORITHM.MATCH_ALGORITHM_SOO_PIXEL)]
+        [DisplayName("Match Algorithm"), Description("Matching Algorithm"), DefaultValue(ImageLib.EnumType.MATCH_ALGORITHM.MATCH_SAD)]
         public MATCH_ALGORITHM MatchAlgorithm
         {
             get { return _eMatchAlgorithm; }
@@ -958,9 +960,9 @@ namespace ImageLib.Params
 
         /// <summary>
         /// contrast of alignment edge
-        /// default is EDGE_CONTRAST.EDGE_CONTRAST_BRIGHT_TO_DARK
+        /// default is EDGE_CONTRAST.EDGE_CONTRAST_LOW
         /// </summary>
-        [DisplayName("Edge Contrast"), Description("Edge Contrast"), DefaultValue(ImageLib.EnumType.EDGE_CONTRAST.EDGE_CONTRAST_BRIGHT_TO_DARK)]
+        [DisplayName("Edge Contrast"), Description("Edge Contrast"), DefaultValue(ImageLib.EnumType.EDGE_CONTRAST.EDGE_CONTRAST_LOW)]
         public EDGE_CONTRAST EdgeContrast
         {
             get { return _alignmentEdgeContrast; }
@@ -1126,7 +1128,7 @@ namespace ImageLib.Params
         /// <summary>
         /// detecting direction in/out
         /// </summary>
-        [DisplayName("Direction"), Description("Circle Detection Direction"), DefaultValue(ImageLib.EnumType.CIRCLE_DIRECTION.CIRCLE_DIRECTION_INNER)]
+        [DisplayName("Direction"), Description("Circle Detection Direction"), DefaultValue(ImageLib.EnumType.CIRCLE_DIRECTION.INSIDE_TO_OUTSIDE)]
         public CIRCLE_DIRECTION CircleDirection
         {
             get { return _circleDirection; }
@@ -1419,7 +1421,7 @@ namespace ImageLib.Params
 
         /// <summary>
         /// method ColorSpace for processing
-        /// default is COLOR_SPACE.COLOR_RGB
+        /// default is COLOR_SPACE.RGB
         /// </summary>
         public COLOR_SPACE ColorSpace
         {
@@ -1948,7 +1950,7 @@ namespace ImageLib.Params
             ITypeConvertableArealROI capableROI = ROI as ITypeConvertableArealROI;
             if (capableROI != null)
             {
-                ROI = capableROI.TypeConvertTo(type);
+                ROI = (ROI)capableROI.TypeConvertTo(type);
                 if (ResultPoints.Count != 0)
                 {
                     ResultPoints = new List<Point>();

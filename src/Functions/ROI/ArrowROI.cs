@@ -5,6 +5,8 @@ using System.Windows.Forms;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     public class ArrowROI : SingleROI
     {
         private Size _minimumSize;
@@ -189,7 +191,7 @@ namespace ImageLib.Functions.ROI
             _arrowPen.Width = Bold ? _penWidth * 1.4f : _penWidth;
             _outlinePen.Width = _arrowPen.Width + 1.4f;
 
-            if (Mode == ROI_Mode.Modify && ((!Created && DrawingGP.PointCount != 0) || HoverInfo.Type == ROI_Hover.Arrow_Start || HoverInfo.Type == ROI_Hover.Arrow_End || HoverInfo.Type == ROI_Hover.Arrow_Line) || IsOutOfRange)
+            if (Mode == ROI_Mode.Edit && ((!Created && DrawingGP.PointCount != 0) || HoverInfo.Type == ROI_Hover.Arrow_Start || HoverInfo.Type == ROI_Hover.Arrow_End || HoverInfo.Type == ROI_Hover.Arrow_Line) || IsOutOfRange)
             {
                 PointF[] points = DrawingGP.PathPoints;
                 graphics.DrawLine(_dashPen, points[0], points[3]);
@@ -211,7 +213,7 @@ namespace ImageLib.Functions.ROI
         {
             MouseLocation = mouseLocation;
 
-            if (Mode != ROI_Mode.Modify || !Visible || !MouseEnter || mouseButton == MouseButtons.None)
+            if (Mode != ROI_Mode.Edit || !Visible || !MouseEnter || mouseButton == MouseButtons.None)
                 return;
 
             if (mouseButton == MouseButtons.Left)
@@ -229,7 +231,7 @@ namespace ImageLib.Functions.ROI
         {
             MouseLocation = mouseLocation;
 
-            if (Mode != ROI_Mode.Modify || !Visible || !MouseEnter)
+            if (Mode != ROI_Mode.Edit || !Visible || !MouseEnter)
                 return;
 
             if (mouseButton == MouseButtons.Left)
@@ -270,7 +272,7 @@ namespace ImageLib.Functions.ROI
             if (!Visible)
                 return;
 
-            if (Mode != ROI_Mode.Modify)
+            if (Mode != ROI_Mode.Edit)
             {
                 HoverTest(MouseLocation);
             }
@@ -447,7 +449,7 @@ namespace ImageLib.Functions.ROI
                 return;
             }
 
-            if (Mode == ROI_Mode.Modify)
+            if (Mode == ROI_Mode.Edit)
             {
                 // Check if the cursor is on size handle
                 if (IsInsideSizeHandle(_drawingStartPoint, mouseLocation, HoverInfo.Type == ROI_Hover.Arrow_Start))

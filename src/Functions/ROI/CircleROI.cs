@@ -12,10 +12,11 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-using AppCore;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     /// <summary>
     /// 원형 관심영역
     /// </summary>

@@ -6,7 +6,7 @@
  */
 namespace ImageLib.Functions.ROI
 {
-    public enum ROI_Mode
+    public enum DrawingMode
     {
         BlueBlackWhite=3,
         WhiteRed=4,
@@ -15,8 +15,8 @@ namespace ImageLib.Functions.ROI
 
     public struct DrawInfo
     {
-        private ROI_Mode _drawMode;
-        public ROI_Mode Mode
+        private DrawingMode _drawMode;
+        public DrawingMode Mode
         {
             get { return _drawMode; }
             set { _drawMode = value; }
@@ -56,7 +56,7 @@ namespace ImageLib.Functions.ROI
             return !(left == right);
         }
 
-        public DrawInfo(ROI_Mode mode, float scale)
+        public DrawInfo(DrawingMode mode, float scale)
         {
             _drawMode = mode;
             _scale = scale;

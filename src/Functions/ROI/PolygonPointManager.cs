@@ -6,6 +6,8 @@ using System.Linq;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     /// <summary>
     /// 다각형 점 관리자 클래스
     /// </summary>

@@ -6,6 +6,8 @@ using ImageLib.Params;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     public class PolygonROI : RotatableROI, ITypeConvertableArealROI
     {
         public readonly int MaxPointCount = SystemParam.MAX_POLYGON_POINTS_COUNT;
@@ -158,12 +160,12 @@ namespace ImageLib.Functions.ROI
                         drawingPoints = DrawingGP.PathPoints;
                         for (i = 1; i < drawingPoints.Length; i++)  // Outline of handles (skip the 0th point)
                         {
-                            DrawSizeHandleOutline(graphics, drawingPoints[i]);
+                            DrawSizeHandleOutline(graphics, drawingPoints[i], false);
                         }
                         DrawingGP.DrawPath(graphics, shadowPen);
                         for (i = 1; i < drawingPoints.Length; i++)  // Handles (skip the 0th point)
                         {
-                            DrawSizeHandle(graphics, drawingPoints[i], solidBrush);
+                            DrawSizeHandle(graphics, drawingPoints[i], solidBrush, false);
                         }
                         DrawingGP.DrawPath(graphics, outlinePen);
                         if (Created)
@@ -177,12 +179,12 @@ namespace ImageLib.Functions.ROI
                         drawingPoints = DrawingGP.PathPoints;
                         for (i = 0; i < drawingPoints.Length; i++)  // Outline of handles
                         {
-                            DrawSizeHandleOutline(graphics, drawingPoints[i]);
+                            DrawSizeHandleOutline(graphics, drawingPoints[i], false);
                         }
                         DrawingGP.DrawPath(graphics, shadowPen);
                         for (i = 0; i < drawingPoints.Length; i++)  // Handles
                         {
-                            DrawSizeHandle(graphics, drawingPoints[i], solidBrush);
+                            DrawSizeHandle(graphics, drawingPoints[i], solidBrush, false);
                         }
                         DrawingGP.DrawPath(graphics, outlinePen);
                         if (Created)

@@ -6,6 +6,8 @@ using System.Drawing.Drawing2D;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
 	/// <summary>
 	/// Present a ROI including common things for all kinds of ROI.
 	/// </summary>

@@ -6,6 +6,8 @@ using System.Windows.Forms;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     /// <summary>
     /// [Class] 사각 ROI 정의 클래스
     /// </summary>

@@ -4,6 +4,8 @@ using System.Drawing.Drawing2D;
 using System.Collections.Generic;
 
 namespace ImageLib.Functions.ROI {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     /// <summary>
     /// データクラス: 回転可能なROIクラスの抽象基底クラス
     /// </summary>
@@ -264,7 +266,7 @@ namespace ImageLib.Functions.ROI {
 
             base.UpdateDrawings();
 
-            if (Mode == ROI_Mode.None)
+            if (Mode == ROI_Mode.Edit)
                 _drawingGPCenter = CalcCenter(DrawingGP.PathPoints);
         }
 
@@ -541,7 +543,7 @@ namespace ImageLib.Functions.ROI {
         /// ROIを回転
         /// </summary>
         public virtual void Rotate(float angleD) {
-            if (_rotateLock || IsEmpty || Mode != ROI_Mode.None)
+            if (_rotateLock || IsEmpty || Mode != ROI_Mode.Edit)
                 return;
 
             angleD %= Degree360;

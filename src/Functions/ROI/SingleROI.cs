@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace ImageLib.Functions.ROI
 {
+    using Matrix = System.Drawing.Drawing2D.Matrix;
+
     public abstract class SingleROI : ROI
     {
         private readonly Rectangle _imageRectangle = new Rectangle(0, 0, 752, 480);
@@ -53,7 +55,7 @@ namespace ImageLib.Functions.ROI
             }
             set
             {
-                if (this.Mode == ROI_Mode.Modify)
+                if (this.Mode == ROI_Mode.Edit)
                     value = new AlignInfo(0, 0, 0, new Point());
 
                 if (_alignInfo != value)
@@ -76,7 +78,7 @@ namespace ImageLib.Functions.ROI
                 {
                     _mode = value;
 
-                    if (_mode == ROI_Mode.Modify)
+                    if (_mode == ROI_Mode.Edit)
                     {
                         _alignInfo = new AlignInfo(0, 0, 0, new Point());
                         _bold = false;
@@ -194,7 +196,7 @@ namespace ImageLib.Functions.ROI
             }
             set
             {
-                if (this.Mode == ROI_Mode.Modify)
+                if (this.Mode == ROI_Mode.Edit)
                 {
                     value = false;
                 }
@@ -500,7 +502,7 @@ namespace ImageLib.Functions.ROI
 
         public virtual void Translate(float offsetX, float offsetY)
         {
-            if (this.IsEmpty || this.Created == false || this.Mode != ROI_Mode.Modify)
+            if (this.IsEmpty || this.Created == false || this.Mode != ROI_Mode.Edit)
                 return;
 
             RectangleF bound = ROI.CalcBound(this.OriginalGP.PathPoints);

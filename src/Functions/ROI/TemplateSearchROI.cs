@@ -25,7 +25,7 @@ namespace ImageLib.Functions.ROI
             get { return ROI_TYPE.TEMPLATE_SEARCH; }
         }
 
-        public override Params.AlignInfo AlignInfo
+        public override AlignInfo AlignInfo
         {
             get
             {
@@ -76,11 +76,11 @@ namespace ImageLib.Functions.ROI
                     if (_wholeSearchROI)
                     {
                         Rectangle imageRec = Search.ImageRectangle;
-                        Search = new RectangleROI(imageRec, 0, true
-                            , new PointF(imageRec.Left, imageRec.Top)
+                        Search = new RectangleROI(imageRec, 0, true, new PointF[] {
+                            new PointF(imageRec.Left, imageRec.Top)
                             , new PointF(imageRec.Right - 1, imageRec.Top)
                             , new PointF(imageRec.Right - 1, imageRec.Bottom - 1)
-                            , new PointF(imageRec.Left, imageRec.Bottom - 1));
+                            , new PointF(imageRec.Left, imageRec.Bottom - 1) });
 
                         Search.Visible = false;
 
