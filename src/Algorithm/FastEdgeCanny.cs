@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ImageLib.EnumType;
+using ImageLib.Functions.ROI;
 
 namespace ImageLib.Algorithm
 {

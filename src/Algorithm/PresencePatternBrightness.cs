@@ -5,6 +5,7 @@ using System.Drawing.Imaging;
 
 using ImageLib;
 using ImageLib.EnumType;
+using ImageLib.Functions.ROI;
 using ImageLib.Params;
 
 namespace ImageLib.Algorithm
@@ -97,7 +98,7 @@ namespace ImageLib.Algorithm
                     case ImageLib.Functions.ROI.ROI_TYPE.RECTANGLE:
                     case ImageLib.Functions.ROI.ROI_TYPE.POLYGON:
                     {
-                        List<List<Point>> listAllROI = PointInPolygon.ListPointInPolygon(workParam.SingleROI.AlignedPixelPoints, workParam.SingleROI.AlignedPixelPointsBound);
+                        List<Point>[] listAllROI = PointInPolygon.ListPointInPolygon(workParam.SingleROI.AlignedPixelPoints, workParam.SingleROI.AlignedPixelPointsBound);
 
                         for (i = 0; i < workParam.SingleROI.AlignedPixelPointsBound.Height; i++)
                         {

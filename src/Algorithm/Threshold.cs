@@ -8,6 +8,7 @@ namespace ImageLib.Algorithm
     using System.Drawing.Imaging;
     using Params = Params;
     using ROI = ImageLib.Functions.ROI;
+    using ImageLib.Functions.ROI;
 
     public class Threshold
     {
