@@ -1,0 +1,60 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+
+namespace ImageLib.Tests
+{
+    /// <summary>
+    /// Frames made for the tests: 752x480 like the camera's, 8bpp grey or 24bpp RGB.
+    /// </summary>
+    internal static class Images
+    {
+        public const int Width = 752;
+        public const int Height = 480;
+
+        /// <summary>An 8bpp grey frame of one level, with a grey palette.</summary>
+        public static Bitmap Grey(byte level, int width = Width, int height = Height)
+        {
+            var bmp = new Bitmap(width, height, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = bmp.Palette;
+            for (int i = 0; i < 256; i++)
+                palette.Entries[i] = Color.FromArgb(i, i, i);
+            bmp.Palette = palette;
+            Fill(bmp, new Rectangle(0, 0, width, height), level);
+            return bmp;
+        }
+
+        /// <summary>Sets the grey pixels of an 8bpp frame where inside(x, y) holds.</summary>
+        public static void Paint(Bitmap bmp, System.Func<int, int, bool> inside, byte level)
+        {
+            var data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, bmp.PixelFormat);
+            var bytes = new byte[data.Stride * bmp.Height];
+            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
+            for (int y = 0; y < bmp.Height; y++)
+                for (int x = 0; x < bmp.Width; x++)
+                    if (inside(x, y))
+                        bytes[y * data.Stride + x] = level;
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, bytes.Length);
+            bmp.UnlockBits(data);
+        }
+
+        public static void Fill(Bitmap bmp, Rectangle r, byte level)
+        {
+            Paint(bmp, (x, y) => r.Contains(x, y), level);
+        }
+
+        /// <summary>A 24bpp frame of one colour.</summary>
+        public static Bitmap Rgb(Color color, int width = Width, int height = Height)
+        {
+            var bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            using (var g = Graphics.FromImage(bmp))
+                g.Clear(color);
+            return bmp;
+        }
+
+        /// <summary>Draws onto a 24bpp canvas, as a host paints the overlay, and returns it.</summary>
+        public static Bitmap Canvas()
+        {
+            return new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
+        }
+    }
+}
