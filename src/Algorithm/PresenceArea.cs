@@ -38,7 +38,7 @@ namespace ImageLib.Algorithm
 
                                     for (nx = xMin; nx <= xMax; nx++)
                                     {
-                                        if (ptrSrc[ny * nStride + nx] < nThreshold)
+                                        if (ptrSrc[ny * nStride + nx] <= nThreshold)
                                         {
                                             nBrightArea++;
                                             _ptResultPoint.Add(new Point(nx, ny));
@@ -58,7 +58,7 @@ namespace ImageLib.Algorithm
                                 {
                                     distance = Math.Sqrt((halfCenterWidth - nx) * (halfCenterWidth - nx) + (halfCenterHeight - ny) * (halfCenterHeight - ny));
 
-                                    if (distance <= radius && ptrSrc[ny * nStride + nx] < nThreshold)
+                                    if (distance <= radius && ptrSrc[ny * nStride + nx] <= nThreshold)
                                     {
                                         nBrightArea++;
                                         _ptResultPoint.Add(new Point(nx, ny));
