@@ -157,7 +157,7 @@ namespace ImageLib.Algorithm
 
 				if (PointInPolygon.wn_PnPoly(i, y, pnt))
 				{
-					for (int k = 0; k < ske.Edge.Count; k++)
+					for (int k = 0; k < edge.Edge.Count; k++)
 					{
 						if (y == edge.Edge[k].Y)
 						{
