@@ -324,7 +324,7 @@ namespace ImageLib.Algorithm
                                         int leftEnd = currentPoints[k].X;
                                         for (i = leftEnd; i <= rightEnd; ++i)
                                         {
-                                            if (pSrc[j * stride + i] < _threshold) // 满足条件，白色点
+                                            if (pSrc[j * stride + i] <= _threshold) // 满足条件，白色点
                                             {
                                                 pDes[j * stride + i] = (byte)nMaxPixelValue;
                                                 
@@ -351,7 +351,7 @@ namespace ImageLib.Algorithm
                                     double length = Math.Sqrt((circlex - j) * (circlex - j) + (circley - i) * (circley - i));
                                     if (length < nRadii)
                                     {
-                                        if (pSrc[i * stride + j] < _threshold) // 满足条件，白色点
+                                        if (pSrc[i * stride + j] <= _threshold) // 满足条件，白色点
                                         {
                                             pDes[i * stride + j] = (byte)nMaxPixelValue;
                                             _listResultPoint.Add(new Point(j, i));
