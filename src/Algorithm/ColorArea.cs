@@ -83,13 +83,28 @@ namespace ImageLib.Algorithm
             double A=0, B=0, C=0;
             ColorInfo templateValue = new ColorInfo();
 
-            ROI_TYPE type = workParam.DoubleROI.Type;
+            ROI_TYPE type = workParam.DoubleROI.TypeOfROI_B;
             switch (type)
             {
               
-                case ROI_TYPE.DOUBLE_AREAL:
+                case ROI_TYPE.RECTANGLE:
+                case ROI_TYPE.POLYGON:
+                case ROI_TYPE.CIRCLE:
                     List<Point>[] ltPoints = ImageLib.Functions.ROI.PointInPolygon.ListPointInPolygon(
                         workParam.DoubleROI.AlignedPixelPoints_B, workParam.DoubleROI.AlignedPixelPointsBound_B);
+                    // A circle's points are its bounding square: each row keeps the pixels nearer
+                    // the crop centre than the radius, as the single-ROI steps test a circle.
+                    int nRadius = workParam.DoubleROI.AlignedPixelPointsBound_B.Width / 2;
+                    for (y = 0; type == ROI_TYPE.CIRCLE && y < nHeight; y++)
+                    {
+                        int nHalf = (int)Math.Ceiling(Math.Sqrt(Math.Max(0, nRadius * nRadius - (nHeight / 2 - y) * (nHeight / 2 - y)))) - 1;
+                        ltPoints[y].Clear();
+                        if (nHalf >= 0)
+                        {
+                            ltPoints[y].Add(new Point(nWidth / 2 - nHalf, y));
+                            ltPoints[y].Add(new Point(nWidth / 2 + nHalf, y));
+                        }
+                    }
                     switch (workParam.ColorSpace)
                     {
                         case COLOR_SPACE.RGB:

@@ -275,6 +275,19 @@ namespace ImageLib.Algorithm
 
             List<Point>[] ltPoints = ImageLib.Functions.ROI.PointInPolygon.ListPointInPolygon
                 (workParam.DoubleROI.AlignedPixelPoints_B, workParam.DoubleROI.AlignedPixelPointsBound_B);
+            // A circle's points are its bounding square: each row keeps the pixels nearer the crop
+            // centre than the radius, as ColorArea does.
+            int nRadius = workParam.DoubleROI.AlignedPixelPointsBound_B.Width / 2;
+            for (y = 0; workParam.DoubleROI.TypeOfROI_B == ROI_TYPE.CIRCLE && y < nHeight; y++)
+            {
+                int nHalf = (int)Math.Ceiling(Math.Sqrt(Math.Max(0, nRadius * nRadius - (nHeight / 2 - y) * (nHeight / 2 - y)))) - 1;
+                ltPoints[y].Clear();
+                if (nHalf >= 0)
+                {
+                    ltPoints[y].Add(new Point(nWidth / 2 - nHalf, y));
+                    ltPoints[y].Add(new Point(nWidth / 2 + nHalf, y));
+                }
+            }
 
             switch(workParam.ColorSpace)
             {
