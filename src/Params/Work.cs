@@ -454,6 +454,8 @@ namespace ImageLib.Params
                     {
                         ROI = new ConcentricCircleROI(SystemParam.CAMERA_RESOLUTION_X, SystemParam.CAMERA_RESOLUTION_Y);
                     }
+                    // A ring handed in already placed raises no change, so its radii set the window here.
+                    ROI_OriginalDataChanged(ROI, EventArgs.Empty);
                     _minEdgeThreshold = SystemParam.EDGE_MIN_THRESHOLD;
                     _maxEdgeThreshold = SystemParam.EDGE_MAX_THRESHOLD;
                     _areaFilterThreshold = 70;
