@@ -176,6 +176,43 @@ namespace ImageLib.Tests
             Assert.True(Painted(work) > 0);
         }
 
+        [Fact]
+        public void MeasureDiameterFindsTheCircleBetweenTheRingsAndASmallerOneFails()
+        {
+            // J7: a disc of radius 50 at (300, 240) inside a ring of radii 30 and 70 placed by its constructor.
+            var master = Images.Grey(30);
+            Images.SmoothDisc(master, 300, 240, 50, 200);
+            var ring = new ConcentricCircleROI(Images.Width, Images.Height, new Point(300, 240), 70, 30);
+            var work = new Work(WORK_TYPE.WORK_MEASURE_DIAMETER, ring);
+            Assert.Equal(61, work.MinThreshold);
+            Assert.Equal(141, work.MaxThreshold);
+
+            work.Teach(master);
+            Assert.Equal(ERROR_MESSAGE.ERROR_NONE, work.ErrorMessage);
+            Assert.InRange(work.CircleCenterX, 299, 301);
+            Assert.InRange(work.CircleCenterY, 239, 241);
+            Assert.InRange(work.ResultValue, 98, 101);
+            Assert.True(work.IsResult);
+
+            // The part grown to radius 60 and moved to (305, 235): still within the ring.
+            var grown = Images.Grey(30);
+            Images.SmoothDisc(grown, 305, 235, 60, 200);
+            work.Process(grown);
+            Assert.InRange(work.CircleCenterX, 304, 306);
+            Assert.InRange(work.CircleCenterY, 234, 236);
+            Assert.InRange(work.ResultValue, 118, 121);
+            Assert.InRange(work.Roundness, 70, 100);
+            Assert.True(work.IsResult);
+            Assert.True(Painted(work) > 0);
+
+            // A part of radius 20 lies inside the inner ring: no circle between the rings.
+            var small = Images.Grey(30);
+            Images.SmoothDisc(small, 300, 240, 20, 200);
+            work.Process(small);
+            Assert.NotEqual(ERROR_MESSAGE.ERROR_NONE, work.ErrorMessage);
+            Assert.False(work.IsResult);
+        }
+
         [Theory]
         [InlineData(COLOR_SPACE.RGB, 200, 40, 40)]
         [InlineData(COLOR_SPACE.CIELab, 44.17, 60.87, 40.84)]
