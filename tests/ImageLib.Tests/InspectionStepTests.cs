@@ -130,7 +130,7 @@ namespace ImageLib.Tests
             Images.Fill(master, new Rectangle(200, 150, 100, 200), 200);
             var arrows = new DoubleArrowROI(Images.Width, Images.Height,
                 new ArrowROI(Images.Width, Images.Height, Box(170, 230, 60, 40)),
-                new ArrowROI(Images.Width, Images.Height, Box(330, 230, -60, 40)));
+                new ArrowROI(Images.Width, Images.Height, Box(330, 230, -60, 40)));   // B runs leftwards from x = 330
             var work = new Work(WORK_TYPE.WORK_MEASURE_LENGTH, arrows);
 
             work.Teach(master);
