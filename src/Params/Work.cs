@@ -3229,11 +3229,13 @@ namespace ImageLib.Params
                 case WORK_TYPE.WORK_ALIGNMENT_GHT:
                     if (teach)
                     {
-                        // Teaching rebuilds the table with the current EdgeDirection and angle
-                        // range and clears old edge points.
+                        // Teaching rebuilds the table with the current EdgeDirection, angle
+                        // range and edge thresholds and clears old edge points.
                         _ght = new GHT(EdgeDirection);
                         _ght.MinAngle = MinAngle;
                         _ght.MaxAngle = MaxAngle;
+                        _ght.MinThreshold = _minEdgeThreshold;
+                        _ght.MaxThreshold = _maxEdgeThreshold;
                         ResultPoints = new List<Point>();
 
                         // The size check is on region A, but the template crop and search both use
@@ -3267,7 +3269,7 @@ namespace ImageLib.Params
                                     }
                                     Similarity = (Similarity <= 100) ? Similarity : 100;
 
-                                    if (_ght.Match.X >= 0 && _ght.Match.Y < sourceImage.Width && _ght.Match.Y >= 0 && _ght.Match.Y < sourceImage.Height)
+                                    if (_ght.Match.X >= 0 && _ght.Match.X < sourceImage.Width && _ght.Match.Y >= 0 && _ght.Match.Y < sourceImage.Height)
                                     {
                                         AlignemntX = _ght.Match.X;
                                         AlignemntY = _ght.Match.Y;
