@@ -37,6 +37,30 @@ namespace ImageLib.Tests
             bmp.UnlockBits(data);
         }
 
+        /// <summary>
+        /// Paints level where inside(x, y) holds, with edges smoothed as a camera sees them: each
+        /// pixel of area (clipped to the frame) takes the share of its 4x4 subpixels inside.
+        /// </summary>
+        public static void PaintSmooth(Bitmap bmp, System.Func<double, double, bool> inside, byte level, Rectangle area)
+        {
+            area.Intersect(new Rectangle(0, 0, bmp.Width, bmp.Height));
+            var data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, bmp.PixelFormat);
+            var bytes = new byte[data.Stride * bmp.Height];
+            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
+            for (int y = area.Top; y < area.Bottom; y++)
+                for (int x = area.Left; x < area.Right; x++)
+                {
+                    int n = 0;
+                    for (int i = 0; i < 16; i++)
+                        if (inside(x - 0.375 + (i % 4) * 0.25, y - 0.375 + (i / 4) * 0.25))
+                            n++;
+                    int at = y * data.Stride + x;
+                    bytes[at] = (byte)((bytes[at] * (16 - n) + level * n) / 16);
+                }
+            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, bytes.Length);
+            bmp.UnlockBits(data);
+        }
+
         public static void Fill(Bitmap bmp, Rectangle r, byte level)
         {
             Paint(bmp, (x, y) => r.Contains(x, y), level);
