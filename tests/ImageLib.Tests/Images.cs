@@ -66,26 +66,6 @@ namespace ImageLib.Tests
             Paint(bmp, (x, y) => r.Contains(x, y), level);
         }
 
-        /// <summary>
-        /// Paints a disc of level 'inside' on an 8bpp frame with an edge ramp one pixel wide, as a
-        /// lens blurs it: each pixel takes the share of the disc it covers.
-        /// </summary>
-        public static void SmoothDisc(Bitmap bmp, double cx, double cy, double radius, byte inside)
-        {
-            var data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.ReadWrite, bmp.PixelFormat);
-            var bytes = new byte[data.Stride * bmp.Height];
-            System.Runtime.InteropServices.Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
-            for (int y = 0; y < bmp.Height; y++)
-                for (int x = 0; x < bmp.Width; x++)
-                {
-                    double share = System.Math.Max(0, System.Math.Min(1, radius - System.Math.Sqrt((x - cx) * (x - cx) + (y - cy) * (y - cy)) + 0.5));
-                    int i = y * data.Stride + x;
-                    bytes[i] = (byte)(bytes[i] + (inside - bytes[i]) * share + 0.5);
-                }
-            System.Runtime.InteropServices.Marshal.Copy(bytes, 0, data.Scan0, bytes.Length);
-            bmp.UnlockBits(data);
-        }
-
         /// <summary>A 24bpp frame of one colour.</summary>
         public static Bitmap Rgb(Color color, int width = Width, int height = Height)
         {

@@ -181,7 +181,7 @@ namespace ImageLib.Tests
         {
             // J7: a disc of radius 50 at (300, 240) inside a ring of radii 30 and 70 placed by its constructor.
             var master = Images.Grey(30);
-            Images.SmoothDisc(master, 300, 240, 50, 200);
+            Images.PaintSmooth(master, (x, y) => (x - 300) * (x - 300) + (y - 240) * (y - 240) <= 50 * 50, 200, new Rectangle(240, 180, 121, 121));
             var ring = new ConcentricCircleROI(Images.Width, Images.Height, new Point(300, 240), 70, 30);
             var work = new Work(WORK_TYPE.WORK_MEASURE_DIAMETER, ring);
             Assert.Equal(61, work.MinThreshold);
@@ -196,7 +196,7 @@ namespace ImageLib.Tests
 
             // The part grown to radius 60 and moved to (305, 235): still within the ring.
             var grown = Images.Grey(30);
-            Images.SmoothDisc(grown, 305, 235, 60, 200);
+            Images.PaintSmooth(grown, (x, y) => (x - 305) * (x - 305) + (y - 235) * (y - 235) <= 60 * 60, 200, new Rectangle(235, 165, 141, 141));
             work.Process(grown);
             Assert.InRange(work.CircleCenterX, 304, 306);
             Assert.InRange(work.CircleCenterY, 234, 236);
@@ -207,7 +207,7 @@ namespace ImageLib.Tests
 
             // A part of radius 20 lies inside the inner ring: no circle between the rings.
             var small = Images.Grey(30);
-            Images.SmoothDisc(small, 300, 240, 20, 200);
+            Images.PaintSmooth(small, (x, y) => (x - 300) * (x - 300) + (y - 240) * (y - 240) <= 20 * 20, 200, new Rectangle(270, 210, 61, 61));
             work.Process(small);
             Assert.NotEqual(ERROR_MESSAGE.ERROR_NONE, work.ErrorMessage);
             Assert.False(work.IsResult);
