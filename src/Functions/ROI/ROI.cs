@@ -500,7 +500,13 @@ namespace ImageLib.Functions.ROI
                         if (IsEmpty == true)
                             return new PointF[] { };
 
-                        return _gp.PathPoints;
+                        // AddPolygon under Mono (libgdiplus) appends a copy of the first point when first and last
+                        // differ in both X and Y; GDI+ keeps the points given, so that copy is left out here
+                        var points = _gp.PathPoints;
+                        int n = points.Length;
+                        if (n > 3 && points[n - 1] == points[0] && points[n - 2].X != points[0].X && points[n - 2].Y != points[0].Y)
+                            Array.Resize(ref points, n - 1);
+                        return points;
                     }
                 }
             }
