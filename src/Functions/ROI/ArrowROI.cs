@@ -131,6 +131,10 @@ namespace ImageLib.Functions.ROI
                         {
                             _startPoint = new PointF((originalData[0].X + originalData[3].X) / 2, (originalData[0].Y + originalData[3].Y) / 2);
                             _endPoint = new PointF((originalData[1].X + originalData[2].X) / 2, (originalData[1].Y + originalData[2].Y) / 2);
+                            length = _endPoint.X - _startPoint.X;
+                            height = _endPoint.Y - _startPoint.Y;
+                            _arrowLength = (float)Math.Sqrt(length * length + height * height);
+                            _arrowAngleD = (float)(Math.Atan2(height, length) / Math.PI * 180);   // -180 ~ + 180
 
                             GraphicsPath originalGP = new GraphicsPath(FillMode.Winding);
                             originalGP.AddPolygon(originalData);
@@ -571,9 +575,6 @@ namespace ImageLib.Functions.ROI
 
                     originalGP.AddRectangle(new RectangleF(newEndPoint.X - arrowLength, newEndPoint.Y - _minimumSize.Height / 2f,
                                                            arrowLength, _minimumSize.Height));
-                    arrowAngleD += 180;
-                    if (arrowAngleD > 180)
-                        arrowAngleD -= 360;
 
                     originalGP.Transform(matrix);
                     points = originalGP.PathPoints;
