@@ -1534,8 +1534,7 @@ namespace ImageLib.Functions
             }
             int width = (int)(rightMax - leftMax + 1);
             int height = (int)(bottomMax - topMax + 1);
-            _alignGPROI = new GraphicsPath();
-            _alignGPROI.AddPolygon(p);
+            _alignGPROI = new GraphicsPath(p, GPROI.PathTypes);
             _alignROI = new RectangleF(leftMax, topMax, width, height);
 
             PointF[] p1 = new PointF[GPROI.PointCount];
@@ -1545,8 +1544,7 @@ namespace ImageLib.Functions
                 p1[i].Y = (p[i].Y - _alignROI.Y);
             }
 
-            _originAlignGPROI = new GraphicsPath();
-            _originAlignGPROI.AddPolygon(p1);
+            _originAlignGPROI = new GraphicsPath(p1, GPROI.PathTypes);
         }
 
         #endregion
