@@ -83,10 +83,6 @@ namespace ImageLib.Functions.ROI
                             , new PointF(imageRec.Left, imageRec.Bottom - 1) });
 
                         Search.Visible = false;
-
-                        Search.OriginalDataChanged += ROI_OriginalDataChanged;
-                        Search.NeedRedrawing += ROI_NeedRedrawing;
-                        Search.ModificationCompleted += ROI_ModificationComplete;
                     }
                     else
                     {
