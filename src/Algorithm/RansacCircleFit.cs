@@ -141,6 +141,7 @@ namespace ImageLib.Algorithm
                         _listInlier.CopyTo(inlierPoints);
                         CalculateModelParam(inlierPoints, _listInlier.Count);
                         _bestCircle = _circle;
+                        _circle = new CircleParam();
                     }
                 }
             }
@@ -526,7 +527,7 @@ namespace ImageLib.Algorithm
                 adi_circleFitting(ptSample, nMinValueRandomPoints, tmpCircle);
                 retValue = adi_FindCircleInliers(edgePoint, nRadiusThreshold, tmpCircle);
 
-                adi_FindBestFit(edgePoint, nMinInliers, nRadiusNoise, nCentreQFactor, retValue, nMaxCurvesToDetect, tmpCircle, detectedCircle);
+                nMinInliers = adi_FindBestFit(edgePoint, nMinInliers, nRadiusNoise, nCentreQFactor, retValue, nMaxCurvesToDetect, tmpCircle, detectedCircle);
 
             }
 
