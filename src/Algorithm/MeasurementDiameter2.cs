@@ -762,6 +762,9 @@ namespace ImageLib.Algorithm {
                 }
             }
 
+            if (outPoints.Count < 2) {
+                return ERROR_MESSAGE.ERROR_CIRCLE_NOT_FOUND;
+            }
             outfirstj = outPoints[1].X - outPoints[outPoints.Count-1].X;
             outfirstj1 = outPoints[1].Y - outPoints[outPoints.Count-1].Y;
             outjulay = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
