@@ -54,7 +54,7 @@ namespace ImageLib.Matrix
             return !(a == b);
         }
 
-        public double Abs()
+        internal double Abs()
         {
             return Math.Sqrt(Re * Re + Im * Im);
         }

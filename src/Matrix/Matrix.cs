@@ -15,8 +15,8 @@ namespace ImageLib.Matrix
             _values = new Complex[rows, columns];
         }
 
-        public int RowCount { get { return _values.GetLength(0); } }
-        public int ColumnCount { get { return _values.GetLength(1); } }
+        private int RowCount { get { return _values.GetLength(0); } }
+        private int ColumnCount { get { return _values.GetLength(1); } }
 
         public Complex this[int row, int column]
         {
