@@ -29,7 +29,7 @@ namespace ImageLib.Tests
             Assert.Equal(221, Count(rows));
             Assert.Equal(new[] { new Point(10, 0), new Point(10, 0) }, rows[0]);
 
-            // A bound wider than the shape clamps nothing away; a shape wider than the bound is clamped.
+            // A shape wider than the bound is clamped to it.
             rows = PointInPolygon.ListPointInPolygon(rect, new Rectangle(12, 20, 4, 10));
             Assert.Equal(new[] { new Point(0, 0), new Point(3, 0) }, rows[5]);
 
