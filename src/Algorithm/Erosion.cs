@@ -38,7 +38,7 @@ namespace ImageLib.Algorithm
 
                     if (sum == threshold)
                     {
-                        pDes[index] = (byte)threshold;
+                        pDes[index] = (byte)SystemParam.MAX_PIXEL_VALUE;
                         _listResultPoint.Add(new Point(j, i)); // luu toa do khi ket qua dat yeu cau
                     }
                     else
