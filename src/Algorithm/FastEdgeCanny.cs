@@ -550,14 +550,14 @@ namespace ImageLib.Algorithm
                                 case 0:
                                     tempGradient1 = (int)((magnitude[index - 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[index + 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[index - width];
-                                    tempDirection2 = direction[index + width];
+                                    tempDirection1 = direction[index - stride];
+                                    tempDirection2 = direction[index + stride];
                                     break;
                                 case 1:
                                     tempGradient1 = (int)((magnitude[index + stride + 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[index - stride - 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[index - width + 1];
-                                    tempDirection2 = direction[index + width - 1];
+                                    tempDirection1 = direction[index - stride + 1];
+                                    tempDirection2 = direction[index + stride - 1];
                                     break;
                                 case 2:
                                     tempGradient1 = (int)((magnitude[index + stride]) * 255 / maxMagnitude);
@@ -568,8 +568,8 @@ namespace ImageLib.Algorithm
                                 case 3:
                                     tempGradient1 = (int)((magnitude[index + stride - 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[index - stride + 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[index + width + 1];
-                                    tempDirection2 = direction[index - width - 1];
+                                    tempDirection1 = direction[index + stride + 1];
+                                    tempDirection2 = direction[index - stride - 1];
                                     break;
                             }
                             if (ver_mag > tempGradient1 && ver_mag > tempGradient2 && hor_mag == tempDirection1 && hor_mag == tempDirection2 && (ver_mag > maxThreshold))
@@ -771,14 +771,14 @@ namespace ImageLib.Algorithm
                                 case 0:
                                     tempGradient1 = (int)((magnitude[n - 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[n + 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[n - width];
-                                    tempDirection2 = direction[n + width];
+                                    tempDirection1 = direction[n - stride];
+                                    tempDirection2 = direction[n + stride];
                                     break;
                                 case 1:
                                     tempGradient1 = (int)((magnitude[n + stride + 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[n - stride - 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[n - width + 1];
-                                    tempDirection2 = direction[n + width - 1];
+                                    tempDirection1 = direction[n - stride + 1];
+                                    tempDirection2 = direction[n + stride - 1];
                                     break;
                                 case 2:
                                     tempGradient1 = (int)((magnitude[n + stride]) * 255 / maxMagnitude);
@@ -789,8 +789,8 @@ namespace ImageLib.Algorithm
                                 case 3:
                                     tempGradient1 = (int)((magnitude[n + stride - 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[n - stride + 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[n + width + 1];
-                                    tempDirection2 = direction[n - width - 1];
+                                    tempDirection1 = direction[n + stride + 1];
+                                    tempDirection2 = direction[n - stride - 1];
                                     break;
                             }
                             if (ver_mag > tempGradient1 && ver_mag > tempGradient2 && hor_mag == tempDirection1 && hor_mag == tempDirection2 && (ver_mag > maxThreshold))
@@ -985,14 +985,14 @@ namespace ImageLib.Algorithm
                                 case 0:
                                     tempGradient1 = (int)((magnitude[n - 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[n + 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[n - width];
-                                    tempDirection2 = direction[n + width];
+                                    tempDirection1 = direction[n - stride];
+                                    tempDirection2 = direction[n + stride];
                                     break;
                                 case 1:
                                     tempGradient1 = (int)((magnitude[n + stride + 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[n - stride - 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[n - width + 1];
-                                    tempDirection2 = direction[n + width - 1];
+                                    tempDirection1 = direction[n - stride + 1];
+                                    tempDirection2 = direction[n + stride - 1];
                                     break;
                                 case 2:
                                     tempGradient1 = (int)((magnitude[n + stride]) * 255 / maxMagnitude);
@@ -1003,8 +1003,8 @@ namespace ImageLib.Algorithm
                                 case 3:
                                     tempGradient1 = (int)((magnitude[n + stride - 1]) * 255 / maxMagnitude);
                                     tempGradient2 = (int)((magnitude[n - stride + 1]) * 255 / maxMagnitude);
-                                    tempDirection1 = direction[n + width + 1];
-                                    tempDirection2 = direction[n - width - 1];
+                                    tempDirection1 = direction[n + stride + 1];
+                                    tempDirection2 = direction[n - stride - 1];
                                     break;
                             }
                             if (val > tempGradient1 && val > tempGradient2 && m == tempDirection1 && m == tempDirection2 && (val > maxThreshold) && PointInPolygon.wn_PnPoly(j, i, pi))
