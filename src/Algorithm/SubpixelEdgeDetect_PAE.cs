@@ -24,6 +24,8 @@ namespace ImageLib.Algorithm
 
         public void Process(Byte[] src, int width, int height, int stride, int thresold, int order)
         {
+            _ptEdge.Clear();
+            _fptSubpixelEdge.Clear();
             int i, j, k, l, m, n, p, q, s;
             Int32 size = stride * height;
             float[] fps = new float[size];
@@ -264,6 +266,8 @@ namespace ImageLib.Algorithm
             int thresold,
             int order)
         {
+            _ptEdge.Clear();
+            _fptSubpixelEdge.Clear();
             byte[] src = ImageLib.Functions.Functions.BitmapToBytesStride(source);
             BitmapData srcBMD = source.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, source.PixelFormat);
             int stride = srcBMD.Stride;

@@ -48,6 +48,8 @@ namespace ImageLib.Algorithm
         /// <param name="order">近似方法参数，2表示取，1表示不取</param>
         public void Process(byte[] src, int width, int height, int stride, int thresold, int order)
         {
+            _ptEdge.Clear();
+            _fptSubpixelEdge.Clear();
             int x, y, j, s, t, u, v, w, p, row, col, wEnd, xEnd,
                 i, a, b, k;
 
@@ -531,6 +533,8 @@ namespace ImageLib.Algorithm
 
         public void Process(Bitmap source, int width, int height, int thresold, int order)
         {
+            _ptEdge.Clear();
+            _fptSubpixelEdge.Clear();
             byte[] src = ImageLib.Functions.Functions.BitmapToBytesStride(source);
             BitmapData bitmapData = source.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, source.PixelFormat);
             int stride = bitmapData.Stride;
