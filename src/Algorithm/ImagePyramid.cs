@@ -58,9 +58,9 @@ namespace ImageLib.Algorithm
                 byte* pSrc = (byte*)srcDataLock.Scan0.ToPointer(),
                       pDes = (byte*)pyramidDataLock.Scan0.ToPointer();
                 {
-                    for (int y = 0, i = 0; y < srcHeight; y += 2, i++)
+                    for (int y = 0, i = 0; y < srcHeight - 1; y += 2, i++)
                     {
-                        for (int x = 0, j = 0; x < srcWidth; x += 2, j++)
+                        for (int x = 0, j = 0; x < srcWidth - 1; x += 2, j++)
                         {
                             int index = y * offset + x;
                             int sumIns = (pSrc[index] + pSrc[index + 1] + pSrc[index + offset] + pSrc[index + offset + 1]) / 4;
@@ -90,7 +90,7 @@ namespace ImageLib.Algorithm
                 {
                     int index = srcy * stride + srcx;
                     int sumIns = (srcImage[index - stride - 1] + srcImage[index - stride] + srcImage[index - stride + 1]
-                                + srcImage[index - 1] + srcImage[index] + srcImage[index + stride]
+                                + srcImage[index - 1] + srcImage[index] + srcImage[index + 1]
                                 + srcImage[index + stride - 1] + srcImage[index + stride] + srcImage[index + stride + 1]) / 9;
 
                     foreground[y * offset + x] = (byte)sumIns;
@@ -119,7 +119,7 @@ namespace ImageLib.Algorithm
                 {
                     int index = srcy * stride + srcx;
                     int sumIns = (pSrc[index - stride - 1] + pSrc[index - stride] + pSrc[index - stride + 1]
-                                + pSrc[index - 1] + pSrc[index] + pSrc[index + stride]
+                                + pSrc[index - 1] + pSrc[index] + pSrc[index + 1]
                                 + pSrc[index + stride - 1] + pSrc[index + stride] + pSrc[index + stride + 1]) / 9;
                                 
                     foreground[y * offset + x] = (byte)sumIns;
