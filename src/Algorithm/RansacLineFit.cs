@@ -127,7 +127,7 @@ namespace ImageLib.Algorithm
                 else
                 {
                     a = n1 * (this._sampleNumber * S - F * n2);
-                    b = -1;
+                    b = n1 * (-F * S + E * n2);
                 }
                 for (int j = 0; j < listEdge.Count; j++)
                 {
