@@ -569,11 +569,11 @@ namespace ImageLib.Functions
             //3. 데이터의 접근은 두 칸 씩 떨어진 픽셀로의 접근합니다.
             int iSrcTmp, iDstTmp1, iDstTmp2;
             int iStepX = 0, iStepY = 0;
-            for (iStepY = 0; iStepY < iHeight; iStepY += 2)
+            for (iStepY = 0; iStepY < iHeight - 1; iStepY += 2)
             {
                 iDstTmp1 = iStepY * iOutputOffset;
                 iDstTmp2 = iDstTmp1 + iOutputOffset;
-                for (iStepX = 0; iStepX < iWidth; iStepX += 2)
+                for (iStepX = 0; iStepX < iWidth - 1; iStepX += 2)
                 {
                     iSrcTmp = iStepY * iInputOffset + (iStepX * 3);
 
@@ -783,9 +783,9 @@ namespace ImageLib.Functions
                 for(int x = 0; x < iWidth; ++x)
                 {
                     int rgbIndex = y * iOffset + x * 3;
-                    b = pSrc[rgbIndex + 2];
+                    b = pSrc[rgbIndex + 0];
                     g = pSrc[rgbIndex + 1];
-                    r = pSrc[rgbIndex + 0];
+                    r = pSrc[rgbIndex + 2];
 
                     max = (b > g)? b : g;
                     max = (max > r) ? max : r;

@@ -80,12 +80,12 @@ namespace ImageLib.Functions.COLOR_SPACE
 
         public Color ToColor()
         {
-            return ToRGB(_h, _s, _v);
+            return ToRGB(_h * 2, _s, _v);
         }
 
         public static Color FromRGB(HSV hsv)
         {
-            return ToRGB(hsv.H, hsv.S, hsv.V);
+            return ToRGB(hsv.H * 2, hsv.S, hsv.V);
         }
 
         public static Color ToRGB(int h, int s, int v)
