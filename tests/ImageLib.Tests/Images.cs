@@ -75,6 +75,16 @@ namespace ImageLib.Tests
             return bmp;
         }
 
+        /// <summary>A packed 8bpp buffer (stride = width) whose pixel (x, y) is level(x, y).</summary>
+        public static byte[] Buffer(int width, int height, System.Func<int, int, byte> level)
+        {
+            var bytes = new byte[width * height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    bytes[y * width + x] = level(x, y);
+            return bytes;
+        }
+
         /// <summary>Draws onto a 24bpp canvas, as a host paints the overlay, and returns it.</summary>
         public static Bitmap Canvas()
         {

@@ -1,0 +1,131 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using ImageLib.Algorithm;
+using ImageLib.EnumType;
+using Xunit;
+
+namespace ImageLib.Tests
+{
+    public class EdgeTests
+    {
+        private const int W = 64, H = 48;
+
+        /// <summary>A vertical edge: 20 left of x = 30, 200 right of it, and mid on column 30.</summary>
+        private static byte[] Ramp(byte mid, int stride = W)
+        {
+            return Images.Buffer(stride, H, (x, y) => (byte)(x < 30 ? 20 : x == 30 ? mid : 200));
+        }
+
+        [Fact]
+        public void EdgeDetectorsFindTheEdgeColumn()
+        {
+            // J30: every detector puts the edge of the ramp on column 30.
+            byte[] ramp = Ramp(110);
+            var canny = new EdgeCanny();
+            canny.Process(ramp, W, H, W, true);
+            Assert.NotEmpty(canny.Edge);
+            Assert.All(canny.Edge, p => Assert.Equal(30, p.X));
+            canny.Process(ramp, W, H, W, 0, 0, W, H, true);
+            Assert.All(canny.Edge, p => Assert.Equal(30, p.X));
+
+            var magnitude = new EdgeMagnitude();
+            magnitude.Process(ramp, W, H, W, 0, 0, W, H, false);
+            Assert.Equal(16 * 180, magnitude.MaxMagnitude);
+
+            var fast = new FastEdgeCanny(10, 20);
+            fast.Process(ramp, W, H, W, true);
+            Assert.All(fast.Edge, p => Assert.Equal(30, p.X));
+            fast.Process(ramp, W, H, W, 0, 0, W, H, 0, 0, W, H, false, 10, 20, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, magnitude.MaxMagnitude);
+            Assert.NotEmpty(fast.Edge);
+            Assert.All(fast.Edge, p => Assert.Equal(30, p.X));
+
+            var bitmap = Images.Grey(20, W, H);
+            Images.Fill(bitmap, new Rectangle(31, 0, W - 31, H), 200);
+            Images.Fill(bitmap, new Rectangle(30, 0, 1, H), 110);
+            foreach (var edges in new[] { fast.Process(bitmap, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, EDGE_CONTRAST.EDGE_CONTRAST_HIGH),
+                                          canny.Process(bitmap, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, EDGE_CONTRAST.EDGE_CONTRAST_HIGH) })
+                Assert.Equal(new[] { 30 }, Enumerable.Range(0, W).Where(x => edges.GetPixel(x, 20).R > 0));
+
+            // A half difference across the row: 45, 90, 45 on columns 29, 30, 31.
+            var convolution = new Convolution(new double[] { 0, 0, 0, -1, 0, 1, 0, 0, 0 }, 2);
+            byte[] convolved = convolution.Process(ramp, W, H, W);
+            Assert.Equal(new byte[] { 0, 45, 90, 45, 0 }, convolved.Skip(20 * W + 28).Take(5));
+            unsafe
+            {
+                var fastOut = new byte[W * H];
+                var cannyOut = new byte[W * H];
+                var convOut = new byte[W * H];
+                fixed (byte* pSrc = ramp, pFast = fastOut, pCanny = cannyOut, pConv = convOut)
+                {
+                    fast.Process(pSrc, pFast, W, H, W);
+                    canny.Process(pSrc, pCanny, W, H, W);
+                    convolution.Process(pSrc, pConv, W, H, W);
+                }
+                Assert.Equal(new[] { 30 }, Enumerable.Range(0, W).Where(x => fastOut[20 * W + x] > 0));
+                Assert.Equal(new[] { 30 }, Enumerable.Range(0, W).Where(x => cannyOut[20 * W + x] > 0));
+                Assert.Equal(convolved, convOut);
+            }
+        }
+
+        [Fact]
+        public void SubpixelDetectorsPlaceTheEdgeBetweenPixels()
+        {
+            // J30: column 30 is three quarters bright, so the edge lies at x = 29.75.
+            byte[] ramp = Ramp(155);
+            var subpixel = new SubpixelEdgeDetect();
+            subpixel.Process(ramp, W, H, W, new List<PointF> { new PointF(30, 20) }, new List<int> { 0 });
+            Assert.InRange(subpixel.SubpixelEdge.Single().X, 29.55f, 29.95f);
+
+            var pae = new SubpixelEdgeDetect_PAE();
+            pae.Process(ramp, W, H, W, 20, 2);
+            var spae = new SubpixelEdgeDetect_SPAE();
+            spae.Process(ramp, W, H, W, 20, 2);
+            var bitmap = Images.Grey(20, W, H);
+            Images.Fill(bitmap, new Rectangle(31, 0, W - 31, H), 200);
+            Images.Fill(bitmap, new Rectangle(30, 0, 1, H), 155);
+            var paeBitmap = new SubpixelEdgeDetect_PAE();
+            paeBitmap.Process(bitmap, W, H, 20, 2);
+            var spaeBitmap = new SubpixelEdgeDetect_SPAE();
+            spaeBitmap.Process(bitmap, W, H, 20, 2);
+            foreach (var edge in new[] { pae.Edge, spae.Edge, paeBitmap.Edge, spaeBitmap.Edge })
+            {
+                Assert.Equal(H - 4, edge.Count);
+                Assert.All(edge, p => Assert.Equal(29.75, p.X, 3));
+            }
+        }
+
+        [Fact]
+        public void SubpixelPAEAndSPAEProcessASecondImage()
+        {
+            // A second Process once threw: the y-edge pixels of the first call stayed listed.
+            var pae = new SubpixelEdgeDetect_PAE();
+            var spae = new SubpixelEdgeDetect_SPAE();
+            pae.Process(Ramp(155), W, H, W, 20, 2);
+            spae.Process(Ramp(155), W, H, W, 20, 2);
+            byte[] horizontal = Images.Buffer(W, H, (x, y) => (byte)(y < 20 ? 20 : y == 20 ? 155 : 200));
+            pae.Process(horizontal, W, H, W, 20, 2);
+            spae.Process(horizontal, W, H, W, 20, 2);
+            foreach (var edge in new[] { pae.Edge, spae.Edge })
+            {
+                Assert.Equal(W - 4, edge.Count);
+                Assert.All(edge, p => Assert.Equal(19.75, p.Y, 3));
+            }
+        }
+
+        [Fact]
+        public void FastEdgeCannyStraightEdgesInAPaddedBuffer()
+        {
+            // Rows 68 bytes apart for 64 pixels: the straight-edge check once stepped rows by the width.
+            byte[] padded = Ramp(110, 68);
+            var square = new[] { new Point(0, 0), new Point(W, 0), new Point(W, H), new Point(0, H) };
+            var fast = new FastEdgeCanny();
+            fast.Process(padded, W, H, 68, 0, 0, W, H, 0, 0, W, H, false, 10, 20, EDGE_DIRECTION.EDGE_DIRECTION_STRAIGHT, 2880);
+            Assert.Equal(43, fast.Edge.Count(p => p.X == 30));
+            fast.Process(padded, W, H, 68, 0, 0, W, H, 0, 0, W, H, false, 10, 20, EDGE_DIRECTION.EDGE_DIRECTION_STRAIGHT, 2880, 1000);
+            Assert.Equal(43, fast.Edge.Count(p => p.X == 30));
+            fast.ProcessGHT(padded, W, H, 68, 0, 0, W, H, square, false, 10, 20, EDGE_DIRECTION.EDGE_DIRECTION_STRAIGHT, 2880);
+            Assert.Equal(43, fast.Edge.Count(p => p.X == 30));
+        }
+    }
+}
