@@ -144,12 +144,10 @@ namespace ImageLib.Algorithm
             {
                 int x, y, pX, pY;
                 int sumIns = 0;
-                int even_width = (width / 2) * 2;
-                int even_height = (height / 2) * 2;
-                int des_width = even_width / 2;
-                int des_height = even_height / 2;
-                _pyramidWidth[_level] = even_width / 2;
-                _pyramidHeight[_level] = even_height / 2;
+                int des_width = (width - 3) / 2;    // the columns and rows the 5x5 loop below fills
+                int des_height = (height - 3) / 2;
+                _pyramidWidth[_level] = des_width;
+                _pyramidHeight[_level] = des_height;
 
                 for (y = 2, pY = 0; y < height - 2; y += 2, pY++)
                 {
@@ -179,12 +177,10 @@ namespace ImageLib.Algorithm
             {
                 int x, y, pX, pY;
                 int sumIns = 0;
-                int even_width = (width / 2) * 2;
-                int even_height = (height / 2) * 2;
-                int des_width = even_width / 2;
-                int des_height = even_height / 2;
-                _pyramidWidth[_level] = even_width / 2;
-                _pyramidHeight[_level] = even_height / 2;
+                int des_width = (width - 3) / 2;    // the columns and rows the 5x5 loop below fills
+                int des_height = (height - 3) / 2;
+                _pyramidWidth[_level] = des_width;
+                _pyramidHeight[_level] = des_height;
 
                 for (y = 2, pY = 0; y < height - 2; y += 2, pY++)
                 {
