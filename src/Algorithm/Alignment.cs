@@ -74,7 +74,7 @@ namespace ImageLib.Algorithm
             // 템플릿 이미지
             fixed (byte* ptrTemplatePyr = aryPtrTemplate)
             {
-                Template.Process(pTemplate, ptrTemplatePyr, nWidth, nHeight, nStride, 10);
+                Template.Process(pTemplate, ptrTemplatePyr, nWidth, nHeight, nStride, 10D);
             }
 
             // 원본 이미지
@@ -139,8 +139,8 @@ namespace ImageLib.Algorithm
 
                             if (x1 < 0) x1 = 0;
                             if (y1 < 0) y1 = 0;
-                            if (x2 > nPyrMatchWidth) x2 = nPyrMatchWidth - 1;
-                            if (y2 > nPyrMatchHeight) y2 = nPyrMatchHeight - 1;
+                            if (x2 > nPyrMatchWidth) x2 = nPyrMatchWidth;
+                            if (y2 > nPyrMatchHeight) y2 = nPyrMatchHeight;
 
                             roi = new Rectangle(x1, y1, Math.Abs(x2 - x1), Math.Abs(y2 - y1));
                             #endregion
@@ -222,8 +222,8 @@ namespace ImageLib.Algorithm
                     }
 
                     // 데이터 초기화
-                    buffSourceEdge = new byte[nSearchWidth * nSearchHeight];
-                    buffSearchEdge = new byte[nWidth * nHeight];
+                    buffSourceEdge = new byte[nSearchStride * nSearchHeight];
+                    buffSearchEdge = new byte[nStride * nHeight];
 
                     int nWidthSub = Math.Abs(nSearchWidth - nWidth);
                     int nHeightSub = Math.Abs(nSearchHeight - nHeight);
@@ -236,8 +236,8 @@ namespace ImageLib.Algorithm
 
                     if (sx1 < 0) sx1 = 0;
                     if (sy1 < 0) sy1 = 0;
-                    if (sx2 > nWidthSub) sx2 = nWidthSub - 1;
-                    if (sy2 > nHeightSub) sy2 = nHeightSub - 1;
+                    if (sx2 > nWidthSub) sx2 = nWidthSub;
+                    if (sy2 > nHeightSub) sy2 = nHeightSub;
 
                     roi = new Rectangle(sx1, sy1, Math.Abs(sx2 - sx1), Math.Abs(sy2 - sy1));
                     #endregion
@@ -266,8 +266,8 @@ namespace ImageLib.Algorithm
                 {
                     roi = new Rectangle(0, 0, nSearchWidth - nWidth, nSearchHeight - nHeight);
 
-                    buffSourceEdge = new byte[nSearchWidth * nSearchHeight];    // edge 데이터를 담을 버퍼 원본영상
-                    buffSearchEdge = new byte[nWidth * nHeight];    // edge 데이터를 담을 버퍼 템플릿 영상
+                    buffSourceEdge = new byte[nSearchStride * nSearchHeight];    // edge 데이터를 담을 버퍼 원본영상
+                    buffSearchEdge = new byte[nStride * nHeight];    // edge 데이터를 담을 버퍼 템플릿 영상
 
                     fixed (byte* ptrSourceEdge = buffSourceEdge)
                     fixed (byte* ptrSearchEdge = buffSearchEdge)
@@ -294,10 +294,11 @@ namespace ImageLib.Algorithm
             workParam.MatchX = match.MatchParam.MatchX;
             workParam.MatchY = match.MatchParam.MatchY;
             workParam.Similarity = match.MatchParam.Similarity;
+            workParam.MatchAngle = match.MatchParam.Angle;
                         
             _ptMatch.X = match.MatchParam.MatchX;
             _ptMatch.Y = match.MatchParam.MatchY;
-            _similarity = match.MatchParam.Similarity * 100;
+            _similarity = match.MatchParam.Similarity;
 
             searchImage.UnlockBits(bmDataSearchImg);
             templateImage.UnlockBits(bmDataTemplateImg);

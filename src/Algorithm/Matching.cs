@@ -80,7 +80,7 @@ namespace ImageLib.Algorithm
                                               roi, lookupTables.LookupTableDistanceMap, lookupTables.LookupTableAtan2);
                         workParam.MatchX = (int)(templateMatch.MatchParam.MatchX * scaleFactor);
                         workParam.MatchY = (int)(templateMatch.MatchParam.MatchY * scaleFactor);
-                        workParam.Similarity = templateMatch.MatchParam.Similarity * 100;
+                        workParam.Similarity = templateMatch.MatchParam.Similarity;
 
                         _ptMatch = new Point(workParam.MatchX, workParam.MatchY);
                         _similarity = workParam.Similarity;
@@ -151,8 +151,8 @@ namespace ImageLib.Algorithm
                             int height = y + 3;
                             if (x < 0) x = 0;
                             if (y < 0) y = 0;
-                            if (width > dx) width = dx - 1;
-                            if (height > dy) height = dy - 1;
+                            if (width > dx) width = dx;
+                            if (height > dy) height = dy;
                             roi = new Rectangle(x, y, Math.Abs(width - x), Math.Abs(height - y));
                         }
                         for (level = 0; level < cur_level; level++)
@@ -179,8 +179,8 @@ namespace ImageLib.Algorithm
                     int last_height = last_y + 5;
                     if (last_x < 0) last_x = 0;
                     if (last_y < 0) last_y = 0;
-                    if (last_width > last_dx) last_width = last_dx - 1;
-                    if (last_height > last_dy) last_height = last_dy - 1;
+                    if (last_width > last_dx) last_width = last_dx;
+                    if (last_height > last_dy) last_height = last_dy;
                     roi = new Rectangle(last_x, last_y, Math.Abs(last_width - last_x), Math.Abs(last_height - last_y));
 
                     templateMatch.Process(pSearch, search_width, search_height, search_stride,
