@@ -454,6 +454,8 @@ namespace ImageLib.Params
                     {
                         ROI = new ConcentricCircleROI(SystemParam.CAMERA_RESOLUTION_X, SystemParam.CAMERA_RESOLUTION_Y);
                     }
+                    // A ring handed in already placed raises no change, so its radii set the window here.
+                    ROI_OriginalDataChanged(ROI, EventArgs.Empty);
                     _minEdgeThreshold = SystemParam.EDGE_MIN_THRESHOLD;
                     _maxEdgeThreshold = SystemParam.EDGE_MAX_THRESHOLD;
                     _areaFilterThreshold = 70;
@@ -1957,10 +1959,11 @@ namespace ImageLib.Params
                 }
             }
 
-            // A double areal ROI also converts its B region. This reads ROI after the first step,
-            // which may already hold a converted object.
+            // A double areal ROI is not convertible itself (so single-ROI steps never take it): it
+            // converts its A and B regions in place.
             if (ROI.Type == ROI_TYPE.DOUBLE_AREAL)
             {
+                (DoubleROI as DoubleArealROI).TypeConvertROI_A(type);
                 (DoubleROI as DoubleArealROI).TypeConvertROI_B(type);
                 if (ResultPoints.Count != 0)
                 {
@@ -3229,11 +3232,13 @@ namespace ImageLib.Params
                 case WORK_TYPE.WORK_ALIGNMENT_GHT:
                     if (teach)
                     {
-                        // Teaching rebuilds the table with the current EdgeDirection and angle
-                        // range and clears old edge points.
+                        // Teaching rebuilds the table with the current EdgeDirection, angle
+                        // range and edge thresholds and clears old edge points.
                         _ght = new GHT(EdgeDirection);
                         _ght.MinAngle = MinAngle;
                         _ght.MaxAngle = MaxAngle;
+                        _ght.MinThreshold = _minEdgeThreshold;
+                        _ght.MaxThreshold = _maxEdgeThreshold;
                         ResultPoints = new List<Point>();
 
                         // The size check is on region A, but the template crop and search both use
@@ -3267,7 +3272,7 @@ namespace ImageLib.Params
                                     }
                                     Similarity = (Similarity <= 100) ? Similarity : 100;
 
-                                    if (_ght.Match.X >= 0 && _ght.Match.Y < sourceImage.Width && _ght.Match.Y >= 0 && _ght.Match.Y < sourceImage.Height)
+                                    if (_ght.Match.X >= 0 && _ght.Match.X < sourceImage.Width && _ght.Match.Y >= 0 && _ght.Match.Y < sourceImage.Height)
                                     {
                                         AlignemntX = _ght.Match.X;
                                         AlignemntY = _ght.Match.Y;
