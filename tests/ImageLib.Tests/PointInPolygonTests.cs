@@ -16,7 +16,7 @@ namespace ImageLib.Tests
         }
 
         [Fact]
-        public void RowSpansOfRectangleRotatedRectangleCircleBoundAndConcavePolygon()
+        public void RowSpansOfRectangleRotatedSquareClampedBoundAndConcavePolygon()
         {
             var rect = new[] { new Point(10, 20), new Point(19, 20), new Point(19, 29), new Point(10, 29) };
             var rows = PointInPolygon.ListPointInPolygon(rect, new Rectangle(10, 20, 10, 10));
