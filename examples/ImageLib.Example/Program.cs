@@ -62,17 +62,11 @@ namespace ImageLib.Example
         // across (360..600, 250).
         private static Bitmap MakeFrame(byte squareLevel, int dots)
         {
-            var bmp = new Bitmap(SystemParam.CAMERA_RESOLUTION_X, SystemParam.CAMERA_RESOLUTION_Y, PixelFormat.Format8bppIndexed);
-            ColorPalette palette = bmp.Palette;
-            for (int i = 0; i < 256; i++)
-                palette.Entries[i] = Color.FromArgb(i, i, i);
-            bmp.Palette = palette;
-
-            BitmapData data = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
-            var pixels = new byte[data.Stride * bmp.Height];
-            for (int y = 0; y < bmp.Height; y++)
+            int width = SystemParam.CAMERA_RESOLUTION_X, height = SystemParam.CAMERA_RESOLUTION_Y;
+            var pixels = new byte[width * height];
+            for (int y = 0; y < height; y++)
             {
-                for (int x = 0; x < bmp.Width; x++)
+                for (int x = 0; x < width; x++)
                 {
                     byte level = 40;
                     if (x >= 100 && x < 180 && y >= 100 && y < 180)
@@ -85,12 +79,10 @@ namespace ImageLib.Example
                         if ((x - cx) * (x - cx) + (y - 250) * (y - 250) <= 144)
                             level = 20;
                     }
-                    pixels[y * data.Stride + x] = level;
+                    pixels[y * width + x] = level;
                 }
             }
-            System.Runtime.InteropServices.Marshal.Copy(pixels, 0, data.Scan0, pixels.Length);
-            bmp.UnlockBits(data);
-            return bmp;
+            return Functions.Functions.BytesToBitmap(pixels, width, height);
         }
     }
 }
