@@ -51,12 +51,13 @@ namespace ImageLib.Tests
                     new ResizeBilinear(128, 64).Process(pRamp, pUp, w, h, w);
                 }
             }
+            // Centres at 2, 4, .. 60 across and 2, 4, .. 28 down: 30x14, then 13x5.
             Assert.Equal(2, byThreshold.Level);
-            Assert.Equal(new[] { 32, 16 }, byThreshold.Width.Take(2));
-            Assert.Equal(new[] { 16, 8 }, byThreshold.Height.Take(2));
-            Assert.Equal(new byte[] { 8, 16, 24 }, levels.Skip(5 * 32).Take(3));
+            Assert.Equal(new[] { 30, 13 }, byThreshold.Width.Take(2));
+            Assert.Equal(new[] { 14, 5 }, byThreshold.Height.Take(2));
+            Assert.Equal(new byte[] { 8, 16, 24 }, levels.Skip(5 * 30).Take(3));
             Assert.Equal(2, byCount.Level);
-            Assert.Equal(levels.Take(32 * 16), forced.Take(32 * 16));
+            Assert.Equal(levels.Take(30 * 14 + 13 * 5), forced.Take(30 * 14 + 13 * 5));
             Assert.Equal(Enumerable.Range(0, 32).Select(x => (byte)(8 * x)), down.Skip(5 * 32).Take(32));
             Assert.Equal(Enumerable.Range(0, 8).Select(x => (byte)(2 * x)), up.Skip(5 * 128).Take(8));
         }
