@@ -12,7 +12,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-
 namespace ImageLib.Functions.ROI
 {
     using Matrix = System.Drawing.Drawing2D.Matrix;
