@@ -133,7 +133,7 @@ namespace ImageLib.Algorithm
                 {
                     _listInlier.Clear();
                     int inliers = ModelVerification(edgePoint, nDistanceThreshold);
-                    if (maxInlier < inliers)
+                    if (maxInlier < inliers && inliers >= 3)// 三点以上才能拟合圆
                     {
                         maxInlier = inliers;
 

@@ -75,23 +75,27 @@ namespace ImageLib.Tests
         public void RansacCircleFitFindsACircleAmongOutliers()
         {
             var points = new List<Point>();
-            for (int a = 0; a < 360; a += 3)
+            for (int a = 0; a < 360; a += 4)
             {
                 double t = a * Math.PI / 180;
-                points.Add(new Point((int)Math.Round(120 + 50 * Math.Cos(t)), (int)Math.Round(90 + 50 * Math.Sin(t))));
+                points.Add(new Point((int)Math.Round(150 + 70 * Math.Cos(t)), (int)Math.Round(120 + 70 * Math.Sin(t))));
             }
             var random = new Random(7);
             for (int i = 0; i < 30; i++)
             {
-                points.Add(new Point(60 + random.Next(120), 30 + random.Next(120)));
+                points.Add(new Point(90 + random.Next(120), 60 + random.Next(120)));
             }
 
-            var fit = new RansacCircleFit();
-            fit.Process(points, 2);
+            // The samples are random: a refit on fewer inliers than a circle needs threw in about one run in six.
+            for (int run = 0; run < 60; run++)
+            {
+                var fit = new RansacCircleFit();
+                fit.Process(points, 2);
 
-            Assert.InRange(fit.Circle.CenterX, 119, 121);
-            Assert.InRange(fit.Circle.CenterY, 89, 91);
-            Assert.InRange(fit.Circle.Radius, 49, 51);
+                Assert.InRange(fit.Circle.CenterX, 149, 151);
+                Assert.InRange(fit.Circle.CenterY, 119, 121);
+                Assert.InRange(fit.Circle.Radius, 69, 71);
+            }
         }
 
         [Fact]
