@@ -1959,11 +1959,10 @@ namespace ImageLib.Params
                 }
             }
 
-            // A double areal ROI is not convertible itself (so single-ROI steps never take it): it
-            // converts its A and B regions in place.
+            // A double areal ROI also converts its B region. This reads ROI after the first step,
+            // which may already hold a converted object.
             if (ROI.Type == ROI_TYPE.DOUBLE_AREAL)
             {
-                (DoubleROI as DoubleArealROI).TypeConvertROI_A(type);
                 (DoubleROI as DoubleArealROI).TypeConvertROI_B(type);
                 if (ResultPoints.Count != 0)
                 {

@@ -66,13 +66,16 @@ namespace ImageLib.Tests
                 Assert.Equal(0, canvas.GetPixel(350, 250).ToArgb() & 0xFFFFFF);
             }
 
-            // B as a circle leaves the corner patch out: 2000 is under the taught 2040.
+            // B as a circle leaves the corner patch out: 2000 is under the taught 2040. A stays the
+            // rectangle teaching reads its colour from.
             work.ROITypeConvertTo(ROI_TYPE.CIRCLE);
-            Assert.Equal(ROI_TYPE.CIRCLE, work.DoubleROI.TypeOfROI_A);
+            Assert.Equal(ROI_TYPE.RECTANGLE, work.DoubleROI.TypeOfROI_A);
             Assert.Equal(ROI_TYPE.CIRCLE, work.DoubleROI.TypeOfROI_B);
             work.Process(frame);
             Assert.Equal(2000, work.ResultValue);
             Assert.False(work.IsResult);
+            work.Teach(frame);
+            Assert.Equal(2000, work.ResultValue);
         }
 
         [Fact]

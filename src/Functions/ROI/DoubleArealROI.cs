@@ -3,8 +3,8 @@ using System.Drawing;
 namespace ImageLib.Functions.ROI
 {
     /// <summary>
-    /// Two areal regions: A, where the colour steps read the target colour, and B, which they
-    /// measure. Both start as rectangles and can each become a rectangle, circle or polygon.
+    /// Two areal regions: A, a rectangle where the colour steps read the target colour, and B,
+    /// which they measure. Both start as rectangles; B can become a rectangle, circle or polygon.
     /// </summary>
     public class DoubleArealROI : DoubleROI
     {
@@ -31,17 +31,10 @@ namespace ImageLib.Functions.ROI
             return new DoubleArealROI(this);
         }
 
-        public void TypeConvertROI_A(ROI_TYPE destType)
-        {
-            ITypeConvertableArealROI convertedROI = ((ITypeConvertableArealROI)ROI_A).TypeConvertTo(destType);
-            // The setter gives a new region its ID, caption and events.
-            if (convertedROI != ROI_A)
-                ROI_A = (SingleROI)convertedROI;
-        }
-
         public void TypeConvertROI_B(ROI_TYPE destType)
         {
             ITypeConvertableArealROI convertedROI = ((ITypeConvertableArealROI)ROI_B).TypeConvertTo(destType);
+            // The setter gives a new region its ID, caption and events.
             if (convertedROI != ROI_B)
                 ROI_B = (SingleROI)convertedROI;
         }
