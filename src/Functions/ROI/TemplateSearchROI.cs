@@ -81,6 +81,9 @@ namespace ImageLib.Functions.ROI
                             , new PointF(imageRec.Right - 1, imageRec.Top)
                             , new PointF(imageRec.Right - 1, imageRec.Bottom - 1)
                             , new PointF(imageRec.Left, imageRec.Bottom - 1) });
+                        Search.Scale = Scale;
+                        Search.Mode = Mode;
+                        Search.CaptionVisible = Mode == ROI_Mode.Edit;
 
                         Search.Visible = false;
                     }
