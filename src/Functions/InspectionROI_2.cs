@@ -1110,7 +1110,6 @@ namespace ImageLib.Functions
                 return;
 
             PointF center = new PointF((_gpRect.PathPoints[1].X + _gpRect.PathPoints[2].X) / 2, (_gpRect.PathPoints[1].Y + _gpRect.PathPoints[2].Y) / 2);
-            PointF centerofGP = CenterofGP();
 
             PointF[] origin = new PointF[2];
             PointF[] p = new PointF[4];
@@ -1121,7 +1120,7 @@ namespace ImageLib.Functions
             origin[0] = fptStart;
             origin[1] = center;
 
-            _fAngle = (float)Math.Atan2(centerofGP.Y - center.Y, center.X - centerofGP.X);
+            _fAngle = (float)Math.Atan2(fptStart.Y - center.Y, center.X - fptStart.X);
             _fAngle = (float)(_fAngle * 180 / System.Math.PI);
 
             matrix.RotateAt(_fAngle, center);
@@ -1159,7 +1158,6 @@ namespace ImageLib.Functions
                 return;
 
             PointF center = new PointF((_gpRect.PathPoints[0].X + _gpRect.PathPoints[3].X) / 2, (_gpRect.PathPoints[0].Y + _gpRect.PathPoints[3].Y) / 2);
-            PointF centerofGP = CenterofGP();
 
             PointF[] origin = new PointF[2];
             PointF[] p = new PointF[4];
@@ -1170,7 +1168,7 @@ namespace ImageLib.Functions
             origin[0] = center;
             origin[1] = fptEnd;
 
-            _fAngle = (float)Math.Atan2(centerofGP.Y - fptEnd.Y, fptEnd.X - centerofGP.X);
+            _fAngle = (float)Math.Atan2(center.Y - fptEnd.Y, fptEnd.X - center.X);
             _fAngle = (float)(_fAngle * 180 / System.Math.PI);
 
             matrix.RotateAt(_fAngle, center);

@@ -308,6 +308,14 @@ namespace ImageLib.Tests
             roi.WholeSearchROI = true;
             Near(Rect(0, 0, Images.Width - 1, Images.Height - 1), roi.OriginalData_B);
             Near(Rect(110, 105, 150, 135), roi.OriginalData_A);
+
+            // The whole-image search region shown in View is drawn at the zoom: its right edge is off the canvas.
+            roi.WholeSearchROI = false;
+            using (var bmp = Drawn(roi))
+            {
+                Assert.True(Painted(bmp, new Rectangle(0, 300, 3, 100)) > 0);
+                Assert.Equal(0, Painted(bmp, new Rectangle(Images.Width - 4, 300, 4, 100)));
+            }
         }
 
         [Fact]
@@ -426,6 +434,16 @@ namespace ImageLib.Tests
             Assert.Equal(HitPosition.Start, length.HitTest(100, 100, WORK_TYPE.WORK_MEASURE_LENGTH));
             Assert.Equal(HitPosition.End, length.HitTest(200, 200, WORK_TYPE.WORK_MEASURE_LENGTH));
             Assert.Equal(HitPosition.Inside, length.HitTest(150, 150, WORK_TYPE.WORK_MEASURE_LENGTH));
+
+            // A dragged end or start leaves the band square to the new line, as registering that line does.
+            var registered = new InspectionROI_2 { Work = WORK_TYPE.WORK_MEASURE_LENGTH };
+            length.RegisterLengthROI(new PointF(100, 300), new PointF(300, 300));
+            length.Drag(length.HitTest(300, 300, WORK_TYPE.WORK_MEASURE_LENGTH), 300, 360);
+            registered.RegisterLengthROI(new PointF(100, 300), new PointF(300, 360));
+            Near(registered.GPROI.PathPoints, length.GPROI.PathPoints, 0.05f);
+            length.Drag(length.HitTest(100, 300, WORK_TYPE.WORK_MEASURE_LENGTH), 160, 240);
+            registered.RegisterLengthROI(new PointF(160, 240), new PointF(300, 360));
+            Near(registered.GPROI.PathPoints, length.GPROI.PathPoints, 0.05f);
 
             using (var bmp = Images.Canvas())
             {
