@@ -74,7 +74,9 @@ namespace ImageLib.Algorithm
             // 템플릿 이미지
             fixed (byte* ptrTemplatePyr = aryPtrTemplate)
             {
-                Template.Process(pTemplate, ptrTemplatePyr, nWidth, nHeight, nStride, 10D);
+                // threshold 50: a level is made only from sides over 50, so the top level keeps 24 px or more.
+                // EdgeCanny leaves a level's outer 2 px without edges; a top level of 10 px or less keeps too few to match.
+                Template.Process(pTemplate, ptrTemplatePyr, nWidth, nHeight, nStride, 50D);
             }
 
             // 원본 이미지

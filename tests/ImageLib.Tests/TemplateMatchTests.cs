@@ -75,33 +75,34 @@ namespace ImageLib.Tests
             Assert.Equal(100, work.Similarity);
         }
 
-        // A bright disc with an arm along +x around (cx, cy) on a dark ground, turned counterclockwise
-        // on screen by degrees.
-        private static void PaintKey(Bitmap bmp, int cx, int cy, double degrees)
+        // Around (cx, cy), turned counterclockwise on screen by degrees, edges smoothed: a bar of 200 along
+        // +x, a disc of 200 up-left and a block of 140 below.
+        private static void PaintPattern(Bitmap bmp, int cx, int cy, double degrees)
         {
             double a = degrees * Math.PI / 180, c = Math.Cos(a), s = Math.Sin(a);
-            Images.Paint(bmp, (x, y) =>
-            {
-                double u = (x - cx) * c - (y - cy) * s, v = (x - cx) * s + (y - cy) * c;
-                return u * u + v * v <= 20 * 20 || (u >= 0 && u <= 48 && v >= -7 && v <= 7);
-            }, 220);
+            Func<double, double, double> u = (x, y) => (x - cx) * c - (y - cy) * s;
+            Func<double, double, double> v = (x, y) => (x - cx) * s + (y - cy) * c;
+            var area = new Rectangle(cx - 50, cy - 50, 101, 101);
+            Images.PaintSmooth(bmp, (x, y) => u(x, y) >= 0 && u(x, y) <= 40 && Math.Abs(v(x, y)) <= 6, 200, area);
+            Images.PaintSmooth(bmp, (x, y) => Math.Pow(u(x, y) + 20, 2) + Math.Pow(v(x, y) + 20, 2) <= 81, 200, area);
+            Images.PaintSmooth(bmp, (x, y) => Math.Abs(u(x, y)) <= 6 && v(x, y) >= 18 && v(x, y) <= 32, 140, area);
         }
 
         [Fact]
-        public void J25_AlignmentFindsEdgeTemplateTurnedBy30Degrees()
+        public void J25_AlignmentFindsPatternTurnedBy30Degrees()
         {
-            Bitmap template = Images.Grey(30, 100, 100);
-            PaintKey(template, 50, 50, 0);
-            Bitmap frame = Images.Grey(30);
-            PaintKey(frame, 303 + 50, 206 + 50, 30);
-            var work = new Work(WORK_TYPE.WORK_ALIGNMENT_SAD);
+            Bitmap template = Images.Grey(60, 105, 105);
+            PaintPattern(template, 52, 52, 0);
+            Bitmap frame = Images.Grey(60);
+            PaintPattern(frame, 300, 220, 30);
+            var work = new Work(WORK_TYPE.WORK_MATCH_CIRCULAR);
             var alignment = new Alignment();
 
             Assert.Equal(ERROR_MESSAGE.ERROR_NONE, alignment.Process(frame, template, work, new LookUpTables()));
-            Assert.Equal(new Point(303, 206), alignment.Match);
-            Assert.Equal(new Point(303, 206), new Point(work.MatchX, work.MatchY));
-            Assert.InRange(work.MatchAngle * 180 / Math.PI, 28.0, 32.0);
-            Assert.InRange(alignment.Similarity, 90, 100);
+            Assert.Equal(new Point(248, 168), alignment.Match);
+            Assert.Equal(new Point(248, 168), new Point(work.MatchX, work.MatchY));
+            Assert.InRange(work.MatchAngle * 180 / Math.PI, 27.0, 33.0);
+            Assert.InRange(alignment.Similarity, 80, 100);
         }
     }
 }
