@@ -348,13 +348,16 @@ namespace ImageLib.Functions
 
         public static unsafe bool Equal(Bitmap srcImage, Bitmap desImage)
         {
+            if (srcImage.Size != desImage.Size || srcImage.PixelFormat != desImage.PixelFormat)
+                return false;
+
             BitmapData sData = srcImage.LockBits(new Rectangle(0, 0, srcImage.Width, srcImage.Height), ImageLockMode.ReadOnly, srcImage.PixelFormat);
             BitmapData dData = desImage.LockBits(new Rectangle(0, 0, desImage.Width, desImage.Height), ImageLockMode.ReadOnly, desImage.PixelFormat);
 
             byte* pSrc = (byte*)sData.Scan0.ToPointer();
             byte* pDst = (byte*)dData.Scan0.ToPointer();
 
-            int imageWidth = sData.Width;
+            int imageWidth = sData.Width * Image.GetPixelFormatSize(sData.PixelFormat) / 8;
             int imageHeight = sData.Height;
             int lineSize = sData.Stride;
 

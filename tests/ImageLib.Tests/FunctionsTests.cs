@@ -37,6 +37,10 @@ namespace ImageLib.Tests
             Assert.True(F.Equal(copy, frame));
             Images.Fill(copy, new Rectangle(4, 2, 1, 1), 1);
             Assert.False(F.Equal(copy, frame));
+            Assert.False(F.Equal(frame, Images.Grey(7, 8, 4)));
+            Bitmap red = Images.Rgb(Color.Red, 4, 2), blueEnd = Images.Rgb(Color.Red, 4, 2);
+            blueEnd.SetPixel(3, 1, Color.Blue);
+            Assert.False(F.Equal(red, blueEnd));
             Bitmap stretched = F.Stretch8bppImage(Images.Grey(5, 5, 3), 10, 6);
             Assert.Equal(new Size(10, 6), stretched.Size);
             Assert.Equal(5, stretched.GetPixel(5, 3).R);
