@@ -545,7 +545,7 @@ namespace ImageLib.Functions
 
             PointF[] p = _gpRect.PathPoints;
             RefreshROI();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < p.Length; i++)
             {
                 p[i].X += offsetX;
                 p[i].Y += offsetY;

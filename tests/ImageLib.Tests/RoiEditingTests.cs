@@ -429,6 +429,13 @@ namespace ImageLib.Tests
             roi.Drag(roi.HitTest(175, 145, work), 185, 145);
             Near(Rect(110, 110, 240, 180), clone.GPROI.PathPoints, 0.05f);
 
+            // A polygon of other than four vertices moves whole when dragged from inside.
+            var triangle = new InspectionROI_2 { Type = ROItype.ROI_POLYGON };
+            var corners = new[] { new PointF(100, 100), new PointF(200, 100), new PointF(150, 200) };
+            triangle.GPROI = new GraphicsPath(corners, new byte[] { 0, 1, 0x81 });
+            triangle.Drag(triangle.HitTest(150, 130, work), 160, 140);
+            Near(corners.Select(p => new PointF(p.X + 10, p.Y + 10)).ToArray(), triangle.GPROI.PathPoints);
+
             var length = new InspectionROI_2 { Work = WORK_TYPE.WORK_MEASURE_LENGTH };
             length.RegisterLengthROI(new PointF(100, 100), new PointF(200, 200));
             Assert.Equal(HitPosition.Start, length.HitTest(100, 100, WORK_TYPE.WORK_MEASURE_LENGTH));
