@@ -363,6 +363,12 @@ namespace ImageLib.Tests
             Assert.Equal(new PointF(150, 79), twelve.OriginalData[0]);
             Assert.Equal(new PointF(201, 130), twelve.OriginalData[3]);
             DrawsInEditAndView(twelve);
+
+            // A polygon too thin for a circle at the border takes the smallest one, shifted inside.
+            var thin = new PolygonROI(Images.Width, Images.Height, 0, false, new[] { new PointF(0, 100), new PointF(2, 100), new PointF(2, 200), new PointF(0, 200) });
+            var small = (CircleROI)thin.TypeConvertTo(ROI_TYPE.CIRCLE);
+            Assert.True(small.Created);
+            Assert.Equal(new Point(2, 150), small.Center);
         }
 
         [Fact]

@@ -903,7 +903,7 @@ namespace ImageLib.Functions.ROI
                 };
                 centerPt            = CalcPixelPoint(CalcCenter(boundPts));
                 result              = new CircleROI(ImageRectangle, centerPt, radius);
-                if (result.Created)
+                if (!result.Created)
                 {
                     if (centerPt.X - radius < PixelMinX)
                     {
