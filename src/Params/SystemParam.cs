@@ -53,8 +53,8 @@ namespace ImageLib.Params
         public static readonly int MIN_CAMERA_GAIN = 0;
         public static readonly int MAX_CAMERA_FRAME_RATE = 60;
         public static readonly int MIN_CAMERA_FRAME_RATE = 1;
-        public static readonly int MAX_CAMERA_LIGHT = 1;
-        public static readonly int MIN_CAMERA_LIGHT = 16;
+        public static readonly int MAX_CAMERA_LIGHT = 16;
+        public static readonly int MIN_CAMERA_LIGHT = 1;
 
         public static readonly int MAX_ANGLES = 180;
         public static readonly int MIN_MEASUREMENT_LENGTH = 5;
