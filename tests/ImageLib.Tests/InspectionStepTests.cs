@@ -21,7 +21,7 @@ namespace ImageLib.Tests
         }
 
         /// <summary>Draws the step in View mode on a black canvas and counts the pixels painted.</summary>
-        private static int Painted(Work work, bool tagVisible = true)
+        private static int Painted(Work work, bool tagVisible = true, Rectangle area = default(Rectangle))
         {
             var canvas = Images.Canvas();
             work.ROI.Mode = ROI_Mode.View;
@@ -33,8 +33,10 @@ namespace ImageLib.Tests
             System.Runtime.InteropServices.Marshal.Copy(data.Scan0, bytes, 0, bytes.Length);
             canvas.UnlockBits(data);
             int painted = 0;
-            for (int y = 0; y < canvas.Height; y++)
-                for (int x = 0; x < canvas.Width; x++)
+            if (area.IsEmpty)
+                area = new Rectangle(0, 0, canvas.Width, canvas.Height);
+            for (int y = area.Top; y < area.Bottom; y++)
+                for (int x = area.Left; x < area.Right; x++)
                     if (bytes[y * data.Stride + 3 * x] != 0 || bytes[y * data.Stride + 3 * x + 1] != 0 || bytes[y * data.Stride + 3 * x + 2] != 0)
                         painted++;
             return painted;
@@ -279,6 +281,12 @@ namespace ImageLib.Tests
             // The tag (icon, index, gauge, value) is painted beside the ROI in View mode.
             work.Index = 0;
             Assert.True(Painted(work) > Painted(work, tagVisible: false));
+
+            // A fresh step (empty gauge range) keeps its value bar inside the gauge, none below it.
+            var fresh = new Work(WORK_TYPE.WORK_PRESENCE_BRIGHTNESS, new RectangleROI(Images.Width, Images.Height, 0, false, Box(100, 100, 61, 61)));
+            fresh.Process(frame);
+            Point tag = fresh.ROI.CalcTagLocation(new Size(31, 102));
+            Assert.Equal(0, Painted(fresh, area: new Rectangle(tag.X + 5, tag.Y + 106, 6, 20)));
 
             work.ResultParameterReset();
             Assert.Equal(0, work.ResultValue);

@@ -449,7 +449,7 @@ namespace ImageLib.Functions.ROI
 				value = RangeMax;
 
             if (RangeMax == RangeMin)
-                _valueY = (_iconSize.Height + Gap) + TagHeight;
+                _valueY = TagHeight;
             else
                 _valueY = (_iconSize.Height + Gap) + (_gaugeSize.Height - (value - RangeMin) / (RangeMax - RangeMin) * _gaugeSize.Height);
 		}
