@@ -43,11 +43,12 @@ namespace ImageLib.Algorithm
                                         , originImage.Width
                                         , originImage.Height),
                                         ImageLockMode.ReadOnly,
-                                        originImage.PixelFormat);
+                                        PixelFormat.Format24bppRgb);
 
             nStride = originData.Stride;
             int nBrightness = workParam.BrightThreshold;
             workParam.ResultPoints.Clear();
+            _ptResultPoint = new List<Point>();
 
             byte* ptrSrc = (byte*)originData.Scan0.ToPointer();
 
@@ -225,7 +226,7 @@ namespace ImageLib.Algorithm
                                         , srcImage.Width
                                         , srcImage.Height),
                                         ImageLockMode.ReadOnly,
-                                        srcImage.PixelFormat);
+                                        PixelFormat.Format24bppRgb);
 
             nStride = originData.Stride;
             int nBrightness = workParam.BrightThreshold;

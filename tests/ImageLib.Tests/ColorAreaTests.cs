@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using ImageLib.Algorithm;
 using ImageLib.EnumType;
 using ImageLib.Functions.ROI;
 using ImageLib.Params;
@@ -76,6 +77,18 @@ namespace ImageLib.Tests
             Assert.False(work.IsResult);
             work.Teach(frame);
             Assert.Equal(2000, work.ResultValue);
+
+            // A 32bpp ARGB frame is read as the same colours.
+            work.Teach(new Bitmap(frame));
+            Assert.Equal(2000, work.ResultValue);
+
+            // One ColorArea run for two steps: each keeps only its own points.
+            Work other = Step(WORK_TYPE.WORK_COLOR_AREA, colorSpace);
+            other.ColorTargetValue = work.ColorTargetValue;
+            var colorArea = new ColorArea();
+            colorArea.Process(frame.Clone(work.DoubleROI.AlignedPixelPointsBound_B, frame.PixelFormat), work);
+            colorArea.Process(frame.Clone(other.DoubleROI.AlignedPixelPointsBound_B, frame.PixelFormat), other);
+            Assert.Equal(new[] { 2000, 2400 }, new[] { work.ResultPoints.Count, other.ResultPoints.Count });
         }
 
         [Fact]
