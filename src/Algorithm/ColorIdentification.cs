@@ -219,7 +219,7 @@ namespace ImageLib.Algorithm
                                         , originImage.Width
                                         , originImage.Height),
                                         ImageLockMode.ReadOnly,
-                                        originImage.PixelFormat);
+                                        PixelFormat.Format24bppRgb);
 
             nStride = originData.Stride;
             byte* ptrSrc = (byte*)originData.Scan0.ToPointer();
@@ -250,7 +250,7 @@ namespace ImageLib.Algorithm
             Bitmap result = new Bitmap(nWidth, nHeight, PixelFormat.Format8bppIndexed);
 
             srcData = srcImage.LockBits(new Rectangle(0, 0, nWidth, nHeight),
-                ImageLockMode.ReadWrite, srcImage.PixelFormat);
+                ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 
             dstData = result.LockBits(new Rectangle(0, 0, nWidth, nHeight),
               ImageLockMode.ReadWrite, result.PixelFormat);
@@ -418,7 +418,7 @@ namespace ImageLib.Algorithm
                                         , srcImage.Width
                                         , srcImage.Height),
                                         ImageLockMode.ReadOnly,
-                                        srcImage.PixelFormat);
+                                        PixelFormat.Format24bppRgb);
 
             nStride = srcData.Stride;
             int nBrightness = workParam.BrightThreshold;

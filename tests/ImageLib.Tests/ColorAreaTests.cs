@@ -121,6 +121,10 @@ namespace ImageLib.Tests
             work.Process(frame);
             Assert.Equal(2, work.ResultValue);
             Assert.False(work.IsResult);
+
+            // A 32bpp ARGB frame is read as the same colours.
+            work.Teach(new Bitmap(frame));
+            Assert.Equal(2, work.ResultValue);
         }
     }
 }

@@ -230,9 +230,13 @@ namespace ImageLib.Tests
             Assert.Equal(0, work.ResultValue);
             Assert.True(work.IsResult);
 
-            work.Process(Images.Rgb(Color.FromArgb(205, 45, 40)));
+            Bitmap near = Images.Rgb(Color.FromArgb(205, 45, 40));
+            work.Process(near);
             Assert.InRange(work.ResultValue, 1, 19);
             Assert.True(work.IsResult);
+            int nearValue = work.ResultValue;
+            work.Process(new Bitmap(near));     // 32bpp ARGB reads the same colour
+            Assert.Equal(nearValue, work.ResultValue);
 
             work.Process(Images.Rgb(Color.FromArgb(40, 200, 40)));
             Assert.True(work.ResultValue >= 20);
