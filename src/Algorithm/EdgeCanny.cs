@@ -262,18 +262,19 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            _minThreshold = 10;
-            _maxThreshold = 20;
+            // the caller's thresholds; a caller that set none (upper 0) gets 10 and 20
+            int minThreshold = (_maxThreshold == 0) ? 10 : _minThreshold;
+            int maxThreshold = (_maxThreshold == 0) ? 20 : _maxThreshold;
 
             for (y = 3; y < height - 3; y++) {
                 for (x = 3; x < width - 3; x++) {
                     int index = y * stride + x;
-                    if (pDes[index] < _maxThreshold) {
-                        if (pDes[index] < _minThreshold) {
+                    if (pDes[index] < maxThreshold) {
+                        if (pDes[index] < minThreshold) {
                             pDes[index] = 0;
-                        } else if (pDes[index - stride - 1] < _maxThreshold && pDes[index - stride] < _maxThreshold && pDes[index - stride + 1] < _maxThreshold
-                             && pDes[index - 1] < _maxThreshold && pDes[index + 1] < _maxThreshold
-                             && pDes[index + stride - 1] < _maxThreshold && pDes[index + stride] < _maxThreshold && pDes[index + stride + 1] < _maxThreshold) {
+                        } else if (pDes[index - stride - 1] < maxThreshold && pDes[index - stride] < maxThreshold && pDes[index - stride + 1] < maxThreshold
+                             && pDes[index - 1] < maxThreshold && pDes[index + 1] < maxThreshold
+                             && pDes[index + stride - 1] < maxThreshold && pDes[index + stride] < maxThreshold && pDes[index + stride + 1] < maxThreshold) {
                             pDes[index] = 0;
                         } else {
                             _histo[pDes[index]]++;
@@ -409,18 +410,19 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            _minThreshold = 20;
-            _maxThreshold = 70;
+            // the caller's thresholds; a caller that set none (upper 0) gets 20 and 70
+            int minThreshold = (_maxThreshold == 0) ? 20 : _minThreshold;
+            int maxThreshold = (_maxThreshold == 0) ? 70 : _maxThreshold;
 
             for (y = top + 2; y < bottom - 2; y++) {
                 for (x = left + 2; x < right - 2; x++) {
                     int index = y * stride + x;
-                    if (pDes[index] < _maxThreshold) {
-                        if (pDes[index] < _minThreshold) {
+                    if (pDes[index] < maxThreshold) {
+                        if (pDes[index] < minThreshold) {
                             pDes[index] = 0;
-                        } else if (pDes[index - stride - 1] < _maxThreshold && pDes[index - stride] < _maxThreshold && pDes[index - stride + 1] < _maxThreshold
-                             && pDes[index - 1] < _maxThreshold && pDes[index + 1] < _maxThreshold
-                             && pDes[index + stride - 1] < _maxThreshold && pDes[index + stride] < _maxThreshold && pDes[index + stride + 1] < _maxThreshold) {
+                        } else if (pDes[index - stride - 1] < maxThreshold && pDes[index - stride] < maxThreshold && pDes[index - stride + 1] < maxThreshold
+                             && pDes[index - 1] < maxThreshold && pDes[index + 1] < maxThreshold
+                             && pDes[index + stride - 1] < maxThreshold && pDes[index + stride] < maxThreshold && pDes[index + stride + 1] < maxThreshold) {
                             pDes[index] = 0;
                         } else {
                             _histo[pDes[index]]++;
@@ -607,18 +609,19 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            _minThreshold = 10;
-            _maxThreshold = 20;
+            // the caller's thresholds; a caller that set none (upper 0) gets 10 and 20
+            int minThreshold = (_maxThreshold == 0) ? 10 : _minThreshold;
+            int maxThreshold = (_maxThreshold == 0) ? 20 : _maxThreshold;
 
             for (y = 3; y < height - 3; y++) {
                 for (x = 3; x < width - 3; x++) {
                     int index = y * srcStrideStep + x;
-                    if (pDes3[index] < _maxThreshold) {
-                        if (pDes3[index] < _minThreshold) {
+                    if (pDes3[index] < maxThreshold) {
+                        if (pDes3[index] < minThreshold) {
                             pDes3[index] = 0;
-                        } else if (pDes3[index - srcStrideStep - 1] < _maxThreshold && pDes3[index - srcStrideStep] < _maxThreshold && pDes3[index - srcStrideStep + 1] < _maxThreshold
-                             && pDes3[index - 1] < _maxThreshold && pDes3[index + 1] < _maxThreshold
-                             && pDes3[index + srcStrideStep - 1] < _maxThreshold && pDes3[index + srcStrideStep] < _maxThreshold && pDes3[index + srcStrideStep + 1] < _maxThreshold) {
+                        } else if (pDes3[index - srcStrideStep - 1] < maxThreshold && pDes3[index - srcStrideStep] < maxThreshold && pDes3[index - srcStrideStep + 1] < maxThreshold
+                             && pDes3[index - 1] < maxThreshold && pDes3[index + 1] < maxThreshold
+                             && pDes3[index + srcStrideStep - 1] < maxThreshold && pDes3[index + srcStrideStep] < maxThreshold && pDes3[index + srcStrideStep + 1] < maxThreshold) {
                             pDes3[index] = 0;
                         } else {
                             _histo[pDes3[index]]++;
@@ -732,18 +735,19 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            _minThreshold = 20;
-            _maxThreshold = 70;
+            // the caller's thresholds; a caller that set none (upper 0) gets 20 and 70
+            int minThreshold = (_maxThreshold == 0) ? 20 : _minThreshold;
+            int maxThreshold = (_maxThreshold == 0) ? 70 : _maxThreshold;
 
             for (y = 1; y < height - 1; y++) {
                 for (x = 1; x < width - 1; x++) {
                     int index = y * stride + x;
-                    if (pDes[index] < _maxThreshold) {
-                        if (pDes[index] < _minThreshold) {
+                    if (pDes[index] < maxThreshold) {
+                        if (pDes[index] < minThreshold) {
                             pDes[index] = 0;
-                        } else if (pDes[index - stride - 1] < _maxThreshold && pDes[index - stride] < _maxThreshold && pDes[index - stride + 1] < _maxThreshold
-                             && pDes[index - 1] < _maxThreshold && pDes[index + 1] < _maxThreshold
-                             && pDes[index + stride - 1] < _maxThreshold && pDes[index + stride] < _maxThreshold && pDes[index + stride + 1] < _maxThreshold) {
+                        } else if (pDes[index - stride - 1] < maxThreshold && pDes[index - stride] < maxThreshold && pDes[index - stride + 1] < maxThreshold
+                             && pDes[index - 1] < maxThreshold && pDes[index + 1] < maxThreshold
+                             && pDes[index + stride - 1] < maxThreshold && pDes[index + stride] < maxThreshold && pDes[index + stride + 1] < maxThreshold) {
                             pDes[index] = 0;
                         }
                     }

@@ -1201,25 +1201,26 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            _minThreshold = 10;
-            _maxThreshold = 20;
+            // the caller's thresholds; a caller that set none (upper 0) gets 10 and 20
+            int minThreshold = (_maxThreshold == 0) ? 10 : _minThreshold;
+            int maxThreshold = (_maxThreshold == 0) ? 20 : _maxThreshold;
             for (i = 3; i < nHei - 3; i++)
             {
                 int indexI = i * stride;
                 for (j = 3; j < nWid - 3; j++)
                 {
                     int index = indexI + j;
-                    if (pDes[index] < _maxThreshold)
+                    if (pDes[index] < maxThreshold)
                     {
-                        if (pDes[index] < _minThreshold)
+                        if (pDes[index] < minThreshold)
                         {
                             pDes[index] = 0;
                         }
-                        else if (((pDes[index - stride - 1] < _maxThreshold) && (pDes[index - stride] < _maxThreshold)
-                               && (pDes[index - stride + 1] < _maxThreshold) && (pDes[index - 1] < _maxThreshold)
-                               && (pDes[index + 1] < _maxThreshold)
-                               && (pDes[index + stride - 1] < _maxThreshold) && (pDes[index + stride] < _maxThreshold)
-                               && (pDes[index + stride + 1] < _maxThreshold)))
+                        else if (((pDes[index - stride - 1] < maxThreshold) && (pDes[index - stride] < maxThreshold)
+                               && (pDes[index - stride + 1] < maxThreshold) && (pDes[index - 1] < maxThreshold)
+                               && (pDes[index + 1] < maxThreshold)
+                               && (pDes[index + stride - 1] < maxThreshold) && (pDes[index + stride] < maxThreshold)
+                               && (pDes[index + stride + 1] < maxThreshold)))
                         {
                             pDes[index] = 0;
                         }
@@ -1347,24 +1348,25 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            _minThreshold = 10;
-            _maxThreshold = 0;
+            // the caller's thresholds; a caller that set none (upper 0) gets 10 and 20
+            int minThreshold = (_maxThreshold == 0) ? 10 : _minThreshold;
+            int maxThreshold = (_maxThreshold == 0) ? 20 : _maxThreshold;
             for (int rows = 1; rows < height - 1; rows++)
             {
                 for (int cols = 1; cols < width - 1; cols++)
                 {
                     int index = rows * stride + cols;
-                    if (pDes[index] < _maxThreshold)
+                    if (pDes[index] < maxThreshold)
                     {
-                        if (pDes[index] < _minThreshold)
+                        if (pDes[index] < minThreshold)
                         {
                             pDes[index] = 0;
                         }
-                        else if (((pDes[index - stride - 1] < _maxThreshold) && (pDes[index - stride] < _maxThreshold)
-                                && (pDes[index - stride + 1] < _maxThreshold) && (pDes[index - 1] < _maxThreshold)
-                                && (pDes[index + 1] < _maxThreshold)
-                                && (pDes[index + stride - 1] < _maxThreshold) && (pDes[index + stride] < _maxThreshold)
-                                && (pDes[index + stride + 1] < _maxThreshold)))
+                        else if (((pDes[index - stride - 1] < maxThreshold) && (pDes[index - stride] < maxThreshold)
+                                && (pDes[index - stride + 1] < maxThreshold) && (pDes[index - 1] < maxThreshold)
+                                && (pDes[index + 1] < maxThreshold)
+                                && (pDes[index + stride - 1] < maxThreshold) && (pDes[index + stride] < maxThreshold)
+                                && (pDes[index + stride + 1] < maxThreshold)))
                         {
                             pDes[index] = 0;
                         }

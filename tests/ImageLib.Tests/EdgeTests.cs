@@ -114,6 +114,33 @@ namespace ImageLib.Tests
         }
 
         [Fact]
+        public void CannyHysteresisTakesTheCallersThresholds()
+        {
+            // A faint step (100 | 105) lies under the detectors' own thresholds but over a caller's 1 and 2.
+            byte[] faint = Images.Buffer(W, H, (x, y) => (byte)(x < 30 ? 100 : 105));
+            var bitmap = Images.Grey(100, W, H);
+            Images.Fill(bitmap, new Rectangle(30, 0, W - 30, H), 105);
+            var canny = new EdgeCanny(1, 2);
+            var fast = new FastEdgeCanny { MinThreshold = 1, MaxThreshold = 2 };
+            byte[] cannyOut = new byte[W * H], fastOut = new byte[W * H];
+            unsafe
+            {
+                fixed (byte* pSrc = faint, pCanny = cannyOut, pFast = fastOut)
+                {
+                    canny.Process(pSrc, pCanny, W, H, W);
+                    new FastEdgeCanny().Process(pSrc, pFast, W, H, W);
+                }
+            }
+            foreach (var edges in new[] { cannyOut, canny.Process(faint, W, H, W, true), canny.Process(faint, W, H, W, 0, 0, W, H, true) })
+                Assert.Equal(new[] { 29, 30 }, Enumerable.Range(0, W).Where(x => edges[20 * W + x] > 0));
+            foreach (var edges in new[] { canny.Process(bitmap, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, EDGE_CONTRAST.EDGE_CONTRAST_HIGH),
+                                          fast.Process(bitmap, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, EDGE_CONTRAST.EDGE_CONTRAST_HIGH) })
+                Assert.Equal(new[] { 29, 30 }, Enumerable.Range(0, W).Where(x => edges.GetPixel(x, 20).R > 0));
+            // With none set, the pointer form drops the faint step's weak line (its upper threshold was 0).
+            Assert.DoesNotContain(fastOut, v => v > 0);
+        }
+
+        [Fact]
         public void FastEdgeCannyStraightEdgesInAPaddedBuffer()
         {
             // Rows 68 bytes apart for 64 pixels: the straight-edge check once stepped rows by the width.
