@@ -383,6 +383,7 @@ namespace ImageLib.Algorithm
             _listptEdge.Clear();
             _listGradient.Clear();
             _listDirection.Clear();
+            _listMagnitude.Clear();
             _listCurvature.Clear();
             _listGx.Clear();
             _listGy.Clear();
@@ -607,6 +608,7 @@ namespace ImageLib.Algorithm
             _listptEdge.Clear();
             _listGradient.Clear();
             _listDirection.Clear();
+            _listMagnitude.Clear();
             _listCurvature.Clear();
             int gx, gy; int i, j;
             byte[] dstImage = new byte[srcImage.Length];
@@ -827,6 +829,7 @@ namespace ImageLib.Algorithm
             _listptEdge.Clear();
             _listGradient.Clear();
             _listDirection.Clear();
+            _listMagnitude.Clear();
             _listCurvature.Clear();
             int gx, gy; int i, j;
             byte[] dstImage = new byte[srcImage.Length];
@@ -978,6 +981,7 @@ namespace ImageLib.Algorithm
                         n = k + j;
                         m = direction[n];
                         val = (int)((magnitude[n]) * 255 / maxMagnitude);
+                        if (val > 255) val = 255;
                         if (val > minThreshold)
                         {
                             switch (m)

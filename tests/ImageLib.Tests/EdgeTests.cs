@@ -153,6 +153,10 @@ namespace ImageLib.Tests
             Assert.Equal(43, fast.Edge.Count(p => p.X == 30));
             fast.ProcessGHT(padded, W, H, 68, 0, 0, W, H, square, false, 10, 20, EDGE_DIRECTION.EDGE_DIRECTION_STRAIGHT, 2880);
             Assert.Equal(43, fast.Edge.Count(p => p.X == 30));
+            // A maximum under the frame's own 2880 saturates the edge at 255; a second call lists its magnitudes anew.
+            fast.ProcessGHT(padded, W, H, 68, 0, 0, W, H, square, false, 10, 20, EDGE_DIRECTION.EDGE_DIRECTION_STRAIGHT, 2000);
+            Assert.Equal(43, fast.Edge.Count(p => p.X == 30));
+            Assert.Equal(fast.Edge.Count, fast.EdgeMagnitude.Count);
         }
     }
 }
