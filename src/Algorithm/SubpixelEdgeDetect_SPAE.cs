@@ -242,7 +242,7 @@ namespace ImageLib.Algorithm
                         }
                         else
                         {
-                            grad_l = (src[i + u * stride] + src[i + w * stride - 1]) / 2;
+                            grad_r = (src[i + u * stride] + src[i + w * stride - 1]) / 2;
                             lx = 0;
                         }
                         if (cgy[i + (w + lx) * stride - 2] + cgy[i] > 0)
@@ -281,12 +281,12 @@ namespace ImageLib.Algorithm
                         }
                     }
 
-                    for (k = v + 4; k < w + 5; k++)
-                        grad1 += dst[k * doublex2 + 2];
-                    for (k = t + 4; k < u + 5; k++)
-                        grad2 += dst[k * doublex2 + 3];
-                    for (k = x + 4; k < y + 5; k++)
-                        grad3 += dst[k * doublex2 + 4];
+                    for (k = v + 5; k < w + 6; k++)
+                        grad1 += dst[k * doublex2 + 1];
+                    for (k = t + 5; k < u + 6; k++)
+                        grad2 += dst[k * doublex2 + 2];
+                    for (k = x + 5; k < y + 6; k++)
+                        grad3 += dst[k * doublex2 + 3];
                 }
                 else		//不取阈值计算边缘
                 {
@@ -416,7 +416,7 @@ namespace ImageLib.Algorithm
 
                 if (up_flag || down_flag)    //判断是否取阈值
                 {
-                    for (b = xx2 - 2, j = 0; b < xx2 + 2; b++, j++)
+                    for (b = xx2 - 2, j = 0; b < xx2 + 3; b++, j++)
                         for (a = xx - 5, k = 0; a < xx + 6; a++, k++)
                             newsrc[j * doublex2 + k] = src[b * stride + a];
 
@@ -424,7 +424,7 @@ namespace ImageLib.Algorithm
                     {
                         if (s > 0)
                         {
-                            grad_l = (src[i + t] + src[i + v - stride + v]) / 2;
+                            grad_l = (src[i + t] + src[i - stride + v]) / 2;
                             lx = 1;
                         }
                         else
@@ -432,7 +432,7 @@ namespace ImageLib.Algorithm
                             grad_l = (src[i + t] + src[i + stride + x]) / 2;
                             lx = 0;
                         }
-                        if (cgx[i + 2 * stride + (v + lx)] + cgx[i] > 0)
+                        if (cgx[i - 2 * stride + (v + lx)] + cgx[i] > 0)
                             rowend = v + lx - 1;
                         else
                             rowend = v + lx;
@@ -463,7 +463,7 @@ namespace ImageLib.Algorithm
                         }
                         else
                         {
-                            grad_l = (src[i + u] + src[i - stride + w]) / 2;
+                            grad_r = (src[i + u] + src[i - stride + w]) / 2;
                             lx = 0;
                         }
                         if (cgx[i - 2 * stride + (w + lx - 1)] + cgx[i] > 0)
@@ -501,11 +501,11 @@ namespace ImageLib.Algorithm
                         }
                     }
                     for (k = v + 5; k < w + 6; k++)	/*Horz Up*/
-                        grad1 += dst[k];
+                        grad1 += dst[doublex2 + k];
                     for (k = t + 5; k < u + 6; k++)	/*Horz center*/
-                        grad2 += dst[doublex2 + k];
+                        grad2 += dst[2 * doublex2 + k];
                     for (k = x + 5; k < y + 6; k++)	/*Horz Down*/
-                        grad3 += dst[2 * doublex2 + k];
+                        grad3 += dst[3 * doublex2 + k];
                 }
                 else		//不取阈值计算边缘
                 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -92,6 +93,17 @@ namespace ImageLib.Tests
             {
                 Assert.Equal(H - 4, edge.Count);
                 Assert.All(edge, p => Assert.Equal(29.75, p.X, 3));
+            }
+
+            // Stripes of 60 on 200, 5 wide and slanting either way, both across and along the image:
+            // each edge has another 5 px off, so SPAE fills its window past that one.
+            Func<double, double, double> across = (a, b) => a < 32 ? a - 20 - 0.25 * (b - 24) : a - 44 + 0.25 * (b - 24);
+            foreach (bool vertical in new[] { true, false })
+            {
+                int w = vertical ? W : H, h = vertical ? H : W;
+                spae.Process(Images.Buffer(w, h, (x, y) => (byte)(200 - 140 * Math.Max(0, Math.Min(1, 3 - Math.Abs(vertical ? across(x, y) : across(y, x)))))), w, h, w, 20, 2);
+                Assert.Equal(176, spae.Edge.Count);
+                Assert.All(spae.Edge, p => Assert.Equal(2.5, Math.Abs(vertical ? across(p.X, p.Y) : across(p.Y, p.X)), 2));
             }
         }
 
