@@ -22,6 +22,7 @@ namespace ImageLib.Algorithm
         public void Process(byte[] src, int width, int height, int stride, 
             List<PointF> listptEdge, List<int> listDirection)
         {
+            _listptSubpixelEdge.Clear();
             double a = 0, b = 0, c = 0, d = 0, e = 0, g = 0, h = 0;
             double[] cosValues = new double[20];
             double[,] sSubMatrix = new double[4, 7];
@@ -271,7 +272,7 @@ namespace ImageLib.Algorithm
                             break;
                         case 3:
                             _listptSubpixelEdge.Add(new PointF(
-                                listptEdge[n].X + (float) SubPixelValue,
+                                listptEdge[n].X - (float) SubPixelValue,
                                 listptEdge[n].Y + (float) SubPixelValue));
                             break;
                     }

@@ -77,6 +77,14 @@ namespace ImageLib.Tests
             var subpixel = new SubpixelEdgeDetect();
             subpixel.Process(ramp, W, H, W, new List<PointF> { new PointF(30, 20) }, new List<int> { 0 });
             Assert.InRange(subpixel.SubpixelEdge.Single().X, 29.55f, 29.95f);
+            // Across a diagonal edge (direction 1), then its mirror image (direction 3) on the same object.
+            byte[] diagonal = Images.Buffer(W, H, (x, y) => (byte)(x + y < 50 ? 20 : x + y == 50 ? 155 : 200));
+            subpixel.Process(diagonal, W, H, W, new List<PointF> { new PointF(25, 25) }, new List<int> { 1 });
+            PointF onDiagonal = subpixel.SubpixelEdge.Single();
+            Assert.InRange(onDiagonal.X, 24.7f, 24.95f);
+            subpixel.Process(Images.Buffer(W, H, (x, y) => diagonal[y * W + W - 1 - x]), W, H, W, new List<PointF> { new PointF(W - 1 - 25, 25) }, new List<int> { 3 });
+            Assert.Equal(W - 1 - onDiagonal.X, subpixel.SubpixelEdge.Single().X, 3);
+            Assert.Equal(onDiagonal.Y, subpixel.SubpixelEdge.Single().Y, 3);
 
             var pae = new SubpixelEdgeDetect_PAE();
             pae.Process(ramp, W, H, W, 20, 2);
