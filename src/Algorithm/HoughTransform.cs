@@ -53,6 +53,7 @@ namespace ImageLib.Algorithm
 
         public ERROR_MESSAGE Process(int nWidth, int nHeight, int nStride, float fangle, int tolerance, List<PointF> listEdgePoint)
         {
+            _listHoughParam.Clear();
             int i, j, k;
 
             int width = nWidth;
@@ -117,7 +118,7 @@ namespace ImageLib.Algorithm
                     if (nCurr >= nOffsetVote)
                     {
                         bool bFind = false;
-                        for (int l = i - 1; l < i; l++)
+                        for (int l = i - 1; l <= i + 1; l++)
                         {
                             if (bFind == true) break;
                             int x = l;
@@ -133,14 +134,14 @@ namespace ImageLib.Algorithm
                                 y = my - y;
                             }
 
-                            for (k = y - 1; k < y; k++)
+                            for (k = y - 1; k <= y + 1; k++)
                             {
                                 if (k < 0)
                                     continue;
                                 if (k >= my)
                                     break;
 
-                                if (houghArr[x, k] >= nCurr)
+                                if (houghArr[x, k] > nCurr || houghArr[x, k] == nCurr && (l < i || l == i && k < j))
                                 {
                                     bFind = true;
                                     break;
@@ -166,6 +167,7 @@ namespace ImageLib.Algorithm
 
         public ERROR_MESSAGE Process(int nWidth, int nHeight, int nStride, List<Point> listEdgePoint)
         {
+            _listHoughParam.Clear();
             int ang;
 
             // distMax는 이미지의 모든 영역을 커버하는 라인의 길이
@@ -240,6 +242,7 @@ namespace ImageLib.Algorithm
         
         public unsafe ERROR_MESSAGE Process(byte* pSrc, int nWidth, int nHeight, int nStride)
         {
+            _listHoughParam.Clear();
             int ang;
             int PIXEL_MAX_VALUE = SystemParam.MAX_PIXEL_VALUE;
 

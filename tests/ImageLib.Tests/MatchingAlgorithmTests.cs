@@ -60,32 +60,40 @@ namespace ImageLib.Tests
         public void HoughTransformAndRansacLineFitRecoverALine()
         {
             // J29: points on x cos30 + y sin30 = 200, and on y = 0.5x + 100 with two outliers.
-            double t = Math.PI / 6;
-            var points = new List<PointF>();
-            for (int s = -150; s <= 150; s += 2)
+            List<PointF> Line(double degrees, double rho)
             {
-                var p = new PointF((float)(200 * Math.Cos(t) - s * Math.Sin(t)), (float)(200 * Math.Sin(t) + s * Math.Cos(t)));
-                if (p.X >= 0 && p.Y >= 0)
-                    points.Add(p);
+                double t = degrees * Math.PI / 180;
+                var points = new List<PointF>();
+                for (int s = -150; s <= 150; s += 2)
+                {
+                    var p = new PointF((float)(rho * Math.Cos(t) - s * Math.Sin(t)), (float)(rho * Math.Sin(t) + s * Math.Cos(t)));
+                    if (p.X >= 0 && p.Y >= 0)
+                        points.Add(p);
+                }
+                return points;
             }
-            var pixels = points.Select(p => Point.Round(p)).ToList();
+            var pixels = Line(30, 200).Select(p => Point.Round(p)).ToList();
 
+            // One object for every call: each reports its own image's lines only.
             var hough = new HoughTransform();
-            Assert.Equal(ERROR_MESSAGE.ERROR_NONE, hough.Process(752, 480, 752, 0f, 0, points));
+            Assert.Equal(ERROR_MESSAGE.ERROR_NONE, hough.Process(752, 480, 752, 0f, 0, Line(30, 200)));
             AssertBest(hough, 30, 200);
-            hough = new HoughTransform();
+            // Rho 150.5 splits the votes over the cells 150 and 151: the lesser is no second line.
+            hough.Process(752, 480, 752, 0f, 0, Line(10, 150.5));
+            Assert.Equal(151, hough.HouhgParams.Single().Rho);
             hough.Process(752, 480, 752, pixels);
             AssertBest(hough, 30, 200);
+            Assert.Single(hough.HouhgParams);
             var image = new byte[200 * 150];
             foreach (var p in pixels.Where(p => p.X < 200 && p.Y < 150))
                 image[p.Y * 200 + p.X] = 255;
-            hough = new HoughTransform();
             unsafe
             {
                 fixed (byte* pImage = image)
                     hough.Process(pImage, 200, 150, 200);
             }
             AssertBest(hough, 30, 200);
+            Assert.Equal(5, hough.HouhgParams.Count);
 
             var line = Enumerable.Range(0, 100).Select(x => new Point(2 * x, x + 100)).ToList();
             line.Add(new Point(10, 300));
