@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -76,6 +77,14 @@ namespace ImageLib.Tests
             var subpixel = new SubpixelEdgeDetect();
             subpixel.Process(ramp, W, H, W, new List<PointF> { new PointF(30, 20) }, new List<int> { 0 });
             Assert.InRange(subpixel.SubpixelEdge.Single().X, 29.55f, 29.95f);
+            // Across a diagonal edge (direction 1), then its mirror image (direction 3) on the same object.
+            byte[] diagonal = Images.Buffer(W, H, (x, y) => (byte)(x + y < 50 ? 20 : x + y == 50 ? 155 : 200));
+            subpixel.Process(diagonal, W, H, W, new List<PointF> { new PointF(25, 25) }, new List<int> { 1 });
+            PointF onDiagonal = subpixel.SubpixelEdge.Single();
+            Assert.InRange(onDiagonal.X, 24.7f, 24.95f);
+            subpixel.Process(Images.Buffer(W, H, (x, y) => diagonal[y * W + W - 1 - x]), W, H, W, new List<PointF> { new PointF(W - 1 - 25, 25) }, new List<int> { 3 });
+            Assert.Equal(W - 1 - onDiagonal.X, subpixel.SubpixelEdge.Single().X, 3);
+            Assert.Equal(onDiagonal.Y, subpixel.SubpixelEdge.Single().Y, 3);
 
             var pae = new SubpixelEdgeDetect_PAE();
             pae.Process(ramp, W, H, W, 20, 2);
@@ -92,6 +101,17 @@ namespace ImageLib.Tests
             {
                 Assert.Equal(H - 4, edge.Count);
                 Assert.All(edge, p => Assert.Equal(29.75, p.X, 3));
+            }
+
+            // Stripes of 60 on 200, 5 wide and slanting either way, both across and along the image:
+            // each edge has another 5 px off, so SPAE fills its window past that one.
+            Func<double, double, double> across = (a, b) => a < 32 ? a - 20 - 0.25 * (b - 24) : a - 44 + 0.25 * (b - 24);
+            foreach (bool vertical in new[] { true, false })
+            {
+                int w = vertical ? W : H, h = vertical ? H : W;
+                spae.Process(Images.Buffer(w, h, (x, y) => (byte)(200 - 140 * Math.Max(0, Math.Min(1, 3 - Math.Abs(vertical ? across(x, y) : across(y, x)))))), w, h, w, 20, 2);
+                Assert.Equal(176, spae.Edge.Count);
+                Assert.All(spae.Edge, p => Assert.Equal(2.5, Math.Abs(vertical ? across(p.X, p.Y) : across(p.Y, p.X)), 2));
             }
         }
 
