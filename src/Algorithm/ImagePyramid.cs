@@ -10,6 +10,7 @@ namespace ImageLib.Algorithm
         private int[] _pyramidWidth;
         private int[] _pyramidHeight;
         private int[] _intensity;
+        private bool _nextLevel;    // set while Process makes the next level of the same pyramid
 
         public int Level
         {
@@ -76,8 +77,8 @@ namespace ImageLib.Algorithm
 
         public byte[] Process(byte[] srcImage, ref int width, ref int height, ref int stride)
         {
-            int dstWidth = width / 2;
-            int dstHeight = height / 2;
+            int dstWidth = (width - 1) / 2;    // the columns and rows the 3x3 loop below fills
+            int dstHeight = (height - 1) / 2;
             int offset = dstWidth;
 
             int pyramidWidth = width / 2;
@@ -105,8 +106,8 @@ namespace ImageLib.Algorithm
 
         public unsafe byte[] Process(byte* pSrc, ref int width, ref int height, ref int stride)
         {
-            int dstWidth = width / 2;
-            int dstHeight = height / 2;
+            int dstWidth = (width - 1) / 2;    // the columns and rows the 3x3 loop below fills
+            int dstHeight = (height - 1) / 2;
             int offset = dstWidth; 
 
             int pyramidWidth = width / 2;
@@ -134,13 +135,18 @@ namespace ImageLib.Algorithm
 
         public unsafe void Process(byte* pSrc, byte* pDes, int width, int height, int stride, double threshold)
         {
+            if (!_nextLevel)
+            {
+                _level = 0;
+                _intensity = new int[10];
+            }
             int minValue;
             if (width <= height)
                 minValue = width;
             else
                 minValue = height;
 
-            if (minValue > threshold)
+            if (minValue > threshold && minValue > 4)    // a side of 4 or less leaves the 5x5 loop nothing to fill
             {
                 int x, y, pX, pY;
                 int sumIns = 0;
@@ -167,12 +173,19 @@ namespace ImageLib.Algorithm
                 }
                 _intensity[_level] /= sumIns;
                 ++_level;//최대 10까지만 가능
+                _nextLevel = true;
                 Process(pDes, pDes + des_width * des_height, des_width, des_height, des_width, threshold);
+                _nextLevel = false;
             }
         }
         //강제피라미드
         public unsafe void Process(byte* pSrc, byte* pDes, int width, int height, int stride, int level)
         {
+            if (!_nextLevel)
+            {
+                _level = 0;
+                _intensity = new int[10];
+            }
             if (level > 0)
             {
                 int x, y, pX, pY;
@@ -198,9 +211,13 @@ namespace ImageLib.Algorithm
                         sumIns++;
                     }
                 }
+                if (sumIns > 0)
+                    _intensity[_level] /= sumIns;
                 ++_level;//최대 10까지만 가능
                 --level;
+                _nextLevel = true;
                 Process(pDes, pDes + des_width * des_height, des_width, des_height, des_width, level);
+                _nextLevel = false;
             }
         }
     }

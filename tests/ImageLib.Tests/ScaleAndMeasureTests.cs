@@ -22,11 +22,12 @@ namespace ImageLib.Tests
             Assert.Equal(new Size(32, 16), half.Size);
             Assert.Equal(8 * 5 + 2, half.GetPixel(5, 7).R);
 
-            // 3x3 means around the odd pixels: 8x + 4.
+            // 3x3 means around the odd pixels 1 .. 61 across, 1 .. 29 down: 8x + 4.
             int width = w, height = h, stride = w;
             byte[] level = new ImagePyramid().Process(ramp, ref width, ref height, ref stride);
-            Assert.Equal(new[] { 32, 16, 32 }, new[] { width, height, stride });
-            Assert.Equal(new byte[] { 4, 12, 20, 28 }, level.Skip(5 * 32).Take(4));
+            Assert.Equal(new[] { 31, 15, 31 }, new[] { width, height, stride });
+            Assert.Equal(new byte[] { 4, 12, 20, 28 }, level.Skip(5 * 31).Take(4));
+            Assert.Equal(8 * 30 + 4, level.Last());
             width = w; height = h; stride = w;
             unsafe
             {
@@ -58,6 +59,17 @@ namespace ImageLib.Tests
             Assert.Equal(new byte[] { 8, 16, 24 }, levels.Skip(5 * 30).Take(3));
             Assert.Equal(2, byCount.Level);
             Assert.Equal(levels.Take(30 * 14 + 13 * 5), forced.Take(30 * 14 + 13 * 5));
+            Assert.Equal(byThreshold.Intensity.Take(2), byCount.Intensity.Take(2));
+
+            // The same instance again, levels down to a side of 5: 30x14, 13x5, 5x1.
+            unsafe
+            {
+                fixed (byte* pRamp = ramp, pLevels = levels)
+                    byThreshold.Process(pRamp, pLevels, w, h, w, 0.0);
+            }
+            Assert.Equal(new[] { 30, 13, 5 }, byThreshold.Width.Take(byThreshold.Level));
+            Assert.Equal(new[] { 14, 5, 1 }, byThreshold.Height.Take(3));
+            Assert.Equal(byCount.Intensity.Take(2), byThreshold.Intensity.Take(2));
             Assert.Equal(Enumerable.Range(0, 32).Select(x => (byte)(8 * x)), down.Skip(5 * 32).Take(32));
             Assert.Equal(Enumerable.Range(0, 8).Select(x => (byte)(2 * x)), up.Skip(5 * 128).Take(8));
         }
