@@ -51,6 +51,8 @@ namespace ImageLib.Algorithm
 
             int Index = 0;
             filter = new FloodFill();
+            _ptMatch = new Point();    // no blob found: no match of an earlier call is reported
+            _similarity = 0.0;
 
             fixed (byte* srcDes = srcByte)
             {

@@ -25,10 +25,15 @@ namespace ImageLib.Tests
             Images.Fill(frame, new Rectangle(500, 300, 5, 5), 200);
             var work = new Work(WORK_TYPE.WORK_PRESENCE_BRIGHTNESS) { BrightThreshold = 100, AreaFilterThreshold = 30 };
 
-            Assert.Equal(ERROR_MESSAGE.ERROR_NONE, new ObjectMatching().Process(frame, template, work));
+            var matching = new ObjectMatching();
+            Assert.Equal(ERROR_MESSAGE.ERROR_NONE, matching.Process(frame, template, work));
             Assert.InRange(work.MatchX, 279, 281);
             Assert.InRange(work.MatchY, 179, 181);
             Assert.Equal(100, work.Similarity);
+
+            // A frame without any blob, on the same instance: no match.
+            matching.Process(Images.Grey(20), template, work);
+            Assert.Equal(new[] { 0, 0, 0 }, new[] { work.MatchX, work.MatchY, work.Similarity });
         }
 
         [Fact]
