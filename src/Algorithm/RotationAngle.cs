@@ -43,6 +43,7 @@ namespace ImageLib.Algorithm
             double minRadius = dMinRadius * maxDist;
             double angleValue = 0D;
             int angleIndex = 0;
+            _angle = 0;    // where no shift correlates (a black image) no turn, not an earlier call's
             for (y = 1; y < templateHeight - 1; y++)
             {
                 for (x = 1; x < templateWidth; x++)

@@ -108,14 +108,15 @@ namespace ImageLib.Tests
             Assert.Equal(new double[] { -1, 0, 0, -1 }, hog.Gradient.Skip(5 * 10 + 3).Take(4));
             Assert.Equal(new double[] { -1, 45, 45, -1 }, hogDiagonal.Gradient.Skip(5 * 10 + 3).Take(4));
 
-            // A bright arm from the centre, turned counter-clockwise on screen by 90 and by 37 degrees.
+            // A bright arm from the centre, turned counter-clockwise on screen by 90 and by 37 degrees;
+            // then a black search image: no turn.
             var tables = new LookUpTables();
             int[] distance = tables.LookupTableDistanceMap.Select(d => (int)d).ToArray();
             byte[] template = Arm(0);
-            foreach (int angle in new[] { 90, 37 })
+            var rotation = new RotationAngle();
+            foreach (int angle in new[] { 90, 37, 0 })
             {
-                byte[] search = Arm(angle);
-                var rotation = new RotationAngle();
+                byte[] search = angle > 0 ? Arm(angle) : new byte[81 * 81];
                 unsafe
                 {
                     fixed (byte* pSearch = search, pTemplate = template)
