@@ -69,7 +69,7 @@ namespace ImageLib.Algorithm
                 {
                     index = j * stride + i;
 
-                    if (ptrSrc[index] == 255)
+                    if (ptrSrc[index] == brightness)
                     {
                         FloodFill8(ptrSrc, width, height, stride, j, i, _labelCount, brightness);
 
@@ -132,7 +132,7 @@ namespace ImageLib.Algorithm
                             {
                                 index = j * stride + i;
 
-                                if (ptrSrc[index] == 255)
+                                if (ptrSrc[index] == brightness)
                                 {
                                     FloodFill8(ptrSrc, width, height, stride, j, i, _labelCount, brightness);
 
@@ -173,7 +173,7 @@ namespace ImageLib.Algorithm
                             {
                                 index = j * stride + i;
 
-                                if (ptrSrc[index] == 255)
+                                if (ptrSrc[index] == brightness)
                                 {
                                     FloodFill8(ptrSrc, width, height, stride, j, i, _labelCount, brightness);
 
@@ -218,7 +218,7 @@ namespace ImageLib.Algorithm
                 {
                     int index = j * stride + i;
 
-                    if (pSrc[index] == 255)
+                    if (pSrc[index] == brightness)
                     {
                         FloodFill8(pSrc, width, height, stride, j, i, _labelCount, brightness);
 
@@ -242,9 +242,11 @@ namespace ImageLib.Algorithm
 
         unsafe private void FloodFill8(byte* pSrc, int width, int height, int stride, int y, int x, int label, int brightness)
         {
+            // The image holds the label as a byte: labels go round 1 to 254 and step over the brightness.
+            label = (label - 1) % 254 + 1;
             if (brightness == label)
             {
-                return;
+                label = label % 254 + 1;
             }
 
             if (pSrc[y * stride + x] != brightness)
@@ -270,7 +272,6 @@ namespace ImageLib.Algorithm
             {
                 if (x > 0 && pSrc[j * stride + x - 1] == brightness)
                 {
-                    _listObject[_labelCount].Add(new Point(x - 1, j));
                     FloodFill8(pSrc, width, height, stride, j, x - 1, label, brightness);
                 }
             }
@@ -280,7 +281,6 @@ namespace ImageLib.Algorithm
             {
                 if (x > 0 && pSrc[j * stride + x - 1] == brightness)
                 {
-                    _listObject[_labelCount].Add(new Point(x - 1, j));
                     FloodFill8(pSrc, width, height, stride, j, x - 1, label, brightness);
                 }
             }
@@ -290,7 +290,6 @@ namespace ImageLib.Algorithm
             {
                 if (x < width - 1 && pSrc[j * stride + x + 1] == brightness)
                 {
-                    _listObject[_labelCount].Add(new Point(x + 1, j));
                     FloodFill8(pSrc, width, height, stride, j, x + 1, label, brightness);
                 }
             }
@@ -300,7 +299,6 @@ namespace ImageLib.Algorithm
             {
                 if (x < width - 1 && pSrc[j * stride + x + 1] == brightness)
                 {
-                    _listObject[_labelCount].Add(new Point(x + 1, j));
                     FloodFill8(pSrc, width, height, stride, j, x + 1, label, brightness);
                 }
             }

@@ -38,21 +38,32 @@ namespace ImageLib.Algorithm
 
         private void SeedFill8(int seedX, int seedY, int brightnewss)
         {
+            // A stack in place of one call per pixel, which overflowed on large objects; the
+            // neighbours go on in reverse, to be taken in the order the calls took them.
+            Stack<Point> stack = new Stack<Point>();
+            stack.Push(new Point(seedX, seedY));
 
-            if ((seedX < 0) || (seedY < 0) || (seedX >= _width) || (seedY >= _height) || _src[seedY * _stride + seedX] <= 0)
-                return;
+            while (stack.Count > 0)
+            {
+                Point pt = stack.Pop();
+                seedX = pt.X;
+                seedY = pt.Y;
 
-            _listptObject.Add(new Point(seedX, seedY));
-            _src[seedY * _stride + seedX] = 0;
+                if ((seedX < 0) || (seedY < 0) || (seedX >= _width) || (seedY >= _height) || _src[seedY * _stride + seedX] <= 0)
+                    continue;
 
-            SeedFill8(seedX - 1, seedY, brightnewss);
-            SeedFill8(seedX - 1, seedY - 1, brightnewss);
-            SeedFill8(seedX, seedY - 1, brightnewss);
-            SeedFill8(seedX + 1, seedY - 1, brightnewss);
-            SeedFill8(seedX + 1, seedY, brightnewss);
-            SeedFill8(seedX + 1, seedY + 1, brightnewss);
-            SeedFill8(seedX, seedY + 1, brightnewss);
-            SeedFill8(seedX - 1, seedY + 1, brightnewss);
+                _listptObject.Add(new Point(seedX, seedY));
+                _src[seedY * _stride + seedX] = 0;
+
+                stack.Push(new Point(seedX - 1, seedY + 1));
+                stack.Push(new Point(seedX, seedY + 1));
+                stack.Push(new Point(seedX + 1, seedY + 1));
+                stack.Push(new Point(seedX + 1, seedY));
+                stack.Push(new Point(seedX + 1, seedY - 1));
+                stack.Push(new Point(seedX, seedY - 1));
+                stack.Push(new Point(seedX - 1, seedY - 1));
+                stack.Push(new Point(seedX - 1, seedY));
+            }
         }
     }
 }

@@ -60,7 +60,8 @@ namespace ImageLib.Tests
             Assert.Equal(Enumerable.Range(5, 30), skeleton.Edge.Where(p => p.Y == 12).Select(p => p.X));
 
             // A 5x5 and a 10x10 square: only the larger passes an area filter of 30.
-            byte[] two = Images.Buffer(W, H, (x, y) => (byte)((x >= 5 && x < 10 && y >= 5 && y < 10) || (x >= 20 && x < 30 && y >= 10 && y < 20) ? 255 : 0));
+            System.Func<int, int, byte> squares = (x, y) => (byte)((x >= 5 && x < 10 && y >= 5 && y < 10) || (x >= 20 && x < 30 && y >= 10 && y < 20) ? 255 : 0);
+            byte[] two = Images.Buffer(W, H, squares);
             var seed = new SeedFill(two, W, H, W);
             seed.Process(25, 15, 255);
             Assert.Equal(100, seed.Object.Count);
@@ -72,13 +73,34 @@ namespace ImageLib.Tests
                     fill.Process(pTwo, W, H, W, 255, 30);
             }
             Assert.Equal(2, fill.LabelCounts);
-            Assert.Equal(100, fill.Objects[1].Distinct().Count());
+            Assert.Equal(100, fill.Objects[1].Count);
             var blob = Images.Grey(0, W, H);
             Images.Fill(blob, new Rectangle(20, 10, 10, 10), 255);
             var fillBitmap = new FloodFill();
             fillBitmap.Process(blob, 255, 30);
             Assert.Equal(2, fillBitmap.LabelCounts);
-            Assert.Equal(100, fillBitmap.Objects[1].Distinct().Count());
+            Assert.Equal(100, fillBitmap.Objects[1].Count);
+
+            // The squares at brightness 1, and 400 specks of 2x2 at 255: labels go round as bytes
+            // and step over the brightness.
+            var ones = new FloodFill();
+            var specks = new FloodFill();
+            unsafe
+            {
+                fixed (byte* pOnes = Images.Buffer(W, H, (x, y) => (byte)(squares(x, y) / 255)), pSpecks = Images.Buffer(80, 80, (x, y) => (byte)(x % 4 > 0 && x % 4 < 3 && y % 4 > 0 && y % 4 < 3 ? 255 : 0)))
+                {
+                    ones.Process(pOnes, W, H, W, 1, 30);
+                    specks.Process(pSpecks, 80, 80, 80, 255, 3);
+                }
+            }
+            Assert.Equal(100, ones.Objects[1].Count);
+            Assert.Equal(401, specks.LabelCounts);
+            Assert.All(specks.Objects.Skip(1).Take(400), o => Assert.Equal(4, o.Count));
+
+            // A whole frame of 255 is one object, filled without a call per pixel.
+            var frame = new SeedFill(Images.Buffer(Images.Width, Images.Height, (x, y) => 255), Images.Width, Images.Height, Images.Width);
+            frame.Process(0, 0, 255);
+            Assert.Equal(Images.Width * Images.Height, frame.Object.Count);
         }
     }
 }
