@@ -147,6 +147,7 @@ namespace ImageLib.Algorithm
 
             // 과거 결과값으로 판정하는 문제 발생 처리
             workParam.ResultPoints.Clear();
+            _ptResultPoint = new List<Point>();
 
             byte* ptrSrc = (byte*)srcData.Scan0.ToPointer();
 

@@ -89,6 +89,14 @@ namespace ImageLib.Tests
             work.AreaColor = COLOR_MODE.BRIGHT_ON_DARK;
             work.Process(master);
             Assert.Equal(3600 - 400, work.ResultValue);
+
+            // One PresenceArea for two steps: each step keeps the points of its own frame.
+            var area = new ImageLib.Algorithm.PresenceArea();
+            var other = new Work(WORK_TYPE.WORK_PRESENCE_AREA, new RectangleROI(Images.Width, Images.Height, 0, false, Box(100, 100, 60, 60))) { BrightThreshold = work.BrightThreshold };
+            area.Process(master.Clone(work.SingleROI.AlignedPixelPointsBound, master.PixelFormat), work);
+            area.Process(half.Clone(work.SingleROI.AlignedPixelPointsBound, half.PixelFormat), other);
+            Assert.Equal(3200, work.ResultPoints.Count);
+            Assert.Equal(200, other.ResultPoints.Count);
         }
 
         [Fact]
