@@ -30,7 +30,7 @@ namespace ImageLib.Algorithm
             Random ro = _random;
             while (listSample.Count < nNumberofSample)
             {
-                int value = ro.Next(edgePoint.Count - 1);
+                int value = ro.Next(edgePoint.Count);
                 bool isSamePoint = true;
                 Point pickedPoint = edgePoint[value];
                 for (int j = 0; j < listSample.Count; j++)
@@ -162,7 +162,7 @@ namespace ImageLib.Algorithm
             int[] iasPickedCoordinate = new int[nNumberofSample];
             while (listSample.Count < nNumberofSample)
             {
-                int value = ro.Next(edgePoint.Count - 1);
+                int value = ro.Next(edgePoint.Count);
                 bool isSamePoint = true;
                 iasPickedCoordinate[listSample.Count] = value;
                 Point pickedPoint = edgePoint[value];

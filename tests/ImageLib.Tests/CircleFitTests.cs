@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
+using System.Threading.Tasks;
 using ImageLib.Algorithm;
 using ImageLib.EnumType;
 using ImageLib.Functions.ROI;
@@ -72,7 +74,7 @@ namespace ImageLib.Tests
         }
 
         [Fact]
-        public void RansacCircleFitFindsACircleAmongOutliers()
+        public async Task RansacCircleFitFindsACircleAmongOutliers()
         {
             var points = new List<Point>();
             for (int a = 0; a < 360; a += 4)
@@ -96,6 +98,12 @@ namespace ImageLib.Tests
                 Assert.InRange(fit.Circle.CenterY, 119, 121);
                 Assert.InRange(fit.Circle.Radius, 69, 71);
             }
+
+            // Ten points (every ninth of the circle) and three: each point can be drawn, so the samples complete.
+            var ten = new RansacCircleFit();
+            Task sampling = Task.Run(() => { ten.Process(points.Where((p, i) => i < 90 && i % 9 == 0).ToList(), 2); new RansacCircleFit().Process_Circle_Detect(points.GetRange(0, 3)); });
+            Assert.Same(sampling, await Task.WhenAny(sampling, Task.Delay(10000)));
+            Assert.InRange(ten.Circle.Radius, 69, 71);
         }
 
         [Fact]
