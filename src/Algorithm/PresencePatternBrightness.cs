@@ -124,7 +124,9 @@ namespace ImageLib.Algorithm
                                     int nTestX = (int)Math.Round(nMatchCosX * cosV - nMatchCosY * sinV + workParam.MatchX) - workParam.SingleROI.AlignedPixelPointsBound.Left;
                                     int nTestY = (int)Math.Round(nMatchCosX * sinV + nMatchCosY * cosV + workParam.MatchY) - workParam.SingleROI.AlignedPixelPointsBound.Top;
 
-                                    if (nTestX > 1 && nTestY > 1 && nTestX < inImage.Width - 1 && nTestY < inImage.Height - 1)
+                                    // Both 3x3 neighbourhoods lie inside their images.
+                                    if (nTestX > 1 && nTestY > 1 && nTestX < inImage.Width - 1 && nTestY < inImage.Height - 1
+                                        && x > 0 && i > 0 && x < nWidth - 1 && i < nHeight - 1)
                                     {
                                         nIndexIn = (nTestY) * nInStride + (nTestX);
                                         dAveSrc = (pNormal[nIndexSrc - nSrcStride - 1] + pNormal[nIndexSrc - nSrcStride] + pNormal[nIndexSrc - nSrcStride + 1] +

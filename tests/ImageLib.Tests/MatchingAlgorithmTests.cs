@@ -54,6 +54,18 @@ namespace ImageLib.Tests
             Assert.Equal(ERROR_MESSAGE.ERROR_NONE, changed.Process(master.Clone(bound, master.PixelFormat), test.Clone(bound, test.PixelFormat), work));
             Assert.Equal(9.2, changed.DifferenceRate, 6);
             Assert.Equal(920, changed.ResultPoint.Count);
+
+            // Turned by 45 degrees about the ROI's middle: a flat master that is a window of a buffer
+            // with rows of 255 above and below it, against a flat test. Only the master's own pixels count.
+            work.MatchX = work.MatchY = 130;
+            work.MatchAngle = Math.PI / 4;
+            var turned = new PresencePatternBrightness();
+            unsafe
+            {
+                fixed (byte* pBuffer = Images.Buffer(100, 102, (x, y) => (byte)(y == 0 || y == 101 ? 255 : 50)))
+                    turned.Process(new Bitmap(100, 100, 100, System.Drawing.Imaging.PixelFormat.Format8bppIndexed, (IntPtr)(pBuffer + 100)), Images.Grey(50, 100, 100), work);
+            }
+            Assert.Equal(0, turned.DifferenceRate);
         }
 
         [Fact]
