@@ -131,7 +131,9 @@ namespace ImageLib.Algorithm
                 }
                 for (int j = 0; j < listEdge.Count; j++)
                 {
-                    double d = System.Math.Abs(a * listEdge[j].X - listEdge[j].Y + b) / System.Math.Sqrt(System.Math.Pow(a, 2) + 1);
+                    // A sample of one X is the upright line x = X.
+                    double d = double.IsInfinity(n1) ? System.Math.Abs(listEdge[j].X - listRandom[0].X)
+                        : System.Math.Abs(a * listEdge[j].X - listEdge[j].Y + b) / System.Math.Sqrt(System.Math.Pow(a, 2) + 1);
                     if (d < threshold)
                     {
                         num2++;
@@ -163,7 +165,7 @@ namespace ImageLib.Algorithm
                         this._a = 1;
                         this._b = 0;
 
-                        this._c = listInline[0].X;
+                        this._c = -listInline[0].X;
                     }
                     else
                     {
@@ -199,6 +201,7 @@ namespace ImageLib.Algorithm
 
             List<PointF> arrayRandom = new List<PointF>();
             List<PointF> listInline = new List<PointF>();
+            List<PointF> listBestInline = new List<PointF>();
 
             for (int i = 0; i < num; i++)
             {
@@ -290,6 +293,7 @@ namespace ImageLib.Algorithm
                 if (inlier > ori)
                 {
                     ori = inlier;
+                    listBestInline = new List<PointF>(listInline);
 
                     E = 0; F = 0; S = 0; n2 = 0; n1 = 0; n3 = 0;
                     n4 = 0;
@@ -341,7 +345,8 @@ namespace ImageLib.Algorithm
                 }
             }
 
-            //refine solution
+            //refine solution on the best model's inliers
+            listInline = listBestInline;
 
             if (this._a > 1000 || this._a < -1000)
             {

@@ -108,6 +108,14 @@ namespace ImageLib.Tests
             fit = new RansacLineFit();
             fit.Process(line.Select(p => new PointF(p.X, p.Y)).ToList());
             Assert.Equal(new[] { 0.5, -1, 100 }, new[] { fit.A, fit.B, fit.C }.Select(v => Math.Round(v, 3)));
+            // A hundred more outliers: the last sample misses the line, the slope is refined on the best one's inliers.
+            fit = new RansacLineFit();
+            fit.Process(line.Select(p => new PointF(p.X, p.Y)).Concat(Enumerable.Range(0, 100).Select(k => new PointF(k * 37 % 200, k * 53 % 300))).ToList());
+            Assert.Equal(0.5, fit.A, 6);
+            // An upright line: x - 300 = 0.
+            fit = new RansacLineFit();
+            fit.Process(Enumerable.Range(0, 100).Select(y => new Point(300, y)).ToList());
+            Assert.Equal(new[] { 1.0, 0, -300 }, new[] { fit.A, fit.B, fit.C });
         }
 
         private static void AssertBest(HoughTransform hough, int theta, int rho)
