@@ -59,6 +59,18 @@ namespace ImageLib.Tests
             Assert.Equal(ERROR_MESSAGE.ERROR_NONE, changed.Process(master.Clone(bound, master.PixelFormat), test.Clone(bound, test.PixelFormat), work));
             Assert.Equal(9.2, changed.DifferenceRate, 6);
             Assert.Equal(920, changed.ResultPoint.Count);
+
+            // Turned by 45 degrees about the ROI's middle: a flat master that is a window of a buffer
+            // with rows of 255 above and below it, against a flat test. Only the master's own pixels count.
+            work.MatchX = work.MatchY = 130;
+            work.MatchAngle = Math.PI / 4;
+            var turned = new PresencePatternBrightness();
+            unsafe
+            {
+                fixed (byte* pBuffer = Images.Buffer(100, 102, (x, y) => (byte)(y == 0 || y == 101 ? 255 : 50)))
+                    turned.Process(new Bitmap(100, 100, 100, System.Drawing.Imaging.PixelFormat.Format8bppIndexed, (IntPtr)(pBuffer + 100)), Images.Grey(50, 100, 100), work);
+            }
+            Assert.Equal(0, turned.DifferenceRate);
         }
 
         [Fact]
@@ -109,6 +121,14 @@ namespace ImageLib.Tests
             fit = new RansacLineFit();
             fit.Process(line.Select(p => new PointF(p.X, p.Y)).ToList());
             Assert.Equal(new[] { 0.5, -1, 100 }, new[] { fit.A, fit.B, fit.C }.Select(v => Math.Round(v, 3)));
+            // A hundred more outliers: the last sample misses the line, the slope is refined on the best one's inliers.
+            fit = new RansacLineFit();
+            fit.Process(line.Select(p => new PointF(p.X, p.Y)).Concat(Enumerable.Range(0, 100).Select(k => new PointF(k * 37 % 200, k * 53 % 300))).ToList());
+            Assert.Equal(0.5, fit.A, 6);
+            // An upright line: x - 300 = 0.
+            fit = new RansacLineFit();
+            fit.Process(Enumerable.Range(0, 100).Select(y => new Point(300, y)).ToList());
+            Assert.Equal(new[] { 1.0, 0, -300 }, new[] { fit.A, fit.B, fit.C });
         }
 
         private static void AssertBest(HoughTransform hough, int theta, int rho)
