@@ -198,13 +198,13 @@ namespace ImageLib.Algorithm
                 return error;
             }
 
-            // the fine angle comes back in degrees [0, 360]
-            double degree = _levelGHT[0].Angle % 360;
-            if (degree > 180)
+            // the fine angle comes back in radians [0, 2 pi]
+            double radian = _levelGHT[0].Angle % (2 * Math.PI);
+            if (radian > Math.PI)
             {
-                degree -= 360;
+                radian -= 2 * Math.PI;
             }
-            _dAngle = degree * Math.PI / 180;
+            _dAngle = radian;
 
             Rectangle searchBound = workParam.DoubleROI.AlignedPixelPointsBound_B;
             _match = new Point((int)Math.Round(_levelGHT[0].MatchX) + searchBound.X, (int)Math.Round(_levelGHT[0].MatchY) + searchBound.Y);

@@ -278,7 +278,7 @@ namespace ImageLib.Algorithm
             foreach (Point pt in point)
             {
                 double radian = grad[idx] < 0 ? 360 + grad[idx] : grad[idx];
-                int bin = (int)(radian / (360 / _entry));
+                int bin = (int)(radian / (360.0 / _entry));
 
                 double dX = _dReferenceX - pt.X;
                 double dY = _dReferenceY - pt.Y;
@@ -444,7 +444,7 @@ namespace ImageLib.Algorithm
                     {
 
                         tempX = fastEdgeCanny.EdgeGradient[i] < 0 ? 360 + fastEdgeCanny.EdgeGradient[i] : fastEdgeCanny.EdgeGradient[i];
-                        bin = (int)(tempX / (360 / _entry));
+                        bin = (int)(tempX / (360.0 / _entry));
                         bin %= _entry;
                         int count1 = RTableRot[bin].Count;
                         for (j = 0; j < count1; j++) //Step 2
@@ -459,24 +459,24 @@ namespace ImageLib.Algorithm
                         }
                     }
 
-                    int[] sHTable = new int[height * stride];
+                    int[] sHTable = new int[height * width];
                     int y_times_stride = 0;
                     int index = 0;
                     for (i = top + 2; i < bottom - 2; i++)
                     {
-                        y_times_stride = i * stride;
+                        y_times_stride = i * width;
                         for (j = left + 2; j < right - 2; j++)
                         {
                             index = y_times_stride + j;
-                            sHTable[index] = HTable[index - stride - 1]
-                                             + HTable[index - stride]
-                                             + HTable[index - stride + 1]
+                            sHTable[index] = HTable[index - width - 1]
+                                             + HTable[index - width]
+                                             + HTable[index - width + 1]
                                              + HTable[index - 1]
                                              + HTable[index]
                                              + HTable[index + 1]
-                                             + HTable[index + stride - 1]
-                                             + HTable[index + stride]
-                                             + HTable[index + stride + 1];
+                                             + HTable[index + width - 1]
+                                             + HTable[index + width]
+                                             + HTable[index + width + 1];
                         }
                     }
 
@@ -568,8 +568,8 @@ namespace ImageLib.Algorithm
 
                     for (i = 0; i < fastEdgeCanny.Edge.Count; i++) //Each Point in Target
                     {
-                        tempX = fastEdgeCanny.EdgeGradient[i] > 0 ? fastEdgeCanny.EdgeGradient[i] - piOverTwo : fastEdgeCanny.EdgeGradient[i] + piOverTwo;   //PI / 2 * dir
-                        bin = (int)((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                        tempX = fastEdgeCanny.EdgeGradient[i] < 0 ? 360 + fastEdgeCanny.EdgeGradient[i] : fastEdgeCanny.EdgeGradient[i];
+                        bin = (int)(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
                         bin %= _entry;
                         int count1 = RTableRot[bin].Count;
                         for (j = 0; j < count1; j++) //Step 2
@@ -591,24 +591,24 @@ namespace ImageLib.Algorithm
                         }
                     }
 
-                    int[] sHTable = new int[height * stride];
+                    int[] sHTable = new int[height * width];
                     int y_times_stride = 0;
                     int index = 0;
                     for (i = top + 1; i < bottom - 1; i++)
                     {
-                        y_times_stride = i * stride;
+                        y_times_stride = i * width;
                         for (j = left + 1; j < right - 1; j++)
                         {
                             index = y_times_stride + j;
-                            sHTable[index] = HTable[index - stride - 1]
-                                                + HTable[index - stride]
-                                                + HTable[index - stride + 1]
+                            sHTable[index] = HTable[index - width - 1]
+                                                + HTable[index - width]
+                                                + HTable[index - width + 1]
                                                 + HTable[index - 1]
                                                 + HTable[index]
                                                 + HTable[index + 1]
-                                                + HTable[index + stride - 1]
-                                                + HTable[index + stride]
-                                                + HTable[index + stride + 1];
+                                                + HTable[index + width - 1]
+                                                + HTable[index + width]
+                                                + HTable[index + width + 1];
                         }
                     }
 
@@ -766,9 +766,6 @@ namespace ImageLib.Algorithm
                 int indexHswap = 0;
                 int min = int.MaxValue;
                 int range = 10;
-                int rangeLen = 2 * range + 1;
-                int[] Hswap = new int[rangeLen];
-                int[] HFinal = new int[rangeLen];
                 int where = minAngle - range;
                 int where2 = maxAngle + range;
                 if (where < 0)
@@ -782,6 +779,10 @@ namespace ImageLib.Algorithm
 
                 if (where == where2)
                     where2++;
+
+                int rangeLen = Math.Max(2 * range + 1, where2 - where + 1);
+                int[] Hswap = new int[rangeLen];
+                int[] HFinal = new int[rangeLen];
 
                 int[] G2Histo = new int[360];
                 int[] GhtHisto = new int[360];
@@ -899,7 +900,7 @@ namespace ImageLib.Algorithm
                     for (i = 0; i < fastEdgeCanny.Edge.Count; i++) //Each Point in Target
                     {
                         tempX = fastEdgeCanny.EdgeGradient[i] < 0 ? 360 + fastEdgeCanny.EdgeGradient[i] : fastEdgeCanny.EdgeGradient[i];
-                        bin = (int)(tempX / (360 / _entry));
+                        bin = (int)(tempX / (360.0 / _entry));
                         bin %= _entry;
 
                         int count1 = RTableRot[bin].Count;
@@ -941,7 +942,7 @@ namespace ImageLib.Algorithm
 
                 _dMatchX += buf_startX;
                 _dMatchY += buf_startY;
-                _dAngle = fTemp;
+                _dAngle = fTemp * Math.PI / 180;
 
                 //Validate
                 _maxVote = 0;
@@ -1069,8 +1070,8 @@ namespace ImageLib.Algorithm
                         {
                             if (image[i * stride + j] > 0)
                             {
-                                tempX = gradientImage[i * stride + j] > 0 ? gradientImage[i * stride + j] - piOverTwo : gradientImage[i * stride + j] + piOverTwo;   //PI/2 * dir
-                                bin = (int)((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                                tempX = gradientImage[i * stride + j] < 0 ? 360 + gradientImage[i * stride + j] : gradientImage[i * stride + j];
+                                bin = (int)(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
 
                                 bin %= _entry;
                                 int count1 = RTableRot[bin].Count;
@@ -1087,19 +1088,19 @@ namespace ImageLib.Algorithm
                         }
                     }
 
-                    int[] sHTable = new int[height * stride];
+                    int[] sHTable = new int[height * width];
                     int y_times_stride = 0;
                     int index = 0;
                     for (i = top + 1; i < bottom - 1; i++)
                     {
-                        y_times_stride = i * stride;
+                        y_times_stride = i * width;
                         for (j = left + 1; j < right - 1; j++)
                         {
                             index = y_times_stride + j;
 
-                            sHTable[index] = HTable[index - stride - 1] + HTable[index - stride] + HTable[index - stride + 1] +
+                            sHTable[index] = HTable[index - width - 1] + HTable[index - width] + HTable[index - width + 1] +
                                            HTable[index - 1] + HTable[index] + HTable[index + 1] +
-                                           HTable[index + stride - 1] + HTable[index + stride] + HTable[index + stride + 1];
+                                           HTable[index + width - 1] + HTable[index + width] + HTable[index + width + 1];
                         }
                     }
 
@@ -1271,8 +1272,8 @@ namespace ImageLib.Algorithm
                         {
                             if (image[i * stride + j] > 0)
                             {
-                                tempX = gradientImage[i * stride + j] > 0 ? gradientImage[i * stride + j] - piOverTwo : gradientImage[i * stride + j] + piOverTwo;   //PI/2 * dir
-                                bin = (int)((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                                tempX = gradientImage[i * stride + j] < 0 ? 360 + gradientImage[i * stride + j] : gradientImage[i * stride + j];
+                                bin = (int)(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
 
                                 bin %= _entry;
                                 int count1 = RTableRot[bin].Count;
@@ -1289,19 +1290,19 @@ namespace ImageLib.Algorithm
                         }
                     }
 
-                    int[] sHTable = new int[height * stride];
+                    int[] sHTable = new int[height * width];
                     int y_times_stride = 0;
                     int index = 0;
                     for (i = top + 1; i < bottom - 1; i++)
                     {
-                        y_times_stride = i * stride;
+                        y_times_stride = i * width;
                         for (j = left + 1; j < right - 1; j++)
                         {
                             index = y_times_stride + j;
 
-                            sHTable[index] = HTable[index - stride - 1] + HTable[index - stride] + HTable[index - stride + 1] +
+                            sHTable[index] = HTable[index - width - 1] + HTable[index - width] + HTable[index - width + 1] +
                                            HTable[index - 1] + HTable[index] + HTable[index + 1] +
-                                           HTable[index + stride - 1] + HTable[index + stride] + HTable[index + stride + 1];
+                                           HTable[index + width - 1] + HTable[index + width] + HTable[index + width + 1];
                         }
                     }
 
@@ -1341,13 +1342,13 @@ namespace ImageLib.Algorithm
                 }
 
                 int maxVotes = 0;
-                int bestVotes = _listBestMatch[0].MaxVotes;
+                _maxVote = _listBestMatch[0].MaxVotes;
                 int listEntry = _listBestMatch.Count;
                 for (i = 1; i < listEntry; i++)
                 {
-                    if (bestVotes < _listBestMatch[i].MaxVotes)
+                    if (_maxVote < _listBestMatch[i].MaxVotes)
                     {
-                        bestVotes = _listBestMatch[i].MaxVotes;
+                        _maxVote = _listBestMatch[i].MaxVotes;
                         maxVotes = i;
                     }
                 }
@@ -1451,11 +1452,11 @@ namespace ImageLib.Algorithm
                     Y_compute = (int)(Math.Sin(-angle * _dAngleUnit) * 1024);
                     for (i = 0; i < _entry; i++)
                     {
-                        bin = (angle + i) & (_entry - 1);
+                        bin = (angle + i) % _entry;
                         for (j = 0; j < _listRTable[i].Count; j++) //Step 1.3
                         {
-                            x_temp = ((X_compute * _listRTable[i][j].DX) - (Y_compute * _listRTable[i][j].DY)) >> 14;
-                            y_temp = ((Y_compute * _listRTable[i][j].DX) + (X_compute * _listRTable[i][j].DY)) >> 14;
+                            x_temp = ((X_compute * _listRTable[i][j].DX) - (Y_compute * _listRTable[i][j].DY)) / 102400;
+                            y_temp = ((Y_compute * _listRTable[i][j].DX) + (X_compute * _listRTable[i][j].DY)) / 102400;
                             RTableRot[bin].Add(new RT(x_temp, y_temp));
                         }
                     }
@@ -1466,8 +1467,8 @@ namespace ImageLib.Algorithm
                         {
                             if (image[i * stride + j] > 0)
                             {
-                                tempX = gradientImage[i * stride + j] > 0 ? gradientImage[i * stride + j] - piOverTwo : gradientImage[i * stride + j] + piOverTwo;   //PI/2 * dir
-                                bin = (int)Math.Round((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                                tempX = gradientImage[i * stride + j] < 0 ? 360 + gradientImage[i * stride + j] : gradientImage[i * stride + j];
+                                bin = (int)Math.Round(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
 
                                 bin %= _entry;
                                 int count1 = RTableRot[bin].Count;
@@ -1644,7 +1645,7 @@ namespace ImageLib.Algorithm
                     Y_compute = (int)(Math.Sin(-angle * angleStep) * 1024);
                     for (i = 0; i < _entry; i++)
                     {
-                        bin = (angle + i) % _entry;
+                        bin = ((int)Math.Round(angle * angleStep / _dAngleUnit) + i) % _entry;
                         for (j = 0; j < _listRTable[i].Count; j++) //Step 1.3
                         {
                             x_temp = (X_compute * _listRTable[i][j].DX - Y_compute * _listRTable[i][j].DY) / 102400;
@@ -1659,14 +1660,14 @@ namespace ImageLib.Algorithm
                         {
                             if (image[i * stride + j] > 0)
                             {
-                                tempX = gradientImage[i * stride + j] > 0 ? gradientImage[i * stride + j] - piOverTwo : gradientImage[i * stride + j] + piOverTwo;   //PI/2 * dir
-                                bin = (int)((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                                tempX = gradientImage[i * stride + j] < 0 ? 360 + gradientImage[i * stride + j] : gradientImage[i * stride + j];
+                                bin = (int)(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
 
                                 bin %= _entry;
                                 int count1 = RTableRot[bin].Count;
                                 for (int k = 0; k < count1; k++) //Step 2
                                 {
-                                    int pt_X_coor = (j >> 1) + RTableRot[bin][k].DX, pt_Y_coor = (i >> 1) + RTableRot[bin][k].DY;
+                                    int pt_X_coor = (j + RTableRot[bin][k].DX) >> 1, pt_Y_coor = (i + RTableRot[bin][k].DY) >> 1;
                                     if (pt_X_coor >= 0 && pt_X_coor < halfWidth && pt_Y_coor >= 0 && pt_Y_coor < halfHeight)
                                     {
                                         HTable[pt_Y_coor * halfWidth + pt_X_coor]++;
@@ -1763,8 +1764,8 @@ namespace ImageLib.Algorithm
                         {
                             if (image[i * stride + j] > 0)
                             {
-                                tempX = gradientImage[i * stride + j] > 0 ? gradientImage[i * stride + j] - piOverTwo : gradientImage[i * stride + j] + piOverTwo;   //PI/2 * dir
-                                bin = (int)((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                                tempX = gradientImage[i * stride + j] < 0 ? 360 + gradientImage[i * stride + j] : gradientImage[i * stride + j];
+                                bin = (int)(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
 
                                 bin %= _entry;
                                 int count1 = RTableRot[bin].Count;
@@ -1780,19 +1781,19 @@ namespace ImageLib.Algorithm
                         }
                     }
 
-                    int[] sHTable = new int[height * stride];
+                    int[] sHTable = new int[height * width];
                     int y_times_stride = 0;
                     int index = 0;
 
                     for (i = top + 1; i < bottom - 1; i++)
                     {
-                        y_times_stride = i * stride;
+                        y_times_stride = i * width;
                         for (j = left + 1; j < right - 1; j++)
                         {
                             index = y_times_stride + j;
-                            sHTable[index] = (HTable[index - stride - 1] + HTable[index - stride] + HTable[index - stride + 1] +
+                            sHTable[index] = (HTable[index - width - 1] + HTable[index - width] + HTable[index - width + 1] +
                                            HTable[index - 1] + HTable[index] + HTable[index + 1] +
-                                           HTable[index + stride - 1] + HTable[index + stride] + HTable[index + stride + 1]) / 9;
+                                           HTable[index + width - 1] + HTable[index + width] + HTable[index + width + 1]) / 9;
 
                         }
                     }
@@ -1831,13 +1832,13 @@ namespace ImageLib.Algorithm
                 }
 
                 int maxVotes = 0;
-                int bestVotes = _listBestMatch[0].MaxVotes;
+                _maxVote = _listBestMatch[0].MaxVotes;
                 int listEntry = _listBestMatch.Count;
                 for (i = 1; i < listEntry; i++)
                 {
-                    if (bestVotes < _listBestMatch[i].MaxVotes)
+                    if (_maxVote < _listBestMatch[i].MaxVotes)
                     {
-                        bestVotes = _listBestMatch[i].MaxVotes;
+                        _maxVote = _listBestMatch[i].MaxVotes;
                         maxVotes = i;
                     }
                 }
@@ -1943,11 +1944,11 @@ namespace ImageLib.Algorithm
                     Y_compute = (int)(Math.Sin(-angle * _dAngleUnit) * 1024);
                     for (i = 0; i < _entry; i++)
                     {
-                        bin = (angle + i) & (_entry - 1);
+                        bin = (angle + i) % _entry;
                         for (j = 0; j < _listRTable[i].Count; j++) //Step 1.3
                         {
-                            x_temp = ((X_compute * _listRTable[i][j].DX) - (Y_compute * _listRTable[i][j].DY)) >> 14;
-                            y_temp = ((Y_compute * _listRTable[i][j].DX) + (X_compute * _listRTable[i][j].DY)) >> 14;
+                            x_temp = ((X_compute * _listRTable[i][j].DX) - (Y_compute * _listRTable[i][j].DY)) / 102400;
+                            y_temp = ((Y_compute * _listRTable[i][j].DX) + (X_compute * _listRTable[i][j].DY)) / 102400;
                             RTableRot[bin].Add(new RT(x_temp, y_temp));
                         }
                     }
@@ -1958,8 +1959,8 @@ namespace ImageLib.Algorithm
                         {
                             if (image[i * stride + j] > 0)
                             {
-                                tempX = gradientImage[i * stride + j] > 0 ? gradientImage[i * stride + j] - piOverTwo : gradientImage[i * stride + j] + piOverTwo;   //PI/2 * dir
-                                bin = (int)Math.Round((tempX + piOverTwo) / _dAngleUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
+                                tempX = gradientImage[i * stride + j] < 0 ? 360 + gradientImage[i * stride + j] : gradientImage[i * stride + j];
+                                bin = (int)Math.Round(tempX / (360.0 / _entry)); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model
 
                                 bin %= _entry;
                                 int count1 = RTableRot[bin].Count;
@@ -2101,13 +2102,13 @@ namespace ImageLib.Algorithm
         {
             int i, j, w, k;
             bool coverLink = level <= 0 ? true : false;
-            double degreeUnit = Math.PI / _entry;
+            double degreeUnit = 2 * Math.PI / _entry;
 
             EdgeCanny edgeCanny = new EdgeCanny();
             Threshold threshold = new Threshold(edgeThreshold);
 
             image = edgeCanny.Process(image, width, height, stride, left, top, right, bottom, coverLink);
-            image = threshold.Process(image, width, height, width, left, top, right, bottom, COLOR_MODE.BRIGHT_ON_DARK);
+            image = threshold.Process(image, width, height, stride, left, top, right, bottom, COLOR_MODE.BRIGHT_ON_DARK);
 
             int[] HTable = new int[height * width];
             _maxVote = 0;
@@ -2124,13 +2125,13 @@ namespace ImageLib.Algorithm
                     int index = i * stride + j;
                     if (image[index] > 0)
                     {
-                        double tempX = edgeCanny.Gradient[index] > 0 ? edgeCanny.Gradient[index] - (Math.PI / 2) : edgeCanny.Gradient[index] + (Math.PI / 2);   //PI/2 * dir
-                        int bin = (int)Math.Round((tempX + Math.PI / 2) / degreeUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model               
+                        double tempX = edgeCanny.Gradient[index] < 0 ? edgeCanny.Gradient[index] + 2 * Math.PI : edgeCanny.Gradient[index];
+                        int bin = (int)Math.Round(tempX / degreeUnit); //Bin is the intrinsic orientation, i.e. Gradient Orientation in Object Model               
                         bin %= _entry;
 
                         for (w = 0; w < _listRTable[bin].Count; w++) //Step 2
                         {
-                            Point point = new Point((int)Math.Round((double)_listRTable[bin][w].DX), (int)Math.Round((double)_listRTable[bin][w].DY));
+                            Point point = new Point((int)Math.Round((double)_listRTable[bin][w].DX / 100), (int)Math.Round((double)_listRTable[bin][w].DY / 100));
                             Point lookupPos = new Point((int)(matchX - j), (int)(matchY - i));
 
                             double mag_point = Math.Sqrt((double)(point.X * point.X + point.Y * point.Y));

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using ImageLib.Algorithm;
 using ImageLib.EnumType;
 using ImageLib.Functions.ROI;
 using ImageLib.Params;
@@ -91,6 +92,53 @@ namespace ImageLib.Tests
             var untaught = new Work(WORK_TYPE.WORK_ALIGNMENT_GHT, new TemplateSearchROI(Images.Width, Images.Height, template));
             untaught.Process(disc);
             Assert.Equal(ERROR_MESSAGE.ERROR_TEMPLATE_NULL, untaught.ErrorMessage);
+        }
+
+        [Fact]
+        public void EachLevelMethodFindsTheTurnedLOnPaddedRows()
+        {
+            Work ght = TaughtStep();
+            GHT g = ght.GHT;
+            Func<byte[], int, int, byte[]> pad = (packed, w, h) =>
+            {
+                var rows = new byte[(w + 3) * h];
+                for (int y = 0; y < h; y++)
+                    Array.Copy(packed, y * w, rows, y * (w + 3), w);
+                return rows;
+            };
+            // at level 0 a table of 256 entries, which do not divide 360 degrees, runs as well
+            var entries256 = new LevelGHT(256) { MaxMagnitude = g.LevelGHT[0].MaxMagnitude };
+            Assert.Equal(ERROR_MESSAGE.ERROR_NONE, entries256.RegisterRTable(Functions.Functions.BitmapToBytes(LFrame(360, 240, 0)), Images.Width, Images.Height, Images.Width,
+                286, 186, 434, 294, 290, 190, 430, 290, 0, g.MinThreshold, g.MaxThreshold, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, EDGE_CONTRAST.EDGE_CONTRAST_LOW));
+
+            byte[] image = Functions.Functions.BitmapToBytes(LFrame(390, 220, 15));
+            int width = Images.Width, height = Images.Height, stride = width;
+            for (int level = 0; level <= 2; level++)
+            {
+                if (level > 0)
+                    image = new ImagePyramid().Process(image, ref width, ref height, ref stride);
+                byte[] rows = pad(image, width, height);
+                var area = new[] { new Point(0, 0), new Point(width - 1, 0), new Point(width - 1, height - 1), new Point(0, height - 1) };
+                foreach (LevelGHT table in level == 0 ? new[] { entries256, g.LevelGHT[0] } : new[] { g.LevelGHT[level] })
+                foreach (Action run in new Action[]
+                {
+                    // level 0 searches an angle range around the reference point
+                    () => table.ProcessGHT(rows, width, height, width + 3, 0, 0, width, height, area, 390, 220, level == 2 ? 180 : 10, level == 2 ? 180 : 20, g.MinThreshold, g.MaxThreshold, level),
+                    () => table.ProcessGHTSurface(rows, width, height, width + 3, 0, 0, width, height, 0, 0, width, height, 10, 20, g.MinThreshold, g.MaxThreshold, level),
+                    () => table.ProcessGHTRange(rows, width, height, width + 3, 0, 0, width, height, 0, 0, width, height, 10, 20, g.MinThreshold, g.MaxThreshold, level),
+                })
+                {
+                    run();
+                    Assert.InRange(table.MatchX, (390 >> level) - 3, (390 >> level) + 3);
+                    Assert.InRange(table.MatchY, (220 >> level) - 3, (220 >> level) + 3);
+                    Assert.InRange(table.Angle * 180 / Math.PI, 12, 17);
+                    Assert.True(table.MaxVotes > 0);
+                }
+            }
+
+            g.LevelGHT[0].ProcessFast(pad(Functions.Functions.BitmapToBytes(LFrame(360, 240, 0)), Images.Width, Images.Height), Images.Width, Images.Height, Images.Width + 3,
+                280, 180, 440, 300, 50, 0, 360, 240, new LookUpTables());
+            Assert.Equal(new Point(360, 240), new Point((int)g.LevelGHT[0].MatchX, (int)g.LevelGHT[0].MatchY));
         }
     }
 }
