@@ -99,13 +99,7 @@ namespace ImageLib.Tests
         {
             Work ght = TaughtStep();
             GHT g = ght.GHT;
-            Func<byte[], int, int, byte[]> pad = (packed, w, h) =>
-            {
-                var rows = new byte[(w + 3) * h];
-                for (int y = 0; y < h; y++)
-                    Array.Copy(packed, y * w, rows, y * (w + 3), w);
-                return rows;
-            };
+            Func<byte[], int, int, byte[]> pad = (packed, w, h) => Images.Buffer(w + 3, h, (x, y) => x < w ? packed[y * w + x] : (byte)0);
             // at level 0 a table of 256 entries, which do not divide 360 degrees, runs as well
             var entries256 = new LevelGHT(256) { MaxMagnitude = g.LevelGHT[0].MaxMagnitude };
             Assert.Equal(ERROR_MESSAGE.ERROR_NONE, entries256.RegisterRTable(Functions.Functions.BitmapToBytes(LFrame(360, 240, 0)), Images.Width, Images.Height, Images.Width,
