@@ -1820,16 +1820,16 @@ namespace ImageLib.Params
 
                             // A selected step gets thicker arrows, following the ROI's Bold flag
                             // that Selected sets.
-                            Pen backgundPen = new Pen(Color.Black, ROI.Bold ? 6.4f : 4.4f);
-                            backgundPen.StartCap = LineCap.Round;
-                            backgundPen.EndCap = LineCap.ArrowAnchor;
+                            Pen backgroundPen = new Pen(Color.Black, ROI.Bold ? 6.4f : 4.4f);
+                            backgroundPen.StartCap = LineCap.Round;
+                            backgroundPen.EndCap = LineCap.ArrowAnchor;
 
                             Pen pen = new Pen(Color.DarkOrange, ROI.Bold ? 5 : 3);
                             pen.StartCap = LineCap.Round;
                             pen.EndCap = LineCap.ArrowAnchor;
 
-                            graphics.DrawLine(backgundPen, PointCenter, point[3]);
-                            graphics.DrawLine(backgundPen, PointCenter, point[2]);
+                            graphics.DrawLine(backgroundPen, PointCenter, point[3]);
+                            graphics.DrawLine(backgroundPen, PointCenter, point[2]);
 
                             graphics.DrawLine(pen, PointCenter, point[0]);
                             graphics.DrawLine(pen, PointCenter, point[1]);
@@ -2877,7 +2877,7 @@ namespace ImageLib.Params
                             // Writes line A as a*x + b*y + c = 0, with c chosen so the line passes
                             // through edge point A. angle1 keeps A's fitted angle for the
                             // parallel-line case below.
-                            double stright_line1 = (-temp_a * (double)EdgeAX) - (temp_b * (double)EdgeAY);
+                            double straight_line1 = (-temp_a * (double)EdgeAX) - (temp_b * (double)EdgeAY);
 
                             double angle1 = estimateLine2.Theta;
 
@@ -2960,7 +2960,7 @@ namespace ImageLib.Params
                                     // Line B in the same form through edge point B. Its
                                     // coefficients come from the second estimator run, while A's
                                     // were saved into separate locals before it.
-                                    double stright_line2 = (-temp_a2 * EdgeBX) - (temp_b2 * EdgeBY);
+                                    double straight_line2 = (-temp_a2 * EdgeBX) - (temp_b2 * EdgeBY);
 
                                     lineTemp1 = new PointF();
                                     lineTemp2 = new PointF();
@@ -3006,10 +3006,10 @@ namespace ImageLib.Params
                                     }
 
                                     // 두 직선의 교점 구하기
-                                    double tempInsersectionScale = (-1 / ((temp_a) * temp_b2 - temp_b * (temp_a2)));
+                                    double tempIntersectionScale = (-1 / ((temp_a) * temp_b2 - temp_b * (temp_a2)));
 
                                     // gradient값이 0인 상황, 이 때는 특수상황이다.
-                                    if (double.IsInfinity(tempInsersectionScale))
+                                    if (double.IsInfinity(tempIntersectionScale))
                                     {
                                         // For parallel lines the angle is 0. The points stored are
                                         // each line's constant over one coefficient, on x = 0 or y
@@ -3020,16 +3020,16 @@ namespace ImageLib.Params
                                         if (temp_gradient >= 0 && temp_gradient < 45)
                                         {
                                             IntersectionAX = (float)0;
-                                            IntersectionAY = (float)((stright_line1) / temp_b);
+                                            IntersectionAY = (float)((straight_line1) / temp_b);
                                             IntersectionBX = (float)0;
-                                            IntersectionBY = (float)((stright_line2) / temp_b2);
+                                            IntersectionBY = (float)((straight_line2) / temp_b2);
                                         }
                                         // gradient값이 1보다 큰 경우, 수평선이 특수상황
                                         else
                                         {
-                                            IntersectionAX = (float)((stright_line1) / temp_a);
+                                            IntersectionAX = (float)((straight_line1) / temp_a);
                                             IntersectionAY = (float)(0);
-                                            IntersectionBX = (float)((stright_line2) / temp_a2);
+                                            IntersectionBX = (float)((straight_line2) / temp_a2);
                                             IntersectionBY = (float)(0);
                                         }
 
@@ -3037,8 +3037,8 @@ namespace ImageLib.Params
                                     }
                                     else
                                     {
-                                        IntersectionAX = (float)(tempInsersectionScale * (temp_b2 * stright_line1 - temp_b * (stright_line2)));
-                                        IntersectionAY = (float)(tempInsersectionScale * (-temp_a2 * stright_line1 + temp_a * (stright_line2)));
+                                        IntersectionAX = (float)(tempIntersectionScale * (temp_b2 * straight_line1 - temp_b * (straight_line2)));
+                                        IntersectionAY = (float)(tempIntersectionScale * (-temp_a2 * straight_line1 + temp_a * (straight_line2)));
 
                                         IntersectionBX = IntersectionAX;
                                         IntersectionBY = IntersectionAY;
@@ -3440,10 +3440,10 @@ namespace ImageLib.Params
 
                     if (teach)
                     {
-                        ColorArea tergetcolor = new ColorArea();
+                        ColorArea targetColor = new ColorArea();
                         // Teaching reads the target colour from region A, and a failure there
                         // skips measuring region B.
-                        ErrorMessage = tergetcolor.getTargetColor(sourceImage.Clone(DoubleROI.AlignedPixelPointsBound_A, sourceImage.PixelFormat), this);
+                        ErrorMessage = targetColor.getTargetColor(sourceImage.Clone(DoubleROI.AlignedPixelPointsBound_A, sourceImage.PixelFormat), this);
 
                     }
 
@@ -3479,10 +3479,10 @@ namespace ImageLib.Params
                 case WORK_TYPE.WORK_COLOR_OBJECT_COUNT:
                     if (teach)
                     {
-                        ColorIdentification tergetcolor = new ColorIdentification();
+                        ColorIdentification targetColor = new ColorIdentification();
                         // Teaching reads the target colour from region A before region B is
                         // filtered.
-                        ErrorMessage = tergetcolor.getTargetColor(sourceImage.Clone(DoubleROI.AlignedPixelPointsBound_A, sourceImage.PixelFormat), this);
+                        ErrorMessage = targetColor.getTargetColor(sourceImage.Clone(DoubleROI.AlignedPixelPointsBound_A, sourceImage.PixelFormat), this);
 
                     }
 
