@@ -607,11 +607,11 @@ namespace ImageLib.Params
             // initialiser empty.
             if (work._resultPoints.Count > 0)
             {
-                Point[] morphologyPoints = new Point[work._resultPoints.Count];
-                work._resultPoints.CopyTo(morphologyPoints);
+                Point[] resultPoints = new Point[work._resultPoints.Count];
+                work._resultPoints.CopyTo(resultPoints);
                 for (int i = 0; i < work._resultPoints.Count; ++i)
                 {
-                    _resultPoints.Add(morphologyPoints[i]);
+                    _resultPoints.Add(resultPoints[i]);
                 }
             }
 
@@ -2436,14 +2436,14 @@ namespace ImageLib.Params
                         // The ROI polygon is closed by repeating its first vertex. An intersection
                         // inside the bounding box but outside the real, possibly rotated region
                         // then fails with ERROR_EDGE_COUNT_IS_NULL.
-                        Point[] pointFs = new Point[SingleROI.AlignedPixelPoints.Length + 1];
-                        Point[] singleROIPoints = SingleROI.AlignedPixelPoints;
+                        Point[] polygon = new Point[SingleROI.AlignedPixelPoints.Length + 1];
+                        Point[] regionPoints = SingleROI.AlignedPixelPoints;
                         for (int i = 0; i < SingleROI.AlignedPixelPoints.Length; ++i)
                         {
-                            pointFs[i] = (singleROIPoints[i]);
+                            polygon[i] = (regionPoints[i]);
                         }
-                        pointFs[SingleROI.AlignedPixelPoints.Length] = pointFs[0];
-                        if (!PointInPolygon.wn_PnPoly((int)EdgeAX, (int)EdgeAY, pointFs))
+                        polygon[SingleROI.AlignedPixelPoints.Length] = polygon[0];
+                        if (!PointInPolygon.wn_PnPoly((int)EdgeAX, (int)EdgeAY, polygon))
                         {
                             EdgeAX = -3;
                             EdgeAY = -3;
@@ -2615,16 +2615,16 @@ namespace ImageLib.Params
                         EdgeAY = estimateLine2.Intersection.Y + DoubleROI.AlignedPixelPointsBound_A.Top;
 
 
-                        Point[] pointFs = new Point[DoubleROI.AlignedPixelPoints_A.Length + 1];
-                        Point[] singleROIPoints = DoubleROI.AlignedPixelPoints_A;
+                        Point[] polygon = new Point[DoubleROI.AlignedPixelPoints_A.Length + 1];
+                        Point[] regionPoints = DoubleROI.AlignedPixelPoints_A;
                         for (int i = 0; i < DoubleROI.AlignedPixelPoints_A.Length; ++i)
                         {
-                            pointFs[i] = (singleROIPoints[i]);
+                            polygon[i] = (regionPoints[i]);
                         }
-                        pointFs[DoubleROI.AlignedPixelPoints_A.Length] = pointFs[0];
+                        polygon[DoubleROI.AlignedPixelPoints_A.Length] = polygon[0];
                         // An intersection outside region A's exact polygon rejects the measurement
                         // and clears every edge output to -3.
-                        if (!PointInPolygon.wn_PnPoly((int)EdgeAX, (int)EdgeAY, pointFs))
+                        if (!PointInPolygon.wn_PnPoly((int)EdgeAX, (int)EdgeAY, polygon))
                         {
                             EdgeAX = -3;
                             EdgeAY = -3;
@@ -2697,14 +2697,14 @@ namespace ImageLib.Params
                                 EdgeBX = estimateLine2.Intersection.X + DoubleROI.AlignedPixelPointsBound_B.Left;
                                 EdgeBY = estimateLine2.Intersection.Y + DoubleROI.AlignedPixelPointsBound_B.Top;
 
-                                pointFs = new Point[DoubleROI.AlignedPixelPoints_B.Length + 1];
-                                singleROIPoints = DoubleROI.AlignedPixelPoints_B;
+                                polygon = new Point[DoubleROI.AlignedPixelPoints_B.Length + 1];
+                                regionPoints = DoubleROI.AlignedPixelPoints_B;
                                 for (int i = 0; i < DoubleROI.AlignedPixelPoints_B.Length; ++i)
                                 {
-                                    pointFs[i] = (singleROIPoints[i]);
+                                    polygon[i] = (regionPoints[i]);
                                 }
-                                pointFs[DoubleROI.AlignedPixelPoints_B.Length] = pointFs[0];
-                                if (!PointInPolygon.wn_PnPoly((int)EdgeBX, (int)EdgeBY, pointFs))
+                                polygon[DoubleROI.AlignedPixelPoints_B.Length] = polygon[0];
+                                if (!PointInPolygon.wn_PnPoly((int)EdgeBX, (int)EdgeBY, polygon))
                                 {
                                     EdgeAX = -3;
                                     EdgeAY = -3;
@@ -2847,16 +2847,16 @@ namespace ImageLib.Params
                         EdgeAX = estimateLine2.Intersection.X + DoubleROI.AlignedPixelPointsBound_A.Left;
                         EdgeAY = estimateLine2.Intersection.Y + DoubleROI.AlignedPixelPointsBound_A.Top;
 
-                        Point[] pointFs = new Point[DoubleROI.AlignedPixelPoints_A.Length + 1];
-                        Point[] singleROIPoints = DoubleROI.AlignedPixelPoints_A;
+                        Point[] polygon = new Point[DoubleROI.AlignedPixelPoints_A.Length + 1];
+                        Point[] regionPoints = DoubleROI.AlignedPixelPoints_A;
                         for (int i = 0; i < DoubleROI.AlignedPixelPoints_A.Length; ++i)
                         {
-                            pointFs[i] = (singleROIPoints[i]);
+                            polygon[i] = (regionPoints[i]);
                         }
-                        pointFs[DoubleROI.AlignedPixelPoints_A.Length] = pointFs[0];
+                        polygon[DoubleROI.AlignedPixelPoints_A.Length] = polygon[0];
                         // Unlike length, a point outside the polygon here reports
                         // ERROR_WRONG_INTERSECTION and also clears IsResult at once.
-                        if (!PointInPolygon.wn_PnPoly((int)EdgeAX, (int)EdgeAY, pointFs))
+                        if (!PointInPolygon.wn_PnPoly((int)EdgeAX, (int)EdgeAY, polygon))
                         {
                             IsResult = false;
                             EdgeAX = -3;
@@ -2933,14 +2933,14 @@ namespace ImageLib.Params
                                 EdgeBX = estimateLine2.Intersection.X + DoubleROI.AlignedPixelPointsBound_B.Left;
                                 EdgeBY = estimateLine2.Intersection.Y + DoubleROI.AlignedPixelPointsBound_B.Top;
 
-                                pointFs = new Point[DoubleROI.AlignedPixelPoints_B.Length + 1];
-                                singleROIPoints = DoubleROI.AlignedPixelPoints_B;
+                                polygon = new Point[DoubleROI.AlignedPixelPoints_B.Length + 1];
+                                regionPoints = DoubleROI.AlignedPixelPoints_B;
                                 for (int i = 0; i < DoubleROI.AlignedPixelPoints_B.Length; ++i)
                                 {
-                                    pointFs[i] = (singleROIPoints[i]);
+                                    polygon[i] = (regionPoints[i]);
                                 }
-                                pointFs[DoubleROI.AlignedPixelPoints_B.Length] = pointFs[0];
-                                if (!PointInPolygon.wn_PnPoly((int)EdgeBX, (int)EdgeBY, pointFs))
+                                polygon[DoubleROI.AlignedPixelPoints_B.Length] = polygon[0];
+                                if (!PointInPolygon.wn_PnPoly((int)EdgeBX, (int)EdgeBY, polygon))
                                 {
                                     EdgeAX = -3;
                                     EdgeAY = -3;
