@@ -1373,7 +1373,7 @@ namespace ImageLib.Params
                 float count = ((float)_bindingPassCount + (float)_bindingFailCount);
                 if (count != 0)
                 {
-                    float passRate = ((float)_bindingPassCount) / count;
+                    float passRate = _bindingPassCount / count;
                     // The pass rate is cut, not rounded, to one decimal. Example: 2 passes and 1
                     // fail give 0.6667, then (int)666.7 = 666, then 66.6, shown as "2/1(66.6%)".
                     float percent = float.IsNaN(passRate) ? 0 : (int)(passRate * 1000) / 10f;
@@ -1556,7 +1556,7 @@ namespace ImageLib.Params
                             // Each fitted line point becomes a blue dot six scaled pixels wide.
                             // The point is made absolute by adding the ROI bound origin before
                             // scaling.
-                            float pointWidth = (float)(ROI.Scale * 6);
+                            float pointWidth = ROI.Scale * 6;
                             float offset = (float)(ROI.Scale * 0.5);
                             SolidBrush sb = new SolidBrush(
                                 Color.FromArgb(255, 0, 0, 255));
@@ -1590,7 +1590,7 @@ namespace ImageLib.Params
                             {
                                 PointF match = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(EdgeAX, EdgeAY), SingleROI.Scale);
 
-                                float width = (float)(this.SingleROI.SizeHandleWidth);
+                                float width = this.SingleROI.SizeHandleWidth;
                                 float offsetMacher = width * 0.5f;
 
                                 // A round marker the size of the ROI's resize handle, centred on
@@ -1653,7 +1653,7 @@ namespace ImageLib.Params
                             PointF match = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(EdgeAX, EdgeAY), DoubleROI.Scale);
                             PointF match2 = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(EdgeBX, EdgeBY), DoubleROI.Scale);
 
-                            float width = (float)(this.DoubleROI.SizeHandleWidth);
+                            float width = this.DoubleROI.SizeHandleWidth;
                             float offsetMacher = width * 0.5f;
 
                             RectangleF rectHandle = new RectangleF(match.X - offsetMacher, match.Y - offsetMacher, width, width);
@@ -1700,7 +1700,7 @@ namespace ImageLib.Params
                             PointF match = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(EdgeAX, EdgeAY), DoubleROI.Scale);
                             PointF match2 = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(EdgeBX, EdgeBY), DoubleROI.Scale);
 
-                            float width = (float)(this.DoubleROI.SizeHandleWidth);
+                            float width = this.DoubleROI.SizeHandleWidth;
                             float offsetMacher = width * 0.5f;
 
                             RectangleF rectHandle = new RectangleF(match.X - offsetMacher, match.Y - offsetMacher, width, width);
@@ -1727,7 +1727,7 @@ namespace ImageLib.Params
                         // before scaling.
                         if (DoubleROI.Mode == ROI_Mode.View && DoubleROI.Created)
                         {
-                            float pointWidth = (float)(ROI.Scale * 3);
+                            float pointWidth = ROI.Scale * 3;
                             float offset = (float)(ROI.Scale * 0.5);
                             SolidBrush sb = new SolidBrush(
                                 Color.FromArgb(255, 0, 0, 255));
@@ -1766,7 +1766,7 @@ namespace ImageLib.Params
                         {
                             if (DoubleROI.Mode == ROI_Mode.View)
                             {
-                                float pointWidth = (float)(ROI.Scale * 3);
+                                float pointWidth = ROI.Scale * 3;
                                 float offset = (float)(ROI.Scale * 0.5);
                                 SolidBrush sb = new SolidBrush(
                                     Color.FromArgb(255, 0, 0, 255));
@@ -1789,11 +1789,11 @@ namespace ImageLib.Params
                             // position.
                             if (IsResult)
                             {
-                                PointCenter = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF((float)MatchX, (float)MatchY), DoubleROI.Scale);
+                                PointCenter = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(MatchX, MatchY), DoubleROI.Scale);
                             }
                             else
                             {
-                                PointCenter = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF((float)AlignemntX, (float)AlignemntY), DoubleROI.Scale);
+                                PointCenter = ImageLib.Functions.ROI.ROI.CalcDrawingPoint(new PointF(AlignemntX, AlignemntY), DoubleROI.Scale);
                             }
 
                             // Points 0 and 1 are 45-pixel arrow tips along +X and upward. Points 2
@@ -2764,7 +2764,7 @@ namespace ImageLib.Params
                                     // Straight-line distance between the two edge points,
                                     // truncated. Example: A at (100,50) and B at (130,90) give
                                     // sqrt(900 + 1600) = 50.
-                                    ResultValue = (int)(Math.Sqrt(Math.Pow((double)(EdgeAX - EdgeBX), 2.0) + Math.Pow((double)(EdgeAY - EdgeBY), 2.0)));
+                                    ResultValue = (int)(Math.Sqrt(Math.Pow(EdgeAX - EdgeBX, 2.0) + Math.Pow(EdgeAY - EdgeBY, 2.0)));
                                 }
 
                             }
@@ -2877,7 +2877,7 @@ namespace ImageLib.Params
                             // Writes line A as a*x + b*y + c = 0, with c chosen so the line passes
                             // through edge point A. angle1 keeps A's fitted angle for the
                             // parallel-line case below.
-                            double straight_line1 = (-temp_a * (double)EdgeAX) - (temp_b * (double)EdgeAY);
+                            double straight_line1 = (-temp_a * EdgeAX) - (temp_b * EdgeAY);
 
                             double angle1 = estimateLine2.Theta;
 
@@ -3019,18 +3019,18 @@ namespace ImageLib.Params
                                         // gradient값이 1보다 작은 gradient Mid값 보다 큰 경우
                                         if (temp_gradient >= 0 && temp_gradient < 45)
                                         {
-                                            IntersectionAX = (float)0;
+                                            IntersectionAX = 0;
                                             IntersectionAY = (float)((straight_line1) / temp_b);
-                                            IntersectionBX = (float)0;
+                                            IntersectionBX = 0;
                                             IntersectionBY = (float)((straight_line2) / temp_b2);
                                         }
                                         // gradient값이 1보다 큰 경우, 수평선이 특수상황
                                         else
                                         {
                                             IntersectionAX = (float)((straight_line1) / temp_a);
-                                            IntersectionAY = (float)(0);
+                                            IntersectionAY = 0;
                                             IntersectionBX = (float)((straight_line2) / temp_a2);
-                                            IntersectionBY = (float)(0);
+                                            IntersectionBY = 0;
                                         }
 
                                         ResultValue = 0;
@@ -3280,7 +3280,7 @@ namespace ImageLib.Params
                                         MatchY = _ght.Match.Y;
                                         MatchAngle = _ght.Angle;
                                         // ght process
-                                        PointF centerPoint = (PointF)ROI.CalcCenter(DoubleROI.AlignedPixelPoints_A);
+                                        PointF centerPoint = ROI.CalcCenter(DoubleROI.AlignedPixelPoints_A);
                                         // if not matched template center
                                         if (_ght.Match.X < (centerPoint.X - 20) || _ght.Match.X > (centerPoint.X + 20) ||
                                             _ght.Match.Y < (centerPoint.Y - 20) || _ght.Match.Y > (centerPoint.Y + 20) ||
