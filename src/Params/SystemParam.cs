@@ -1,4 +1,3 @@
-using ImageLib.Functions.ROI;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
