@@ -2060,7 +2060,7 @@ namespace ImageLib.Params
                 default:
                     break;
                 case WORK_TYPE.WORK_PRESENCE_BRIGHTNESS:
-                    _tag.SetRanges(0f, 255f, _minThreshold, _maxThreshold);
+                    _tag.SetRanges(0f, SystemParam.MAX_PIXEL_VALUE, _minThreshold, _maxThreshold);
                     break;
                 case WORK_TYPE.WORK_PRESENCE_CONTRAST:
                     _tag.SetRanges(0f, 100f, _minThreshold, _maxThreshold);
@@ -2092,7 +2092,7 @@ namespace ImageLib.Params
                     _tag.SetRanges(-90f, 90f, min - 90, max - 90);
                     break;
                 case WORK_TYPE.WORK_PRESENCE_PATTERN_BRIGHTNESS:
-                    _tag.SetRanges(0f, 255f, _minThreshold, _maxThreshold);
+                    _tag.SetRanges(0f, SystemParam.MAX_PIXEL_VALUE, _minThreshold, _maxThreshold);
                     break;
                 case WORK_TYPE.WORK_MEASURE_LENGTH:
                     _tag.SetRanges(0f, 892f, _minThreshold, _maxThreshold);
