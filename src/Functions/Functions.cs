@@ -722,17 +722,17 @@ namespace ImageLib.Functions
             byte* pDst = (byte*)outputData.Scan0.ToPointer();
             int iOutputOffset = outputData.Stride;
             int precision = 16;
-            int coefII = (int)(0.299f * (1 << (precision - 1)));
-            if (coefII >= (1 << (precision - 1)))
-                coefII = (1 << (precision - 1)) - 1;
+            int coefR = (int)(0.299f * (1 << (precision - 1)));
+            if (coefR >= (1 << (precision - 1)))
+                coefR = (1 << (precision - 1)) - 1;
 
-            int coefIII = (int)(0.587f * (1 << (precision - 1)));
-            if (coefIII >= (1 << (precision - 1)))
-                coefIII = (1 << (precision - 1)) - 1;
+            int coefG = (int)(0.587f * (1 << (precision - 1)));
+            if (coefG >= (1 << (precision - 1)))
+                coefG = (1 << (precision - 1)) - 1;
 
-            int coefI = (int)(0.114f * (1 << (precision - 1)));
-            if (coefI >= (1 << (precision - 1)))
-                coefI = (1 << (precision - 1)) - 1;
+            int coefB = (int)(0.114f * (1 << (precision - 1)));
+            if (coefB >= (1 << (precision - 1)))
+                coefB = (1 << (precision - 1)) - 1;
 
             int temp;
             byte r, g, b;
@@ -745,7 +745,7 @@ namespace ImageLib.Functions
                     g = pSrc[iInputTmp++];
                     r = pSrc[iInputTmp++];
 
-                    temp = (coefII * r << 1) + (coefIII * g << 1) + (coefI * b << 1) + (1 << (precision - 1));
+                    temp = (coefR * r << 1) + (coefG * g << 1) + (coefB * b << 1) + (1 << (precision - 1));
 
                     pDst[y * iOutputOffset + x] = (byte)(temp >> precision);
                 }
