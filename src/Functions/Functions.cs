@@ -596,11 +596,11 @@ namespace ImageLib.Functions
             colorImage.UnlockBits(inputData);
             bayerImage.UnlockBits(outputData);
 
-            ColorPalette pallet = bayerImage.Palette;
+            ColorPalette palette = bayerImage.Palette;
             for (int i = 0; i < 256; ++i)
-                pallet.Entries[i] = Color.FromArgb(i, i, i);
+                palette.Entries[i] = Color.FromArgb(i, i, i);
 
-            bayerImage.Palette = pallet;
+            bayerImage.Palette = palette;
 
             return bayerImage;
 
@@ -754,11 +754,11 @@ namespace ImageLib.Functions
             colorImage.UnlockBits(inputData);
             grayImage.UnlockBits(outputData);
 
-            ColorPalette pallet = grayImage.Palette;
+            ColorPalette palette = grayImage.Palette;
             for (int i = 0; i < 256; ++i)
-                pallet.Entries[i] = Color.FromArgb(i, i, i);
+                palette.Entries[i] = Color.FromArgb(i, i, i);
 
-            grayImage.Palette = pallet;
+            grayImage.Palette = palette;
 
             return grayImage;
         }
