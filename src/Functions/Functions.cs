@@ -262,12 +262,12 @@ namespace ImageLib.Functions
 
             for (int y = 0; y < height; ++y)
             {
-                int nCenter = y * dOffset;
-                int nLeft = y * sOffset;
+                int dstRow = y * dOffset;
+                int srcRow = y * sOffset;
 
                 for (int x = 0; x < width; ++x)
                 {
-                    dLine1[nCenter + x] = srcPixel1[nLeft + x * 3];
+                    dLine1[dstRow + x] = srcPixel1[srcRow + x * 3];
                 }
             }
 
