@@ -618,7 +618,7 @@ namespace ImageLib.Functions
             //2.	데이터의 입력과 출력을 위한 BitmapData 준비를 합니다.
             BitmapData srcBitmapData = rawImage.LockBits(new Rectangle(0, 0, iWidth, iHeight),
                 /*(flags)*/ImageLockMode.ReadWrite, /*format=*/PixelFormat.Format8bppIndexed);
-            byte* pSrc = (byte*)(void*)(IntPtr)srcBitmapData.Scan0;
+            byte* pSrc = (byte*)(void*)srcBitmapData.Scan0;
             int iInputOffset = srcBitmapData.Stride;
 
             Bitmap rgbImage = new Bitmap(iWidth, iHeight, PixelFormat.Format24bppRgb);
