@@ -516,7 +516,7 @@ namespace ImageLib.Functions
         {
             bool retval = true;
             if(ROIBound.Left < 0 || ROIBound.Top < 0 
-                || ROIBound.Right > 752 || ROIBound.Bottom > 480)
+                || ROIBound.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound.Bottom > SystemParam.CAMERA_RESOLUTION_Y)
             {
                 retval = false;
             }
@@ -527,7 +527,7 @@ namespace ImageLib.Functions
         {
             bool retval = true;
             if (ROIBound.Left < 0 || ROIBound.Top < 0
-                || ROIBound.Right > 752 || ROIBound.Bottom > 480)
+                || ROIBound.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound.Bottom > SystemParam.CAMERA_RESOLUTION_Y)
             {
                 retval = false;
             }
@@ -539,9 +539,9 @@ namespace ImageLib.Functions
         {
             bool retval = true;
             if (ROIBound1.Left < 0 || ROIBound1.Top < 0
-                || ROIBound1.Right > 752 || ROIBound1.Bottom > 480
+                || ROIBound1.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound1.Bottom > SystemParam.CAMERA_RESOLUTION_Y
                 || ROIBound2.Left < 0 || ROIBound2.Top < 0
-                || ROIBound2.Right > 752 || ROIBound2.Bottom > 480)
+                || ROIBound2.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound2.Bottom > SystemParam.CAMERA_RESOLUTION_Y)
             {
                 retval = false;
             }
