@@ -1612,22 +1612,22 @@ namespace ImageLib.Functions
                 else if (p1.Y == p2.Y)
                     return 0;
 
-                double sigmax = 0;
-                double sigmax2 = 0;
+                double sigmaXX = 0;
+                double sigmaX = 0;
                 double sigmaXY = 0;
-                double sigmay = 0;
-                double _a = 0;
+                double sigmaY = 0;
+                double a = 0;
                 for (int i = 0; i < 2; i++)
                 {
-                    sigmax += Math.Pow(p[i].X, 2);
-                    sigmax2 += p[i].X;
+                    sigmaXX += Math.Pow(p[i].X, 2);
+                    sigmaX += p[i].X;
                     sigmaXY += p[i].X * p[i].Y;
-                    sigmay += p[i].Y;
+                    sigmaY += p[i].Y;
                 }
 
-                _a = 1 / (2 * sigmax - Math.Pow(sigmax2, 2));
+                a = 1 / (2 * sigmaXX - Math.Pow(sigmaX, 2));
 
-                return _a * (2 * sigmaXY - sigmax2 * sigmay);
+                return a * (2 * sigmaXY - sigmaX * sigmaY);
             }
         }
         #endregion
