@@ -464,8 +464,8 @@ namespace ImageLib.Functions.ROI
         protected virtual void DragMove(Point destPoint)
         {
             // Caution : this.DragTest() Method invoke earlier than this Method.
-            PointF ptOffest = PointF.Subtract(destPoint, this.HoverInfo.Offset);
-            SizeF sizeOffset = new SizeF(ptOffest.X - _hoverInfo.Point.X, ptOffest.Y - _hoverInfo.Point.Y);
+            PointF ptOffset = PointF.Subtract(destPoint, this.HoverInfo.Offset);
+            SizeF sizeOffset = new SizeF(ptOffset.X - _hoverInfo.Point.X, ptOffset.Y - _hoverInfo.Point.Y);
 
             RectangleF bound = ROI.CalcBound(this.OriginalGP.PathPoints);
             RectangleF rectTry = new RectangleF(bound.X + sizeOffset.Width, bound.Y + sizeOffset.Height, bound.Width, bound.Height);
