@@ -1507,7 +1507,7 @@ namespace ImageLib.Functions
                     if (p[i].X < leftMax)
                         leftMax = p[i].X;
                     if (p[i].X > rightMax)
-                        rightMax = p[i].X; ;
+                        rightMax = p[i].X;
                     if (p[i].Y < topMax)
                         topMax = p[i].Y;
                     if (p[i].Y > bottomMax)
@@ -1523,7 +1523,7 @@ namespace ImageLib.Functions
                     if (p[i].X < leftMax)
                         leftMax = p[i].X;
                     if (p[i].X > rightMax)
-                        rightMax = p[i].X; ;
+                        rightMax = p[i].X;
                     if (p[i].Y < topMax)
                         topMax = p[i].Y;
                     if (p[i].Y > bottomMax)

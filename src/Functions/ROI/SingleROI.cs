@@ -478,7 +478,7 @@ namespace ImageLib.Functions.ROI
             else if (rectTry.Right > this.PixelMaxX)
             {
                 sizeOffset.Width -= rectTry.Right - this.PixelMaxX;
-                adjustSizeOffset.Width -= rectTry.Right - this.PixelMaxX; ; // 영역의 침범 정도에 따른 영역의 오른쪽 경계의 가감
+                adjustSizeOffset.Width -= rectTry.Right - this.PixelMaxX; // 영역의 침범 정도에 따른 영역의 오른쪽 경계의 가감
             }
             if (rectTry.Top < this.PixelMinY)
             {
@@ -488,7 +488,7 @@ namespace ImageLib.Functions.ROI
             else if (rectTry.Bottom > this.PixelMaxY)
             {
                 sizeOffset.Height -= rectTry.Bottom - this.PixelMaxY;
-                adjustSizeOffset.Height -= rectTry.Bottom - this.PixelMaxY; ; // 영역의 침범 정도에 따른 영역의 아래쪽 경계의 가감
+                adjustSizeOffset.Height -= rectTry.Bottom - this.PixelMaxY; // 영역의 침범 정도에 따른 영역의 아래쪽 경계의 가감
             }
 
             Matrix m = new Matrix();
