@@ -207,31 +207,31 @@ namespace ImageLib.Functions.ROI {
         /// <summary>
         /// 指定した回転可能なROIクラスから、そのインスタンスを初期化
         /// </summary>
-        /// <param name="rotatbleROI">初期化に使う回転可能なROIクラス</param>
-        protected RotatableROI(RotatableROI rotatbleROI)
-            : base(rotatbleROI) {
-            _arcPen = rotatbleROI._arcPen != null ? (Pen)rotatbleROI._arcPen.Clone() : null;
-            _arcOutlinePen = rotatbleROI._arcOutlinePen != null ? (Pen)rotatbleROI._arcOutlinePen.Clone() : null;
-            _centerPen = rotatbleROI._centerPen != null ? (Pen)rotatbleROI._centerPen.Clone() : null;
-            _centerOutlinePen = rotatbleROI._centerOutlinePen != null ? (Pen)rotatbleROI._centerOutlinePen.Clone() : null;
+        /// <param name="rotatableROI">初期化に使う回転可能なROIクラス</param>
+        protected RotatableROI(RotatableROI rotatableROI)
+            : base(rotatableROI) {
+            _arcPen = rotatableROI._arcPen != null ? (Pen)rotatableROI._arcPen.Clone() : null;
+            _arcOutlinePen = rotatableROI._arcOutlinePen != null ? (Pen)rotatableROI._arcOutlinePen.Clone() : null;
+            _centerPen = rotatableROI._centerPen != null ? (Pen)rotatableROI._centerPen.Clone() : null;
+            _centerOutlinePen = rotatableROI._centerOutlinePen != null ? (Pen)rotatableROI._centerOutlinePen.Clone() : null;
 
-            _rotateLock = rotatbleROI._rotateLock;
-            _rotateAngle = rotatbleROI._rotateAngle;
-            _rotatePosition = rotatbleROI._rotatePosition;
-            _direction = rotatbleROI._direction;
+            _rotateLock = rotatableROI._rotateLock;
+            _rotateAngle = rotatableROI._rotateAngle;
+            _rotatePosition = rotatableROI._rotatePosition;
+            _direction = rotatableROI._direction;
 
-            _maxRotateRangeCW = rotatbleROI._maxRotateRangeCW;
-            _maxRotateRangeCCW = rotatbleROI._maxRotateRangeCCW;
-            _limitRotate = rotatbleROI._limitRotate;
-            _limitMaxCW = rotatbleROI._limitMaxCW;
-            _limitMaxCCW = rotatbleROI._limitMaxCCW;
+            _maxRotateRangeCW = rotatableROI._maxRotateRangeCW;
+            _maxRotateRangeCCW = rotatableROI._maxRotateRangeCCW;
+            _limitRotate = rotatableROI._limitRotate;
+            _limitMaxCW = rotatableROI._limitMaxCW;
+            _limitMaxCCW = rotatableROI._limitMaxCCW;
 
-            _unrotatedGP = rotatbleROI._unrotatedGP != null ? (GraphicsPathWrp)rotatbleROI._unrotatedGP.Clone() : null;
-            _unrotateGPCenter = rotatbleROI._unrotateGPCenter;
-            _unrotatedAngle = rotatbleROI._unrotatedAngle;
-            _nowRotate = rotatbleROI._nowRotate;
+            _unrotatedGP = rotatableROI._unrotatedGP != null ? (GraphicsPathWrp)rotatableROI._unrotatedGP.Clone() : null;
+            _unrotateGPCenter = rotatableROI._unrotateGPCenter;
+            _unrotatedAngle = rotatableROI._unrotatedAngle;
+            _nowRotate = rotatableROI._nowRotate;
 
-            _drawingGPCenter = rotatbleROI._drawingGPCenter;
+            _drawingGPCenter = rotatableROI._drawingGPCenter;
         }
 
         /// <summary>
