@@ -282,19 +282,18 @@ namespace ImageLib.Functions.ROI {
             _centerOutlinePen.Width = SizeHandleWidthHalf + 1;
 
             // 回転適用
-            PointF[] points, arrayPoint;
+            PointF[] points;
             points = new PointF[2];
             points[0] = new PointF(_drawingGPCenter.X + SizeHandleWidth, _drawingGPCenter.Y);
             points[1] = new PointF(_drawingGPCenter.X + SizeHandleWidth + 2, _drawingGPCenter.Y);
-            arrayPoint = points;
 
             Matrix rotateMatrix = new Matrix();
             rotateMatrix.RotateAt(AngleD, _drawingGPCenter);
-            rotateMatrix.TransformPoints(arrayPoint);
+            rotateMatrix.TransformPoints(points);
 
-            graphics.DrawLine(_centerOutlinePen, _drawingGPCenter, arrayPoint[1]);
+            graphics.DrawLine(_centerOutlinePen, _drawingGPCenter, points[1]);
             graphics.FillEllipse(Brushes.Black, new RectangleF(_drawingGPCenter.X - SizeHandleWidthHalf - 1, _drawingGPCenter.Y - SizeHandleWidthHalf - 1, SizeHandleWidth + 2, SizeHandleWidth + 2));
-            graphics.DrawLine(_centerPen, _drawingGPCenter, arrayPoint[0]);
+            graphics.DrawLine(_centerPen, _drawingGPCenter, points[0]);
             graphics.FillEllipse(AssistanceBrush, new RectangleF(_drawingGPCenter.X - SizeHandleWidthHalf, _drawingGPCenter.Y - SizeHandleWidthHalf, SizeHandleWidth, SizeHandleWidth));
         }
 
