@@ -326,9 +326,9 @@ namespace ImageLib.Functions.ROI {
             if (_rotateLock || (HoverInfo.Type != ROI_Hover.Rotate) || IsEmpty)
                 return;
 
-            PointF arrayPoint = PointF.Subtract(HoverInfo.Point, HoverInfo.Offset);
+            PointF hoverPoint = PointF.Subtract(HoverInfo.Point, HoverInfo.Offset);
 
-            double radian1 = Math.Atan2(arrayPoint.Y - _unrotateGPCenter.Y, arrayPoint.X - _unrotateGPCenter.X);
+            double radian1 = Math.Atan2(hoverPoint.Y - _unrotateGPCenter.Y, hoverPoint.X - _unrotateGPCenter.X);
             double radian2 = Math.Atan2(destPoint.Y - _unrotateGPCenter.Y, destPoint.X - _unrotateGPCenter.X);
             float angle = AngleD + CalcRadianToDegree(radian2 - radian1);
 
@@ -374,7 +374,7 @@ namespace ImageLib.Functions.ROI {
             PointF[] grpoints = _unrotatedGP.PathPoints;
             rotateMatrix.TransformPoints(grpoints);
 
-            PointF[] hoverPoints = new PointF[] { arrayPoint };
+            PointF[] hoverPoints = new PointF[] { hoverPoint };
             rotateMatrix.Reset();
             rotateMatrix.RotateAt(angle - AngleD, _unrotateGPCenter);
             rotateMatrix.TransformPoints(hoverPoints);
