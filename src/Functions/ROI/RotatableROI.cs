@@ -307,10 +307,10 @@ namespace ImageLib.Functions.ROI {
             _arcOutlinePen.Width = _arcPen.Width + 2.2f;
 
             float arcSize = SizeHandleWidth * 4.5f;
-            float arcDivid2 = SizeHandleWidthHalf * 4.5f;
+            float arcSizeHalf = SizeHandleWidthHalf * 4.5f;
 
             // 円弧描画
-            RectangleF rect = new RectangleF(handleCenter.X - arcDivid2, handleCenter.Y - arcDivid2, arcSize, arcSize);
+            RectangleF rect = new RectangleF(handleCenter.X - arcSizeHalf, handleCenter.Y - arcSizeHalf, arcSize, arcSize);
             float startAngle = CalcRadianToDegree(Math.Atan2(handleCenter.Y - _drawingGPCenter.Y, handleCenter.X - _drawingGPCenter.X)) - 50;
             float margin = 30 / SizeHandleWidthHalf;
 
