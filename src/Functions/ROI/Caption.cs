@@ -153,9 +153,7 @@ namespace ImageLib.Functions.ROI
         /// <returns>Clone</returns>
         public object Clone()
         {
-            Caption caption = new Caption(this);
-
-            return caption;
+            return new Caption(this);
         }
 
         /// <summary>

@@ -332,9 +332,7 @@ namespace ImageLib.Functions.ROI
         /// <returns>Clone</returns>
         public override object Clone()
         {
-            ConcentricCircleROI region = new ConcentricCircleROI(this);
-
-            return region;
+            return new ConcentricCircleROI(this);
         }
 
         /// <summary>
