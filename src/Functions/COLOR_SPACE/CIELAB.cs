@@ -98,9 +98,7 @@ namespace ImageLib.Functions.COLOR_SPACE
             double a = 500d * (CIELAB.Fxyz(xyz.X / _Xn) - CIELAB.Fxyz(xyz.Y / _Yn));
             double b = 200d * (CIELAB.Fxyz(xyz.Y / _Yn) - CIELAB.Fxyz(xyz.Z / _Zn));
 
-			CIELAB ret = new CIELAB(L, a, b);
-
-			return ret;
+			return new CIELAB(L, a, b);
         }
 
         private static double Fxyz(double t)
@@ -135,11 +133,10 @@ namespace ImageLib.Functions.COLOR_SPACE
 
         public override string ToString()
         {
-            string ret = string.Format("CIELab [L*={0}, a*={1}, b*={2}]",
+            return string.Format("CIELab [L*={0}, a*={1}, b*={2}]",
                 this._L.ToString("F"),
                 this._a.ToString("F"),
                 this._b.ToString("F"));
-            return ret;
         }
     }
 }

@@ -123,8 +123,7 @@ namespace ImageLib.Functions.COLOR_SPACE
 
         public override string ToString()
         {
-            string s = string.Format("HSV [H={0}, S={1}, V={2}]", _h, _s, _v);
-            return s;
+            return string.Format("HSV [H={0}, S={1}, V={2}]", _h, _s, _v);
         }
     }
 }
