@@ -139,10 +139,10 @@ namespace ImageLib.Functions.ROI
             }
         }
 
-        private TemplateSearchROI(TemplateSearchROI templeteSearch)
-            : base(templeteSearch)
+        private TemplateSearchROI(TemplateSearchROI templateSearchROI)
+            : base(templateSearchROI)
         {
-            _wholeSearchROI = templeteSearch._wholeSearchROI;
+            _wholeSearchROI = templateSearchROI._wholeSearchROI;
         }
 
         public override object Clone()
