@@ -584,7 +584,6 @@ namespace ImageLib.Functions.ROI
                     _width = Math.Abs(unscaledLocation.X - _virtualLocation.X);
                     _height = Math.Abs(unscaledLocation.Y - _virtualLocation.Y);
                     GraphicsPath drawingGP = new GraphicsPath(FillMode.Winding);
-                    drawingGP = new GraphicsPath(FillMode.Winding);
                     drawingGP.AddLines(new PointF[4] {
                         (PointF)unscaledLocation,
                         new PointF(_virtualLocation.X, unscaledLocation.Y),
