@@ -336,7 +336,7 @@ namespace ImageLib.Functions.ROI
             // The color depends on brightness, the pass/fail flag and whether the circle exists.
             CurrentColor = CalcColor(Bright, passFail, Created);
 
-            using (Pen testPen = new Pen(CurrentColor, (Bold) ? 5 : 2))
+            using (Pen pen = new Pen(CurrentColor, (Bold) ? 5 : 2))
             using (Pen edgePen = new Pen(Color.Black, (Bold) ? 6.5f : 3.5f))
             {
                 if (Created == false)
@@ -348,13 +348,13 @@ namespace ImageLib.Functions.ROI
                         // The wider black pen goes first, so the colored pen on top gets a dark
                         // border.
                         DrawingGP.DrawPath(graphics, edgePen);
-                        DrawingGP.DrawPath(graphics, testPen);
+                        DrawingGP.DrawPath(graphics, pen);
                     }
                 }
                 else
                 {
                     DrawingGP.DrawPath(graphics, edgePen);
-                    DrawingGP.DrawPath(graphics, testPen);
+                    DrawingGP.DrawPath(graphics, pen);
                     Caption.Color = CurrentColor;
                     Caption.Draw(graphics);
                 }
