@@ -711,23 +711,23 @@ namespace ImageLib.Functions.ROI
                 // 1.
                 if (_radius >= 2)
                 {
-                    int offsetX1 = (int)((_radius * 2 + 1) * 0.25f);
-                    int offsetX2 = (int)((_radius * 2 + 1) * 0.07f);
+                    int alongOffset = (int)((_radius * 2 + 1) * 0.25f);
+                    int inwardOffset = (int)((_radius * 2 + 1) * 0.07f);
                     points = new PointF[12];
                     // Each struct value is copied into three slots and two of them are then
                     // adjusted. Order runs clockwise on screen starting at the top.
                     points[0] = points[11] = points[1] = new PointF(_center.X, (_center.Y - _radius));
-                    points[11].X -= offsetX1; points[11].Y += offsetX2;
-                    points[1].X += offsetX1; points[1].Y += offsetX2;
+                    points[11].X -= alongOffset; points[11].Y += inwardOffset;
+                    points[1].X += alongOffset; points[1].Y += inwardOffset;
                     points[3] = points[2] = points[4] = new PointF((_center.X + _radius), _center.Y);
-                    points[2].X -= offsetX2; points[2].Y -= offsetX1;
-                    points[4].X -= offsetX2; points[4].Y += offsetX1;
+                    points[2].X -= inwardOffset; points[2].Y -= alongOffset;
+                    points[4].X -= inwardOffset; points[4].Y += alongOffset;
                     points[6] = points[5] = points[7] = new PointF(_center.X, (_center.Y + _radius));
-                    points[5].X += offsetX1; points[5].Y -= offsetX2;
-                    points[7].X -= offsetX1; points[7].Y -= offsetX2;
+                    points[5].X += alongOffset; points[5].Y -= inwardOffset;
+                    points[7].X -= alongOffset; points[7].Y -= inwardOffset;
                     points[9] = points[8] = points[10] = new PointF((_center.X - _radius), _center.Y);
-                    points[8].X += offsetX2; points[8].Y += offsetX1;
-                    points[10].X += offsetX2; points[10].Y -= offsetX1;
+                    points[8].X += inwardOffset; points[8].Y += alongOffset;
+                    points[10].X += inwardOffset; points[10].Y -= alongOffset;
 
                     circle2PolyROI = new PolygonROI(ImageRectangle, 0, false, points);
                 }
