@@ -533,7 +533,7 @@ namespace ImageLib.Functions.ROI
                 }
 			}
 
-			public void LimitOutsidePoints(int minX, int maxX, int miny, int maxY)
+			public void LimitOutsidePoints(int minX, int maxX, int minY, int maxY)
 			{
                 lock (_gpLock)
                 {
@@ -556,10 +556,10 @@ namespace ImageLib.Functions.ROI
                             pathPoints[index].X = maxX;
                         }
 
-                        if (pathPoints[index].Y < miny)
+                        if (pathPoints[index].Y < minY)
                         {
                             modified = true;
-                            pathPoints[index].Y = miny;
+                            pathPoints[index].Y = minY;
                         }
                         else if (pathPoints[index].Y > maxY)
                         {
