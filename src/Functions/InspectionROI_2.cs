@@ -50,7 +50,7 @@ namespace ImageLib.Functions
         }
         #endregion
 
-        #region Memeber Method
+        #region Member Method
         public object Clone()
         {
             InspectionROI_2 roi = new InspectionROI_2();

@@ -34,7 +34,7 @@ namespace ImageLib.Functions.COLOR_SPACE
         }
         #endregion
 
-        #region Contructor
+        #region Constructor
         public CIELAB(double l, double a, double b)
         {
             _L = l;

@@ -34,7 +34,7 @@ namespace ImageLib.Functions.COLOR_SPACE
         }
         #endregion
 
-        #region Contructor
+        #region Constructor
         public CIEXYZ(double x, double y, double z)
         {
             _X = x;

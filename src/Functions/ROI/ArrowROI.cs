@@ -92,7 +92,7 @@ namespace ImageLib.Functions.ROI
             }
         }
 
-        // Constructers
+        // Constructors
         public ArrowROI(int imageWidth, int imageHeight) : this(new Rectangle(0, 0, imageWidth, imageHeight), null) { }
         public ArrowROI(int imageWidth, int imageHeight, PointF[] originalData) : this(new Rectangle(0, 0, imageWidth, imageHeight), originalData) { }
         public ArrowROI(Rectangle imageRectangle) : this(imageRectangle, null) { }

@@ -658,7 +658,7 @@ namespace ImageLib.Functions.ROI
 
 
         //---------------------------------------------------------------
-        // ITypeConvertableROI 멤버
+        // ITypeConvertableArealROI 멤버
         //---------------------------------------------------------------
         public ITypeConvertableArealROI TypeConvertTo(ROI_TYPE destType)
         {

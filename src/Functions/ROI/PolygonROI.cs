@@ -60,7 +60,7 @@ namespace ImageLib.Functions.ROI
             }
         }
 
-        protected override GraphicsPathWrp OriginalGP             // Oringinal data used for calculation and data carrying
+        protected override GraphicsPathWrp OriginalGP             // Original data used for calculation and data carrying
         {
             get { return base.OriginalGP; }
             set
