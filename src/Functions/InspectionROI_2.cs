@@ -81,21 +81,21 @@ namespace ImageLib.Functions
             return roi;
         }
 
-        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workList)
+        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workType)
         {
             try
             {
                 switch (_roiType)
                 {
                     case ImageLib.EnumType.ROItype.ROI_RECTANGLE:
-                        if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                            (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
+                        if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                            (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
                             g.DrawLine(pen, start, end);
                         }
-                        else if (workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
+                        else if (workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
@@ -113,7 +113,7 @@ namespace ImageLib.Functions
                                     g.Graphics.FillRectangle(Brushes.Lime, temp);
                             }
 
-                            if ((workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
+                            if ((workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
                             {
                                 RectangleF center = g.scaleRectangleCenterPosition(_frtHitPosition[13]);
                                 RectangleF rotation = g.scaleRectangleCenterPosition(_frtHitPosition[8]);
@@ -185,15 +185,15 @@ namespace ImageLib.Functions
             g.DrawImage(image, rect, rectTemp, GraphicsUnit.Pixel);
         }
 
-        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workList, PointF fptOffset)
+        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workType, PointF fptOffset)
         {
             try
             {
                 switch (_roiType)
                 {
                     case ImageLib.EnumType.ROItype.ROI_RECTANGLE:
-                        if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                            (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
+                        if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                            (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
@@ -206,7 +206,7 @@ namespace ImageLib.Functions
                             
                             g.DrawLine(pen, start, end);
                         }
-                        else if(workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
+                        else if(workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
@@ -244,7 +244,7 @@ namespace ImageLib.Functions
                                     g.Graphics.FillRectangle(Brushes.Lime, temp);
                             }
 
-                            if((workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
+                            if((workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
                             {
                                 RectangleF center = g.scaleRectangleCenterPosition(new RectangleF(_frtHitPosition[13].Left + fptOffset.X,
                                                                            _frtHitPosition[13].Top + fptOffset.Y,
@@ -324,15 +324,15 @@ namespace ImageLib.Functions
             }
         }
 
-        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workList, PointF fptOffset, PointF[] alignPoints)
+        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workType, PointF fptOffset, PointF[] alignPoints)
         {
             try
             {
                 switch (_roiType)
                 {
                     case ImageLib.EnumType.ROItype.ROI_RECTANGLE:
-                        if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                            (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
+                        if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                            (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
                         {
                             PointF start = new PointF();
                             start.X = (alignPoints[0].X + alignPoints[3].X) / 2;
@@ -344,7 +344,7 @@ namespace ImageLib.Functions
 
                             g.DrawLine(pen, start, end);
                         }
-                        else if (workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
+                        else if (workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
                         {
                             PointF start = new PointF();
                             start.X = (alignPoints[0].X + alignPoints[3].X) / 2;
@@ -381,7 +381,7 @@ namespace ImageLib.Functions
                                     g.Graphics.FillRectangle(Brushes.Lime, temp);
                             }
 
-                            if ((workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
+                            if ((workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
                             {
                                 RectangleF center = g.scaleRectangleCenterPosition(new RectangleF(_frtHitPosition[13].Left + fptOffset.X,
                                                                            _frtHitPosition[13].Top + fptOffset.Y,
@@ -1364,13 +1364,13 @@ namespace ImageLib.Functions
             return x >= rect.Left && x <= rect.Right && y >= rect.Top && y <= rect.Bottom;
         }
 
-        public EnumType.HitPosition HitTest(int x, int y, EnumType.WORK_TYPE workList)
+        public EnumType.HitPosition HitTest(int x, int y, EnumType.WORK_TYPE workType)
         {
             _ptHit = new Point(x, y);
 
-            if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE) ||
-                (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                (workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE))
+            if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE) ||
+                (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                (workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE))
             {
                 if (IsHit(_frtHitPosition[11], x, y))
                     return ImageLib.EnumType.HitPosition.Start;
@@ -1382,7 +1382,7 @@ namespace ImageLib.Functions
                 return ImageLib.EnumType.HitPosition.Outside;
             }
 
-            if (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_DIAMETER)
+            if (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_DIAMETER)
             {
                 PointF centerofGP = CenterofGP();
                 double distance = Math.Sqrt(Math.Pow(centerofGP.X - x, 2) + Math.Pow(centerofGP.Y - y, 2));
