@@ -1480,7 +1480,7 @@ namespace ImageLib.Functions
             return ImageLib.EnumType.HitPosition.Outside;
         }
 
-        public void calcAlignedRoI(GraphicsPath GPROI, int diffx, int diffy, float diffr, Point matchedPoints)
+        public void calcAlignedRoI(GraphicsPath GPROI, int diffx, int diffy, float diffr, Point matchedPoint)
         {
             float leftMax = (float)100000.0;
             float rightMax = (float)(-100000.0);
@@ -1495,15 +1495,15 @@ namespace ImageLib.Functions
             }
             if (diffr != 0)
             {
-                float dr, ds;
-                dr = (float)Math.Cos(-diffr / 180.0 * Math.PI);
-                ds = (float)Math.Sin(-diffr / 180.0 * Math.PI);
+                float cos, sin;
+                cos = (float)Math.Cos(-diffr / 180.0 * Math.PI);
+                sin = (float)Math.Sin(-diffr / 180.0 * Math.PI);
                 for (int i = 0; i < GPROI.PointCount; i++)
                 {
-                    float difsx = p[i].X - matchedPoints.X;
-                    float difsy = p[i].Y - matchedPoints.Y;
-                    p[i].X = matchedPoints.X + (difsx * dr - difsy * ds);
-                    p[i].Y = matchedPoints.Y + (difsx * ds + difsy * dr);
+                    float dx = p[i].X - matchedPoint.X;
+                    float dy = p[i].Y - matchedPoint.Y;
+                    p[i].X = matchedPoint.X + (dx * cos - dy * sin);
+                    p[i].Y = matchedPoint.Y + (dx * sin + dy * cos);
                     if (p[i].X < leftMax)
                         leftMax = p[i].X;
                     if (p[i].X > rightMax)
