@@ -397,7 +397,7 @@ namespace ImageLib.Functions.ROI {
         /// <param name="testPoint">カーソル座標</param>
         /// <returns>指定座標が回転ハンドルの内部座標ならtrue</returns>
         protected bool IsInsideRotateHandle(PointF handleCenter, PointF testPoint) {
-            float hitArea = SizeHandleWidthHalf * (float)5;
+            float hitArea = SizeHandleWidthHalf * 5;
 
             // 計算を簡単にする為、円弧の外側へ判定位置を移動し、回転させて判定する
             if (((handleCenter.X - hitArea <= testPoint.X) &&
