@@ -1664,8 +1664,7 @@ namespace ImageLib.Functions
         {
             get
             {
-                GraphicsPath gp = (GraphicsPath)_gpRect.Clone();
-                return gp;
+                return (GraphicsPath)_gpRect.Clone();
             }
             set
             {
