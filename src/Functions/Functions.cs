@@ -262,12 +262,12 @@ namespace ImageLib.Functions
 
             for (int y = 0; y < height; ++y)
             {
-                int nCenter = y * dOffset;
-                int nLeft = y * sOffset;
+                int dstRow = y * dOffset;
+                int srcRow = y * sOffset;
 
                 for (int x = 0; x < width; ++x)
                 {
-                    dLine1[nCenter + x] = srcPixel1[nLeft + x * 3];
+                    dLine1[dstRow + x] = srcPixel1[srcRow + x * 3];
                 }
             }
 
@@ -516,7 +516,7 @@ namespace ImageLib.Functions
         {
             bool retval = true;
             if(ROIBound.Left < 0 || ROIBound.Top < 0 
-                || ROIBound.Right > 752 || ROIBound.Bottom > 480)
+                || ROIBound.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound.Bottom > SystemParam.CAMERA_RESOLUTION_Y)
             {
                 retval = false;
             }
@@ -527,7 +527,7 @@ namespace ImageLib.Functions
         {
             bool retval = true;
             if (ROIBound.Left < 0 || ROIBound.Top < 0
-                || ROIBound.Right > 752 || ROIBound.Bottom > 480)
+                || ROIBound.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound.Bottom > SystemParam.CAMERA_RESOLUTION_Y)
             {
                 retval = false;
             }
@@ -539,9 +539,9 @@ namespace ImageLib.Functions
         {
             bool retval = true;
             if (ROIBound1.Left < 0 || ROIBound1.Top < 0
-                || ROIBound1.Right > 752 || ROIBound1.Bottom > 480
+                || ROIBound1.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound1.Bottom > SystemParam.CAMERA_RESOLUTION_Y
                 || ROIBound2.Left < 0 || ROIBound2.Top < 0
-                || ROIBound2.Right > 752 || ROIBound2.Bottom > 480)
+                || ROIBound2.Right > SystemParam.CAMERA_RESOLUTION_X || ROIBound2.Bottom > SystemParam.CAMERA_RESOLUTION_Y)
             {
                 retval = false;
             }
@@ -596,11 +596,11 @@ namespace ImageLib.Functions
             colorImage.UnlockBits(inputData);
             bayerImage.UnlockBits(outputData);
 
-            ColorPalette pallet = bayerImage.Palette;
+            ColorPalette palette = bayerImage.Palette;
             for (int i = 0; i < 256; ++i)
-                pallet.Entries[i] = Color.FromArgb(i, i, i);
+                palette.Entries[i] = Color.FromArgb(i, i, i);
 
-            bayerImage.Palette = pallet;
+            bayerImage.Palette = palette;
 
             return bayerImage;
 
@@ -618,7 +618,7 @@ namespace ImageLib.Functions
             //2.	데이터의 입력과 출력을 위한 BitmapData 준비를 합니다.
             BitmapData srcBitmapData = rawImage.LockBits(new Rectangle(0, 0, iWidth, iHeight),
                 /*(flags)*/ImageLockMode.ReadWrite, /*format=*/PixelFormat.Format8bppIndexed);
-            byte* pSrc = (byte*)(void*)(IntPtr)srcBitmapData.Scan0;
+            byte* pSrc = (byte*)(void*)srcBitmapData.Scan0;
             int iInputOffset = srcBitmapData.Stride;
 
             Bitmap rgbImage = new Bitmap(iWidth, iHeight, PixelFormat.Format24bppRgb);
@@ -722,17 +722,17 @@ namespace ImageLib.Functions
             byte* pDst = (byte*)outputData.Scan0.ToPointer();
             int iOutputOffset = outputData.Stride;
             int precision = 16;
-            int coefII = (int)(0.299f * (1 << (precision - 1)));
-            if (coefII >= (1 << (precision - 1)))
-                coefII = (1 << (precision - 1)) - 1;
+            int coefR = (int)(0.299f * (1 << (precision - 1)));
+            if (coefR >= (1 << (precision - 1)))
+                coefR = (1 << (precision - 1)) - 1;
 
-            int coefIII = (int)(0.587f * (1 << (precision - 1)));
-            if (coefIII >= (1 << (precision - 1)))
-                coefIII = (1 << (precision - 1)) - 1;
+            int coefG = (int)(0.587f * (1 << (precision - 1)));
+            if (coefG >= (1 << (precision - 1)))
+                coefG = (1 << (precision - 1)) - 1;
 
-            int coefI = (int)(0.114f * (1 << (precision - 1)));
-            if (coefI >= (1 << (precision - 1)))
-                coefI = (1 << (precision - 1)) - 1;
+            int coefB = (int)(0.114f * (1 << (precision - 1)));
+            if (coefB >= (1 << (precision - 1)))
+                coefB = (1 << (precision - 1)) - 1;
 
             int temp;
             byte r, g, b;
@@ -745,7 +745,7 @@ namespace ImageLib.Functions
                     g = pSrc[iInputTmp++];
                     r = pSrc[iInputTmp++];
 
-                    temp = (coefII * r << 1) + (coefIII * g << 1) + (coefI * b << 1) + (1 << (precision - 1));
+                    temp = (coefR * r << 1) + (coefG * g << 1) + (coefB * b << 1) + (1 << (precision - 1));
 
                     pDst[y * iOutputOffset + x] = (byte)(temp >> precision);
                 }
@@ -754,11 +754,11 @@ namespace ImageLib.Functions
             colorImage.UnlockBits(inputData);
             grayImage.UnlockBits(outputData);
 
-            ColorPalette pallet = grayImage.Palette;
+            ColorPalette palette = grayImage.Palette;
             for (int i = 0; i < 256; ++i)
-                pallet.Entries[i] = Color.FromArgb(i, i, i);
+                palette.Entries[i] = Color.FromArgb(i, i, i);
 
-            grayImage.Palette = pallet;
+            grayImage.Palette = palette;
 
             return grayImage;
         }

@@ -50,7 +50,7 @@ namespace ImageLib.Functions
         }
         #endregion
 
-        #region Memeber Method
+        #region Member Method
         public object Clone()
         {
             InspectionROI_2 roi = new InspectionROI_2();
@@ -81,21 +81,21 @@ namespace ImageLib.Functions
             return roi;
         }
 
-        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workList)
+        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workType)
         {
             try
             {
                 switch (_roiType)
                 {
                     case ImageLib.EnumType.ROItype.ROI_RECTANGLE:
-                        if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                            (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
+                        if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                            (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
                             g.DrawLine(pen, start, end);
                         }
-                        else if (workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
+                        else if (workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
@@ -113,7 +113,7 @@ namespace ImageLib.Functions
                                     g.Graphics.FillRectangle(Brushes.Lime, temp);
                             }
 
-                            if ((workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
+                            if ((workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
                             {
                                 RectangleF center = g.scaleRectangleCenterPosition(_frtHitPosition[13]);
                                 RectangleF rotation = g.scaleRectangleCenterPosition(_frtHitPosition[8]);
@@ -185,15 +185,15 @@ namespace ImageLib.Functions
             g.DrawImage(image, rect, rectTemp, GraphicsUnit.Pixel);
         }
 
-        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workList, PointF fptOffset)
+        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workType, PointF fptOffset)
         {
             try
             {
                 switch (_roiType)
                 {
                     case ImageLib.EnumType.ROItype.ROI_RECTANGLE:
-                        if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                            (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
+                        if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                            (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
@@ -206,7 +206,7 @@ namespace ImageLib.Functions
                             
                             g.DrawLine(pen, start, end);
                         }
-                        else if(workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
+                        else if(workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
                         {
                             PointF start = GravityCenter(_frtHitPosition[6]);
                             PointF end = GravityCenter(_frtHitPosition[2]);
@@ -244,7 +244,7 @@ namespace ImageLib.Functions
                                     g.Graphics.FillRectangle(Brushes.Lime, temp);
                             }
 
-                            if((workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
+                            if((workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
                             {
                                 RectangleF center = g.scaleRectangleCenterPosition(new RectangleF(_frtHitPosition[13].Left + fptOffset.X,
                                                                            _frtHitPosition[13].Top + fptOffset.Y,
@@ -324,15 +324,15 @@ namespace ImageLib.Functions
             }
         }
 
-        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workList, PointF fptOffset, PointF[] alignPoints)
+        public void Draw(GraphicsScaler g, Pen pen, EnumType.WORK_TYPE workType, PointF fptOffset, PointF[] alignPoints)
         {
             try
             {
                 switch (_roiType)
                 {
                     case ImageLib.EnumType.ROItype.ROI_RECTANGLE:
-                        if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                            (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
+                        if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                            (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE))
                         {
                             PointF start = new PointF();
                             start.X = (alignPoints[0].X + alignPoints[3].X) / 2;
@@ -344,7 +344,7 @@ namespace ImageLib.Functions
 
                             g.DrawLine(pen, start, end);
                         }
-                        else if (workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
+                        else if (workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE)
                         {
                             PointF start = new PointF();
                             start.X = (alignPoints[0].X + alignPoints[3].X) / 2;
@@ -381,7 +381,7 @@ namespace ImageLib.Functions
                                     g.Graphics.FillRectangle(Brushes.Lime, temp);
                             }
 
-                            if ((workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workList != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
+                            if ((workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_SAD) && (workType != ImageLib.EnumType.WORK_TYPE.WORK_ALIGNMENT_GHT))
                             {
                                 RectangleF center = g.scaleRectangleCenterPosition(new RectangleF(_frtHitPosition[13].Left + fptOffset.X,
                                                                            _frtHitPosition[13].Top + fptOffset.Y,
@@ -1364,13 +1364,13 @@ namespace ImageLib.Functions
             return x >= rect.Left && x <= rect.Right && y >= rect.Top && y <= rect.Bottom;
         }
 
-        public EnumType.HitPosition HitTest(int x, int y, EnumType.WORK_TYPE workList)
+        public EnumType.HitPosition HitTest(int x, int y, EnumType.WORK_TYPE workType)
         {
             _ptHit = new Point(x, y);
 
-            if ((workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE) ||
-                (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
-                (workList == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE))
+            if ((workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_ANGLE) ||
+                (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_LENGTH) ||
+                (workType == ImageLib.EnumType.WORK_TYPE.WORK_PRESENCE_EDGE))
             {
                 if (IsHit(_frtHitPosition[11], x, y))
                     return ImageLib.EnumType.HitPosition.Start;
@@ -1382,7 +1382,7 @@ namespace ImageLib.Functions
                 return ImageLib.EnumType.HitPosition.Outside;
             }
 
-            if (workList == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_DIAMETER)
+            if (workType == ImageLib.EnumType.WORK_TYPE.WORK_MEASURE_DIAMETER)
             {
                 PointF centerofGP = CenterofGP();
                 double distance = Math.Sqrt(Math.Pow(centerofGP.X - x, 2) + Math.Pow(centerofGP.Y - y, 2));
@@ -1480,7 +1480,7 @@ namespace ImageLib.Functions
             return ImageLib.EnumType.HitPosition.Outside;
         }
 
-        public void calcAlignedRoI(GraphicsPath GPROI, int diffx, int diffy, float diffr, Point matchedPoints)
+        public void calcAlignedRoI(GraphicsPath GPROI, int diffx, int diffy, float diffr, Point matchedPoint)
         {
             float leftMax = (float)100000.0;
             float rightMax = (float)(-100000.0);
@@ -1495,19 +1495,19 @@ namespace ImageLib.Functions
             }
             if (diffr != 0)
             {
-                float dr, ds;
-                dr = (float)Math.Cos(-diffr / 180.0 * Math.PI);
-                ds = (float)Math.Sin(-diffr / 180.0 * Math.PI);
+                float cos, sin;
+                cos = (float)Math.Cos(-diffr / 180.0 * Math.PI);
+                sin = (float)Math.Sin(-diffr / 180.0 * Math.PI);
                 for (int i = 0; i < GPROI.PointCount; i++)
                 {
-                    float difsx = p[i].X - matchedPoints.X;
-                    float difsy = p[i].Y - matchedPoints.Y;
-                    p[i].X = matchedPoints.X + (difsx * dr - difsy * ds);
-                    p[i].Y = matchedPoints.Y + (difsx * ds + difsy * dr);
+                    float dx = p[i].X - matchedPoint.X;
+                    float dy = p[i].Y - matchedPoint.Y;
+                    p[i].X = matchedPoint.X + (dx * cos - dy * sin);
+                    p[i].Y = matchedPoint.Y + (dx * sin + dy * cos);
                     if (p[i].X < leftMax)
                         leftMax = p[i].X;
                     if (p[i].X > rightMax)
-                        rightMax = p[i].X; ;
+                        rightMax = p[i].X;
                     if (p[i].Y < topMax)
                         topMax = p[i].Y;
                     if (p[i].Y > bottomMax)
@@ -1523,7 +1523,7 @@ namespace ImageLib.Functions
                     if (p[i].X < leftMax)
                         leftMax = p[i].X;
                     if (p[i].X > rightMax)
-                        rightMax = p[i].X; ;
+                        rightMax = p[i].X;
                     if (p[i].Y < topMax)
                         topMax = p[i].Y;
                     if (p[i].Y > bottomMax)
@@ -1612,22 +1612,22 @@ namespace ImageLib.Functions
                 else if (p1.Y == p2.Y)
                     return 0;
 
-                double sigmax = 0;
-                double sigmax2 = 0;
+                double sigmaXX = 0;
+                double sigmaX = 0;
                 double sigmaXY = 0;
-                double sigmay = 0;
-                double _a = 0;
+                double sigmaY = 0;
+                double a = 0;
                 for (int i = 0; i < 2; i++)
                 {
-                    sigmax += Math.Pow(p[i].X, 2);
-                    sigmax2 += p[i].X;
+                    sigmaXX += Math.Pow(p[i].X, 2);
+                    sigmaX += p[i].X;
                     sigmaXY += p[i].X * p[i].Y;
-                    sigmay += p[i].Y;
+                    sigmaY += p[i].Y;
                 }
 
-                _a = 1 / (2 * sigmax - Math.Pow(sigmax2, 2));
+                a = 1 / (2 * sigmaXX - Math.Pow(sigmaX, 2));
 
-                return _a * (2 * sigmaXY - sigmax2 * sigmay);
+                return a * (2 * sigmaXY - sigmaX * sigmaY);
             }
         }
         #endregion
@@ -1664,8 +1664,7 @@ namespace ImageLib.Functions
         {
             get
             {
-                GraphicsPath gp = (GraphicsPath)_gpRect.Clone();
-                return gp;
+                return (GraphicsPath)_gpRect.Clone();
             }
             set
             {

@@ -207,31 +207,31 @@ namespace ImageLib.Functions.ROI {
         /// <summary>
         /// 指定した回転可能なROIクラスから、そのインスタンスを初期化
         /// </summary>
-        /// <param name="rotatbleROI">初期化に使う回転可能なROIクラス</param>
-        protected RotatableROI(RotatableROI rotatbleROI)
-            : base(rotatbleROI) {
-            _arcPen = rotatbleROI._arcPen != null ? (Pen)rotatbleROI._arcPen.Clone() : null;
-            _arcOutlinePen = rotatbleROI._arcOutlinePen != null ? (Pen)rotatbleROI._arcOutlinePen.Clone() : null;
-            _centerPen = rotatbleROI._centerPen != null ? (Pen)rotatbleROI._centerPen.Clone() : null;
-            _centerOutlinePen = rotatbleROI._centerOutlinePen != null ? (Pen)rotatbleROI._centerOutlinePen.Clone() : null;
+        /// <param name="rotatableROI">初期化に使う回転可能なROIクラス</param>
+        protected RotatableROI(RotatableROI rotatableROI)
+            : base(rotatableROI) {
+            _arcPen = rotatableROI._arcPen != null ? (Pen)rotatableROI._arcPen.Clone() : null;
+            _arcOutlinePen = rotatableROI._arcOutlinePen != null ? (Pen)rotatableROI._arcOutlinePen.Clone() : null;
+            _centerPen = rotatableROI._centerPen != null ? (Pen)rotatableROI._centerPen.Clone() : null;
+            _centerOutlinePen = rotatableROI._centerOutlinePen != null ? (Pen)rotatableROI._centerOutlinePen.Clone() : null;
 
-            _rotateLock = rotatbleROI._rotateLock;
-            _rotateAngle = rotatbleROI._rotateAngle;
-            _rotatePosition = rotatbleROI._rotatePosition;
-            _direction = rotatbleROI._direction;
+            _rotateLock = rotatableROI._rotateLock;
+            _rotateAngle = rotatableROI._rotateAngle;
+            _rotatePosition = rotatableROI._rotatePosition;
+            _direction = rotatableROI._direction;
 
-            _maxRotateRangeCW = rotatbleROI._maxRotateRangeCW;
-            _maxRotateRangeCCW = rotatbleROI._maxRotateRangeCCW;
-            _limitRotate = rotatbleROI._limitRotate;
-            _limitMaxCW = rotatbleROI._limitMaxCW;
-            _limitMaxCCW = rotatbleROI._limitMaxCCW;
+            _maxRotateRangeCW = rotatableROI._maxRotateRangeCW;
+            _maxRotateRangeCCW = rotatableROI._maxRotateRangeCCW;
+            _limitRotate = rotatableROI._limitRotate;
+            _limitMaxCW = rotatableROI._limitMaxCW;
+            _limitMaxCCW = rotatableROI._limitMaxCCW;
 
-            _unrotatedGP = rotatbleROI._unrotatedGP != null ? (GraphicsPathWrp)rotatbleROI._unrotatedGP.Clone() : null;
-            _unrotateGPCenter = rotatbleROI._unrotateGPCenter;
-            _unrotatedAngle = rotatbleROI._unrotatedAngle;
-            _nowRotate = rotatbleROI._nowRotate;
+            _unrotatedGP = rotatableROI._unrotatedGP != null ? (GraphicsPathWrp)rotatableROI._unrotatedGP.Clone() : null;
+            _unrotateGPCenter = rotatableROI._unrotateGPCenter;
+            _unrotatedAngle = rotatableROI._unrotatedAngle;
+            _nowRotate = rotatableROI._nowRotate;
 
-            _drawingGPCenter = rotatbleROI._drawingGPCenter;
+            _drawingGPCenter = rotatableROI._drawingGPCenter;
         }
 
         /// <summary>
@@ -282,19 +282,18 @@ namespace ImageLib.Functions.ROI {
             _centerOutlinePen.Width = SizeHandleWidthHalf + 1;
 
             // 回転適用
-            PointF[] points, arrayPoint;
+            PointF[] points;
             points = new PointF[2];
             points[0] = new PointF(_drawingGPCenter.X + SizeHandleWidth, _drawingGPCenter.Y);
             points[1] = new PointF(_drawingGPCenter.X + SizeHandleWidth + 2, _drawingGPCenter.Y);
-            arrayPoint = points;
 
             Matrix rotateMatrix = new Matrix();
             rotateMatrix.RotateAt(AngleD, _drawingGPCenter);
-            rotateMatrix.TransformPoints(arrayPoint);
+            rotateMatrix.TransformPoints(points);
 
-            graphics.DrawLine(_centerOutlinePen, _drawingGPCenter, arrayPoint[1]);
+            graphics.DrawLine(_centerOutlinePen, _drawingGPCenter, points[1]);
             graphics.FillEllipse(Brushes.Black, new RectangleF(_drawingGPCenter.X - SizeHandleWidthHalf - 1, _drawingGPCenter.Y - SizeHandleWidthHalf - 1, SizeHandleWidth + 2, SizeHandleWidth + 2));
-            graphics.DrawLine(_centerPen, _drawingGPCenter, arrayPoint[0]);
+            graphics.DrawLine(_centerPen, _drawingGPCenter, points[0]);
             graphics.FillEllipse(AssistanceBrush, new RectangleF(_drawingGPCenter.X - SizeHandleWidthHalf, _drawingGPCenter.Y - SizeHandleWidthHalf, SizeHandleWidth, SizeHandleWidth));
         }
 
@@ -308,10 +307,10 @@ namespace ImageLib.Functions.ROI {
             _arcOutlinePen.Width = _arcPen.Width + 2.2f;
 
             float arcSize = SizeHandleWidth * 4.5f;
-            float arcDivid2 = SizeHandleWidthHalf * 4.5f;
+            float arcSizeHalf = SizeHandleWidthHalf * 4.5f;
 
             // 円弧描画
-            RectangleF rect = new RectangleF(handleCenter.X - arcDivid2, handleCenter.Y - arcDivid2, arcSize, arcSize);
+            RectangleF rect = new RectangleF(handleCenter.X - arcSizeHalf, handleCenter.Y - arcSizeHalf, arcSize, arcSize);
             float startAngle = CalcRadianToDegree(Math.Atan2(handleCenter.Y - _drawingGPCenter.Y, handleCenter.X - _drawingGPCenter.X)) - 50;
             float margin = 30 / SizeHandleWidthHalf;
 
@@ -327,9 +326,9 @@ namespace ImageLib.Functions.ROI {
             if (_rotateLock || (HoverInfo.Type != ROI_Hover.Rotate) || IsEmpty)
                 return;
 
-            PointF arrayPoint = PointF.Subtract(HoverInfo.Point, HoverInfo.Offset);
+            PointF hoverPoint = PointF.Subtract(HoverInfo.Point, HoverInfo.Offset);
 
-            double radian1 = Math.Atan2(arrayPoint.Y - _unrotateGPCenter.Y, arrayPoint.X - _unrotateGPCenter.X);
+            double radian1 = Math.Atan2(hoverPoint.Y - _unrotateGPCenter.Y, hoverPoint.X - _unrotateGPCenter.X);
             double radian2 = Math.Atan2(destPoint.Y - _unrotateGPCenter.Y, destPoint.X - _unrotateGPCenter.X);
             float angle = AngleD + CalcRadianToDegree(radian2 - radian1);
 
@@ -375,7 +374,7 @@ namespace ImageLib.Functions.ROI {
             PointF[] grpoints = _unrotatedGP.PathPoints;
             rotateMatrix.TransformPoints(grpoints);
 
-            PointF[] hoverPoints = new PointF[] { arrayPoint };
+            PointF[] hoverPoints = new PointF[] { hoverPoint };
             rotateMatrix.Reset();
             rotateMatrix.RotateAt(angle - AngleD, _unrotateGPCenter);
             rotateMatrix.TransformPoints(hoverPoints);
@@ -398,7 +397,7 @@ namespace ImageLib.Functions.ROI {
         /// <param name="testPoint">カーソル座標</param>
         /// <returns>指定座標が回転ハンドルの内部座標ならtrue</returns>
         protected bool IsInsideRotateHandle(PointF handleCenter, PointF testPoint) {
-            float hitArea = SizeHandleWidthHalf * (float)5;
+            float hitArea = SizeHandleWidthHalf * 5;
 
             // 計算を簡単にする為、円弧の外側へ判定位置を移動し、回転させて判定する
             if (((handleCenter.X - hitArea <= testPoint.X) &&
