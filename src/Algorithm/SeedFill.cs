@@ -36,7 +36,7 @@ namespace ImageLib.Algorithm
         }
 
 
-        private void SeedFill8(int seedX, int seedY, int brightnewss)
+        private void SeedFill8(int seedX, int seedY, int brightness)
         {
             // A stack in place of one call per pixel, which overflowed on large objects; the
             // neighbours go on in reverse, to be taken in the order the calls took them.
