@@ -80,15 +80,15 @@ namespace ImageLib.Algorithm
             int MAX_PIXEL_VALUE = SystemParam.MAX_PIXEL_VALUE;
             int MIN_PIXEL_VALUE = SystemParam.MIN_PIXEL_VALUE;
 
-            int staride, t;
+            int rowOffset, t;
             byte[] aDes = new byte[nStride * nHeight];
 
 			for (i = 1; i < nHeight - 1; i++)
 			{
-                staride = i * nStride;
+                rowOffset = i * nStride;
 				for (j = 1; j < nWidth - 1; j++)
 				{
-                    t = staride + j;
+                    t = rowOffset + j;
 					tImage = (int)(((aSrc[t - nStride - 1] * _coefficient[0]) + (aSrc[t - nStride] * _coefficient[1]) + (aSrc[t - nStride + 1] * _coefficient[2])
                         + (aSrc[t - 1] * _coefficient[3]) + (aSrc[t] * _coefficient[4]) + (aSrc[t + 1] * _coefficient[5])
                         + (aSrc[t + nStride - 1] * _coefficient[6]) + (aSrc[t + nStride] * _coefficient[7]) + (aSrc[t + nStride + 1] * _coefficient[8])) / _dividor);
