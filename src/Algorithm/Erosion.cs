@@ -74,7 +74,7 @@ namespace ImageLib.Algorithm
                     }
                     else
                     {
-                        des[index] = (byte)src[index];
+                        des[index] = src[index];
                     }
                 }
             }

@@ -25,7 +25,7 @@ namespace ImageLib.Algorithm
                     {
                         for (int j = 0; j < nWidth; j++)
                         {
-                            double distance = (double)System.Math.Sqrt((centerX - j) * ( centerX - j) + (centerY - i) * (centerY - i));
+                            double distance = System.Math.Sqrt((centerX - j) * ( centerX - j) + (centerY - i) * (centerY - i));
                             if (distance <= ROI_Radius)
                             {
                                 mean += ptrSrc[i * nStride + j];
