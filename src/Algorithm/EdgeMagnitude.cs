@@ -33,7 +33,7 @@ namespace ImageLib.Algorithm
         /// <param name="bottom">Not with ROI, i.e. [top, bottom)</param>
         public void Process(byte[] src, int width, int height, int stride, int left, int top, int right, int bottom, bool bIsBlur)
         {
-            int val, val1, val2, val3, val4, val5, val6;
+            int pos, rowOffset, gx, gy, mean;
             int magnitude = 0; ;
             _maxMagnitude = 0;
             _minMagnitude = Int32.MaxValue;
@@ -46,14 +46,14 @@ namespace ImageLib.Algorithm
                 System.Buffer.BlockCopy(src, 0, temp, 0, src.Length);
                 for (int y = top + 1; y< bottom - 1; y++)
                 {
-                    val1 = y * stride;
+                    rowOffset = y * stride;
                     for (int x = left + 1; x < right - 1; x++)
                     {
-                        val = val1 + x;
-                        val6 = ((src[val - stride - 1] + src[val - stride] + src[val - stride + 1] + src[val - 1] + src[val] + src[val + 1] +
-                            src[val + stride - 1] + src[val + stride] + src[val + stride + 1]) / 9);
+                        pos = rowOffset + x;
+                        mean = ((src[pos - stride - 1] + src[pos - stride] + src[pos - stride + 1] + src[pos - 1] + src[pos] + src[pos + 1] +
+                            src[pos + stride - 1] + src[pos + stride] + src[pos + stride + 1]) / 9);
 
-                        temp[val] = (byte)(val6 > Byte.MaxValue ? Byte.MaxValue : val6);
+                        temp[pos] = (byte)(mean > Byte.MaxValue ? Byte.MaxValue : mean);
                     }
                 }
             }
@@ -65,19 +65,19 @@ namespace ImageLib.Algorithm
             int index = 0;
             for (int y = top + 2; y < bottom - 2; y++)
             {
-                val1 = y * stride;
+                rowOffset = y * stride;
                 for (int x = left + 2; x < right - 2; x++)
                 {
-                    val = val1 + x;
+                    pos = rowOffset + x;
                     // x 方向的边缘
-                    val3 = (temp[val - stride + 1]) * 3 + (temp[val + 1] * 10) + (temp[val + stride + 1]) * 3 -
-                        (temp[val - stride - 1]) * 3 - (temp[val - 1] * 10) - (temp[val + stride - 1]) * 3;
+                    gx = (temp[pos - stride + 1]) * 3 + (temp[pos + 1] * 10) + (temp[pos + stride + 1]) * 3 -
+                        (temp[pos - stride - 1]) * 3 - (temp[pos - 1] * 10) - (temp[pos + stride - 1]) * 3;
 
                     // y 方向的边缘
-                    val4 = (temp[val + stride - 1]) * 3 + (temp[val + stride] * 10) + (temp[val + stride + 1]) * 3 -
-                        (temp[val - stride - 1]) * 3 - (temp[val - stride] * 10) - (temp[val - stride + 1]) * 3;
+                    gy = (temp[pos + stride - 1]) * 3 + (temp[pos + stride] * 10) + (temp[pos + stride + 1]) * 3 -
+                        (temp[pos - stride - 1]) * 3 - (temp[pos - stride] * 10) - (temp[pos - stride + 1]) * 3;
 
-                    magnitude = Math.Abs(val4) + Math.Abs(val3);
+                    magnitude = Math.Abs(gy) + Math.Abs(gx);
 
                     if (_maxMagnitude < magnitude)
                     {
