@@ -23,14 +23,14 @@ namespace ImageLib.Algorithm
             double widthTimes = (double)width / _newWidth;
             double heightTimes = (double)height / _newHeight;
 
-            int heightStride = height - 1; // 考虑内存溢出问题的处理
-            int widthStride = width - 1;
+            int lastRow = height - 1; // 考虑内存溢出问题的处理
+            int lastColumn = width - 1;
 
             for (int i = 0; i < _newHeight; i++)
             {
                 double h = i * heightTimes; // 找原图像中的位置
                 int t = (int)h;
-                int y = (t != heightStride) ? t + 1 : t;
+                int y = (t != lastRow) ? t + 1 : t;
                 int j = y; // y的两个值，1、4分别对应w，w+1是相邻的2个值
 
                 // 权重
@@ -47,7 +47,7 @@ namespace ImageLib.Algorithm
                     x = k * widthTimes;
                     t = (int)x;
 
-                    int z = (t != widthStride) ? t + 1 : t;
+                    int z = (t != lastColumn) ? t + 1 : t;
                     y = z;
                     // 权重
                     double n, m;
