@@ -60,8 +60,8 @@ namespace ImageLib.Algorithm
 
                             while (i <= endPoint)
                             {
-                                byte brigntness = ptrSrc[j * nStride + i];
-                                pixelHisto[brigntness]++;
+                                byte brightness = ptrSrc[j * nStride + i];
+                                pixelHisto[brightness]++;
 
                                 i++;
                             }
