@@ -147,7 +147,7 @@ namespace ImageLib.Algorithm {
             int index = 0;
             int U = 10;
             int Weight = 1 << U;
-            int[] Acummulator = new int[stride * height];
+            int[] accumulator = new int[stride * height];
             int highest_x = -1, highest_y = -1;
             int xc = width >> 1, yc = height >> 1;
             int deltax = 0, deltay = 0, r2 = 0;
@@ -242,10 +242,10 @@ namespace ImageLib.Algorithm {
                                 break;
                             }
 
-                            Acummulator[yy * stride + xx]++;
+                            accumulator[yy * stride + xx]++;
 
-                            if (highest < Acummulator[yy * stride + xx]) {
-                                highest = Acummulator[yy * stride + xx];
+                            if (highest < accumulator[yy * stride + xx]) {
+                                highest = accumulator[yy * stride + xx];
                                 highest_x = xx;
                                 highest_y = yy;
 
@@ -305,7 +305,7 @@ namespace ImageLib.Algorithm {
                     deltax = (highest_x - i) * (highest_x - i);
                     deltay = (highest_y - j) * (highest_y - j);
 
-                    if ((deltax + deltay) <= mollen * mollen && Acummulator[index] >= threshold) {
+                    if ((deltax + deltay) <= mollen * mollen && accumulator[index] >= threshold) {
 
                         for (k = minThreshold / 2; k < maxThreshold / 2; k++) {
                             radians[k] = 0;

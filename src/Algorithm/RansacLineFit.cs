@@ -357,8 +357,8 @@ namespace ImageLib.Algorithm
 
             double A = this._a;//previous param
 
-            double angelThres = System.Math.Tan(0.1 * System.Math.PI / 180);
-            double step = angelThres * 10;
+            double angleThres = System.Math.Tan(0.1 * System.Math.PI / 180);
+            double step = angleThres * 10;
 
             upperBound = double.MaxValue;
 
@@ -371,7 +371,7 @@ namespace ImageLib.Algorithm
             upperBound = inlierDist;
 
             double tempa = this._a - step;
-            for (; tempa <= this._a + step; tempa += angelThres)
+            for (; tempa <= this._a + step; tempa += angleThres)
             {
                 inlierDist = 0;
                 for (int i = 0; i < listInline.Count; i++)
