@@ -113,13 +113,13 @@ namespace ImageLib.Algorithm
             double angleDegree;
             double radianMax2Degree = 180 / Math.PI;
 
-            double grandienPeak = double.NegativeInfinity;
+            double gradientPeak = double.NegativeInfinity;
             byte[] gaussianImage = new byte[stride * height];
             byte[] orientationValue = new byte[stride * height]; // 记录方向取值
-            double[] pGrandien = new double[stride * height];
+            double[] pGradient = new double[stride * height];
             _gradients = new double[stride * height];
-            int grandienMin = int.MaxValue;
-            int grandienMax = int.MinValue;
+            int gradientMin = int.MaxValue;
+            int gradientMax = int.MinValue;
 
             //高斯滤窗处理
             if (bIsBlur)
@@ -152,11 +152,11 @@ namespace ImageLib.Algorithm
                     xStep = gaussianImage[index - stride + 1] + gaussianImage[index + stride + 1] - gaussianImage[index - stride - 1] - gaussianImage[index + stride - 1] + 2 * (gaussianImage[index + 1] - gaussianImage[index - 1]);
                     yStep = gaussianImage[index - stride - 1] + gaussianImage[index - stride + 1] - gaussianImage[index + stride - 1] - gaussianImage[index + stride + 1] + 2 * (gaussianImage[index - stride] - gaussianImage[index + stride]);
 
-                    pGrandien[index] = Math.Sqrt(xStep * xStep + yStep * yStep);
+                    pGradient[index] = Math.Sqrt(xStep * xStep + yStep * yStep);
 
-                    if (pGrandien[index] > grandienPeak)
+                    if (pGradient[index] > gradientPeak)
                     {
-                        grandienPeak = pGrandien[index];
+                        gradientPeak = pGradient[index];
                     }
 
 
@@ -210,53 +210,53 @@ namespace ImageLib.Algorithm
                     double g2 = 255;
                     switch (orientationValue[index]) {
                         case 0:
-                            g1 = pGrandien[index - 1];
-                            g2 = pGrandien[index + 1];
+                            g1 = pGradient[index - 1];
+                            g2 = pGradient[index + 1];
                             break;
                         case 22:
-                            g1 = (pGrandien[index - 1] + pGrandien[index + stride - 1]) / 2;
-                            g2 = (pGrandien[index + 1] + pGrandien[index - stride + 1]) / 2;
+                            g1 = (pGradient[index - 1] + pGradient[index + stride - 1]) / 2;
+                            g2 = (pGradient[index + 1] + pGradient[index - stride + 1]) / 2;
                             break;
                         case 45:
-                            g1 = pGrandien[index + stride - 1];
-                            g2 = pGrandien[index - stride + 1];
+                            g1 = pGradient[index + stride - 1];
+                            g2 = pGradient[index - stride + 1];
                             break;
                         case 67:
-                            g1 = (pGrandien[index + stride - 1] + pGrandien[index + stride]) / 2;
-                            g2 = (pGrandien[index - stride + 1] + pGrandien[index - stride]) / 2;
+                            g1 = (pGradient[index + stride - 1] + pGradient[index + stride]) / 2;
+                            g2 = (pGradient[index - stride + 1] + pGradient[index - stride]) / 2;
                             break;
                         case 90:
-                            g1 = pGrandien[index + stride];
-                            g2 = pGrandien[index - stride];
+                            g1 = pGradient[index + stride];
+                            g2 = pGradient[index - stride];
                             break;
                         case 112:
-                            g1 = (pGrandien[index - stride] + pGrandien[index - stride - 1]) / 2;
-                            g2 = (pGrandien[index + stride] + pGrandien[index + stride + 1]) / 2;
+                            g1 = (pGradient[index - stride] + pGradient[index - stride - 1]) / 2;
+                            g2 = (pGradient[index + stride] + pGradient[index + stride + 1]) / 2;
                             break;
                         case 135:
-                            g1 = pGrandien[index - stride - 1];
-                            g2 = pGrandien[index + stride + 1];
+                            g1 = pGradient[index - stride - 1];
+                            g2 = pGradient[index + stride + 1];
                             break;
                         case 157:
-                            g1 = (pGrandien[index - stride - 1] + pGrandien[index - 1]) / 2;
-                            g2 = (pGrandien[index + stride + 1] + pGrandien[index + 1]) / 2;
+                            g1 = (pGradient[index - stride - 1] + pGradient[index - 1]) / 2;
+                            g2 = (pGradient[index + stride + 1] + pGradient[index + 1]) / 2;
                             break;
                     }
 
-                    if (pGrandien[index] < g1 || pGrandien[index] < g2) { // 在梯度方向上不取极大值
+                    if (pGradient[index] < g1 || pGradient[index] < g2) { // 在梯度方向上不取极大值
                         pDes[index] = 0;
                     } else {
-                        if (pGrandien[index] > 255) {
+                        if (pGradient[index] > 255) {
                             pDes[index] = 255;
                         } else {
-                            pDes[index] = (byte)pGrandien[index];
+                            pDes[index] = (byte)pGradient[index];
                         }
 
-                        if (pDes[index] > grandienMax) {
-                            grandienMax = pDes[index];
+                        if (pDes[index] > gradientMax) {
+                            gradientMax = pDes[index];
                         }
-                        if (pDes[index] < grandienMin) {
-                            grandienMin = pDes[index];
+                        if (pDes[index] < gradientMin) {
+                            gradientMin = pDes[index];
                         }
                     }
                 }
@@ -311,7 +311,7 @@ namespace ImageLib.Algorithm
 
             byte[] gaussianImage = new byte[stride * height];
             byte[] orientationValue = new byte[stride * height]; // 记录方向取值
-            int[] pGrandien = new int[stride * height];
+            int[] pGradient = new int[stride * height];
             _gradients = new double[stride * height];
 
             //高斯平滑
@@ -345,7 +345,7 @@ namespace ImageLib.Algorithm
                     xStep = gaussianImage[index - stride + 1] + gaussianImage[index + stride + 1] - gaussianImage[index - stride - 1] - gaussianImage[index + stride - 1] + 2 * (gaussianImage[index + 1] - gaussianImage[index - 1]);
                     yStep = gaussianImage[index - stride - 1] + gaussianImage[index - stride + 1] - gaussianImage[index + stride - 1] - gaussianImage[index + stride + 1] + 2 * (gaussianImage[index - stride] - gaussianImage[index + stride]);
 
-                    pGrandien[index] = Math.Abs(xStep) + Math.Abs(yStep);
+                    pGradient[index] = Math.Abs(xStep) + Math.Abs(yStep);
                     _gradients[index] = Math.Atan2((double)yStep, (double)xStep);
                     //求该点坐标的梯度分量的角度
                     if (xStep == 0) {
@@ -383,29 +383,29 @@ namespace ImageLib.Algorithm
                     int g2 = 255;
                     switch (orientationValue[index]) {
                         case 0:
-                            g1 = pGrandien[index - 1];
-                            g2 = pGrandien[index + 1];
+                            g1 = pGradient[index - 1];
+                            g2 = pGradient[index + 1];
                             break;
                         case 45:
-                            g1 = pGrandien[index + stride - 1];
-                            g2 = pGrandien[index - stride + 1];
+                            g1 = pGradient[index + stride - 1];
+                            g2 = pGradient[index - stride + 1];
                             break;
                         case 90:
-                            g1 = pGrandien[index + stride];
-                            g2 = pGrandien[index - stride];
+                            g1 = pGradient[index + stride];
+                            g2 = pGradient[index - stride];
                             break;
                         case 135:
-                            g1 = pGrandien[index - stride - 1];
-                            g2 = pGrandien[index + stride + 1];
+                            g1 = pGradient[index - stride - 1];
+                            g2 = pGradient[index + stride + 1];
                             break;
                     }
 
-                    if (pGrandien[index] < g1 || pGrandien[index] < g2) { // 在梯度方向上取极大值
+                    if (pGradient[index] < g1 || pGradient[index] < g2) { // 在梯度方向上取极大值
                         pDes[index] = 0;
-                    } else if (pGrandien[index] > 255) {
+                    } else if (pGradient[index] > 255) {
                         pDes[index] = 255;
                     } else {
-                        pDes[index] = (byte)pGrandien[index];
+                        pDes[index] = (byte)pGradient[index];
                     }
                 }
             }
@@ -468,13 +468,13 @@ namespace ImageLib.Algorithm
             double angleDegree;
             double radianMax2Degree = 180 / Math.PI;
 
-            double grandienPeak = double.NegativeInfinity;
+            double gradientPeak = double.NegativeInfinity;
             byte[] gaussianImage = new byte[srcStrideStep * height];
             byte[] orientationValue = new byte[srcStrideStep * height]; // 记录方向取值
-            double[] pGrandien = new double[srcStrideStep * height];
+            double[] pGradient = new double[srcStrideStep * height];
             _gradients = new double[srcStrideStep * height];
-            int grandienMin = int.MaxValue;
-            int grandienMax = int.MinValue;
+            int gradientMin = int.MaxValue;
+            int gradientMax = int.MinValue;
 
             //高斯平滑
             for (y = 2; y < height - 2; y++) {
@@ -499,11 +499,11 @@ namespace ImageLib.Algorithm
                     xStep = gaussianImage[index - srcStrideStep + 1] + gaussianImage[index + srcStrideStep + 1] - gaussianImage[index - srcStrideStep - 1] - gaussianImage[index + srcStrideStep - 1] + 2 * (gaussianImage[index + 1] - gaussianImage[index - 1]);
                     yStep = gaussianImage[index - srcStrideStep - 1] + gaussianImage[index - srcStrideStep + 1] - gaussianImage[index + srcStrideStep - 1] - gaussianImage[index + srcStrideStep + 1] + 2 * (gaussianImage[index - srcStrideStep] - gaussianImage[index + srcStrideStep]);
 
-                    pGrandien[index] = Math.Sqrt(xStep * xStep + yStep * yStep);
+                    pGradient[index] = Math.Sqrt(xStep * xStep + yStep * yStep);
 
-                    if (pGrandien[index] > grandienPeak)
+                    if (pGradient[index] > gradientPeak)
                     {
-                        grandienPeak = pGrandien[index];
+                        gradientPeak = pGradient[index];
                     }
 
 
@@ -557,53 +557,53 @@ namespace ImageLib.Algorithm
                     double g2 = 255;
                     switch (orientationValue[index]) {
                         case 0:
-                            g1 = pGrandien[index - 1];
-                            g2 = pGrandien[index + 1];
+                            g1 = pGradient[index - 1];
+                            g2 = pGradient[index + 1];
                             break;
                         case 22:
-                            g1 = (pGrandien[index - 1] + pGrandien[index + srcStrideStep - 1]) / 2;
-                            g2 = (pGrandien[index + 1] + pGrandien[index - srcStrideStep + 1]) / 2;
+                            g1 = (pGradient[index - 1] + pGradient[index + srcStrideStep - 1]) / 2;
+                            g2 = (pGradient[index + 1] + pGradient[index - srcStrideStep + 1]) / 2;
                             break;
                         case 45:
-                            g1 = pGrandien[index + srcStrideStep - 1];
-                            g2 = pGrandien[index - srcStrideStep + 1];
+                            g1 = pGradient[index + srcStrideStep - 1];
+                            g2 = pGradient[index - srcStrideStep + 1];
                             break;
                         case 67:
-                            g1 = (pGrandien[index + srcStrideStep - 1] + pGrandien[index + srcStrideStep]) / 2;
-                            g2 = (pGrandien[index - srcStrideStep + 1] + pGrandien[index - srcStrideStep]) / 2;
+                            g1 = (pGradient[index + srcStrideStep - 1] + pGradient[index + srcStrideStep]) / 2;
+                            g2 = (pGradient[index - srcStrideStep + 1] + pGradient[index - srcStrideStep]) / 2;
                             break;
                         case 90:
-                            g1 = pGrandien[index + srcStrideStep];
-                            g2 = pGrandien[index - srcStrideStep];
+                            g1 = pGradient[index + srcStrideStep];
+                            g2 = pGradient[index - srcStrideStep];
                             break;
                         case 112:
-                            g1 = (pGrandien[index - srcStrideStep] + pGrandien[index - srcStrideStep - 1]) / 2;
-                            g2 = (pGrandien[index + srcStrideStep] + pGrandien[index + srcStrideStep + 1]) / 2;
+                            g1 = (pGradient[index - srcStrideStep] + pGradient[index - srcStrideStep - 1]) / 2;
+                            g2 = (pGradient[index + srcStrideStep] + pGradient[index + srcStrideStep + 1]) / 2;
                             break;
                         case 135:
-                            g1 = pGrandien[index - srcStrideStep - 1];
-                            g2 = pGrandien[index + srcStrideStep + 1];
+                            g1 = pGradient[index - srcStrideStep - 1];
+                            g2 = pGradient[index + srcStrideStep + 1];
                             break;
                         case 157:
-                            g1 = (pGrandien[index - srcStrideStep - 1] + pGrandien[index - 1]) / 2;
-                            g2 = (pGrandien[index + srcStrideStep + 1] + pGrandien[index + 1]) / 2;
+                            g1 = (pGradient[index - srcStrideStep - 1] + pGradient[index - 1]) / 2;
+                            g2 = (pGradient[index + srcStrideStep + 1] + pGradient[index + 1]) / 2;
                             break;
                     }
 
-                    if (pGrandien[index] < g1 || pGrandien[index] < g2) { // 在梯度方向上不取极大值
+                    if (pGradient[index] < g1 || pGradient[index] < g2) { // 在梯度方向上不取极大值
                         pDes3[index] = 0;
                     } else {
-                        if (pGrandien[index] > 255) {
+                        if (pGradient[index] > 255) {
                             pDes3[index] = 255;
                         } else {
-                            pDes3[index] = (byte)pGrandien[index];
+                            pDes3[index] = (byte)pGradient[index];
                         }
 
-                        if (pDes3[index] > grandienMax) {
-                            grandienMax = pDes3[index];
+                        if (pDes3[index] > gradientMax) {
+                            gradientMax = pDes3[index];
                         }
-                        if (pDes3[index] < grandienMin) {
-                            grandienMin = pDes3[index];
+                        if (pDes3[index] < gradientMin) {
+                            gradientMin = pDes3[index];
                         }
                     }
                 }
@@ -648,9 +648,9 @@ namespace ImageLib.Algorithm
             double angleDegree;
             double radianMax2Degree = 180 / Math.PI;
 
-            double grandienMax = double.NegativeInfinity;
+            double gradientMax = double.NegativeInfinity;
             byte[] orientationValue = new byte[stride * height]; // 记录方向取值
-            double[] pGrandien = new double[stride * height];
+            double[] pGradient = new double[stride * height];
             _gradients = new double[stride * height];
 
             for (y = 1; y < height - 1; y++) {
@@ -661,10 +661,10 @@ namespace ImageLib.Algorithm
                     xStep = pSrc[index - stride + 1] + pSrc[index + stride + 1] - pSrc[index - stride - 1] - pSrc[index + stride - 1] + 2 * (pSrc[index + 1] - pSrc[index - 1]);
                     yStep = pSrc[index - stride - 1] + pSrc[index - stride + 1] - pSrc[index + stride - 1] - pSrc[index + stride + 1] + 2 * (pSrc[index - stride] - pSrc[index + stride]);
 
-                    pGrandien[index] = Math.Sqrt(xStep * xStep + yStep * yStep);
+                    pGradient[index] = Math.Sqrt(xStep * xStep + yStep * yStep);
 
-                    if (pGrandien[index] > grandienMax) {
-                        grandienMax = pGrandien[index];
+                    if (pGradient[index] > gradientMax) {
+                        gradientMax = pGradient[index];
                     }
 
                     _gradients[index] = Math.Atan2((double)yStep, (double)xStep);
@@ -707,30 +707,30 @@ namespace ImageLib.Algorithm
                     switch (orientationValue[index])
                     {
                         case 0:
-                            g1 = pGrandien[index - 1];
-                            g2 = pGrandien[index + 1];
+                            g1 = pGradient[index - 1];
+                            g2 = pGradient[index + 1];
                             break;
                         case 45:
-                            g1 = pGrandien[index + stride - 1];
-                            g2 = pGrandien[index - stride + 1];
+                            g1 = pGradient[index + stride - 1];
+                            g2 = pGradient[index - stride + 1];
                             break;
                         case 90:
-                            g1 = pGrandien[index + stride];
-                            g2 = pGrandien[index - stride];
+                            g1 = pGradient[index + stride];
+                            g2 = pGradient[index - stride];
                             break;
                         case 135:
-                            g1 = pGrandien[index + stride + 1];
-                            g2 = pGrandien[index - stride - 1];
+                            g1 = pGradient[index + stride + 1];
+                            g2 = pGradient[index - stride - 1];
                             break;
                     }
 
-                    if (pGrandien[index] < g1 || pGrandien[index] < g2)
+                    if (pGradient[index] < g1 || pGradient[index] < g2)
                     { // 在梯度方向上取极大值
                         pDes[index] = 0;
-                    } else if (pGrandien[index] > 255) {
+                    } else if (pGradient[index] > 255) {
                         pDes[index] = 255;
                     } else {
-                        pDes[index] = (byte)pGrandien[index];
+                        pDes[index] = (byte)pGradient[index];
                     }
                 }
             }
