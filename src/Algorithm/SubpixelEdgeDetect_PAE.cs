@@ -22,7 +22,7 @@ namespace ImageLib.Algorithm
 
         //Subpiexl Edge Detection Based on Polynomial Space Approximation
 
-        public void Process(Byte[] src, int width, int height, int stride, int thresold, int order)
+        public void Process(Byte[] src, int width, int height, int stride, int threshold, int order)
         {
             _ptEdge.Clear();
             _fptSubpixelEdge.Clear();
@@ -67,7 +67,7 @@ namespace ImageLib.Algorithm
                 for (i = 5; i < height - 5; i++)
                 {
                     l = i * stride + j;
-                    if (fpp[l] > thresold && fpn[l] >= fpm[l] && fpn[l] >= fpn[l - stride] && fpn[l] > fpn[l + stride])
+                    if (fpp[l] > threshold && fpn[l] >= fpm[l] && fpn[l] >= fpn[l - stride] && fpn[l] > fpn[l + stride])
                         _ptEdge.Add(new Point(j, i));
                 }
             }
@@ -174,7 +174,7 @@ namespace ImageLib.Algorithm
                 for (i = 2; i < height - 2; i++)
                 {
                     l = i * stride + j;
-                    if (fpp[l] > thresold && fpm[l] > fpn[l] && fpm[l] >= fpm[l - 1] && fpm[l] > fpm[l + 1])
+                    if (fpp[l] > threshold && fpm[l] > fpn[l] && fpm[l] >= fpm[l - 1] && fpm[l] > fpm[l + 1])
                         _ptEdge.Add(new Point(j, i));
                 }
             }
@@ -263,7 +263,7 @@ namespace ImageLib.Algorithm
             System.Drawing.Bitmap source,
             int width,
             int height,
-            int thresold,
+            int threshold,
             int order)
         {
             _ptEdge.Clear();
@@ -300,7 +300,7 @@ namespace ImageLib.Algorithm
                 for (i = 5; i < height - 5; i++)
                 {
                     l = i * stride + j;
-                    if (fpp[l] > thresold && fpn[l] >= fpm[l] && fpn[l] >= fpn[l - stride] && fpn[l] > fpn[l + stride])
+                    if (fpp[l] > threshold && fpn[l] >= fpm[l] && fpn[l] >= fpn[l - stride] && fpn[l] > fpn[l + stride])
                         _ptEdge.Add(new Point(j, i));
                 }
             }
@@ -408,7 +408,7 @@ namespace ImageLib.Algorithm
                 for (i = 2; i < height - 2; i++)
                 {
                     l = i * stride + j;
-                    if (fpp[l] > thresold && fpm[l] > fpn[l] && fpm[l] >= fpm[l - 1] && fpm[l] > fpm[l + 1])
+                    if (fpp[l] > threshold && fpm[l] > fpn[l] && fpm[l] >= fpm[l - 1] && fpm[l] > fpm[l + 1])
                         _ptEdge.Add(new Point(j, i));
                 }
             }

@@ -44,9 +44,9 @@ namespace ImageLib.Algorithm
         /// <param name="width">图像宽</param>
         /// <param name="height">图像高</param>
         /// <param name="stride">步长</param>
-        /// <param name="thresold">梯度阈值</param>
+        /// <param name="threshold">梯度阈值</param>
         /// <param name="order">近似方法参数，2表示取，1表示不取</param>
-        public void Process(byte[] src, int width, int height, int stride, int thresold, int order)
+        public void Process(byte[] src, int width, int height, int stride, int threshold, int order)
         {
             _ptEdge.Clear();
             _fptSubpixelEdge.Clear();
@@ -94,7 +94,7 @@ namespace ImageLib.Algorithm
             {
                 for (y = 5, p = y * stride + x; y < height - 5; y++, p += stride)
                 {
-                    if (mag[p] > thresold && mgy[p] >= mgx[p] && mgy[p] >= mgy[p - stride] && mgy[p] > mgy[p + stride])
+                    if (mag[p] > threshold && mgy[p] >= mgx[p] && mgy[p] >= mgy[p - stride] && mgy[p] > mgy[p + stride])
                         _ptEdge.Add(new Point(x, y));
                 }
 
@@ -166,14 +166,14 @@ namespace ImageLib.Algorithm
                 if (t > (-4))    //判断取左側阈值
                 {
                     float temp = Math.Abs(me[i + (t - 2) * stride]);
-                    if (temp > Math.Abs(me[i] / 4f) && temp > thresold / 2)
+                    if (temp > Math.Abs(me[i] / 4f) && temp > threshold / 2)
                         left_flag = true;
 
                 }
                 if (u < 4) //判断取右侧阈值
                 {
                     float temp = Math.Abs(me[i + (u + 2) * stride]);
-                    if (temp > Math.Abs(me[i] / 4f) && temp > thresold / 2)
+                    if (temp > Math.Abs(me[i] / 4f) && temp > threshold / 2)
                         right_flag = true;
 
                 }
@@ -322,7 +322,7 @@ namespace ImageLib.Algorithm
             {
                 for (y = 2, p = y * stride + x; y < height - 2; y++, p += stride)
                 {
-                    if (mag[p] > thresold && mgx[p] > mgy[p] &&
+                    if (mag[p] > threshold && mgx[p] > mgy[p] &&
                         mgx[p] >= mgx[p - 1] && mgx[p] > mgx[p + 1])
                         _ptEdge.Add(new Point(x, y));
                 }
@@ -389,13 +389,13 @@ namespace ImageLib.Algorithm
                 if (t > (-4))   // 判断是否取左侧阈值
                 {
                     float temp = Math.Abs(me[i + t - 2]);
-                    if (temp > Math.Abs(me[i] / 4f) && temp > thresold / 2)
+                    if (temp > Math.Abs(me[i] / 4f) && temp > threshold / 2)
                         up_flag = true;
                 }
                 if (u < 4)  // 判断是否取右侧阈值
                 {
                     float temp = Math.Abs(me[i + u + 2]);
-                    if (temp > Math.Abs(me[i] / 4f) && temp > thresold / 2)
+                    if (temp > Math.Abs(me[i] / 4f) && temp > threshold / 2)
                         down_flag = true;
                 }
 
@@ -531,7 +531,7 @@ namespace ImageLib.Algorithm
             }
         }
 
-        public void Process(Bitmap source, int width, int height, int thresold, int order)
+        public void Process(Bitmap source, int width, int height, int threshold, int order)
         {
             _ptEdge.Clear();
             _fptSubpixelEdge.Clear();
@@ -567,7 +567,7 @@ namespace ImageLib.Algorithm
             {
                 for (y = 5, p = y * stride + x; y < height - 5; y++, p += stride)
                 {
-                    if (mag[p] > thresold && mgy[p] >= mgx[p] && mgy[p] >= mgy[p - stride] && mgy[p] > mgy[p + stride])
+                    if (mag[p] > threshold && mgy[p] >= mgx[p] && mgy[p] >= mgy[p - stride] && mgy[p] > mgy[p + stride])
                         _ptEdge.Add(new Point(x, y));
 
                 }
@@ -669,7 +669,7 @@ namespace ImageLib.Algorithm
             {
                 for (y = 2, p = y * stride + x; y < height - 2; y++, p += stride)
                 {
-                    if (mag[p] > thresold && mgx[p] > mgy[p] && mgx[p] >= mgx[p - 1] && mgx[p] > mgx[p + 1])
+                    if (mag[p] > threshold && mgx[p] > mgy[p] && mgx[p] >= mgx[p - 1] && mgx[p] > mgx[p + 1])
                         _ptEdge.Add(new Point(x, y));
                 }
             }
