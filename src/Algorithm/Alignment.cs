@@ -89,7 +89,7 @@ namespace ImageLib.Algorithm
             TemplateMatch match = new TemplateMatch(MATCH_ALGORITHM.MATCH_CIRCULAR);
             Rectangle roi = new Rectangle();  //매칭 진행 영역
 
-            bool bIsFrist = true;                                       // Pyramid를 하기 위한 중간 변수
+            bool bIsFirst = true;                                       // Pyramid를 하기 위한 중간 변수
             int nPrevSearchStartPoint = 0, nNowSearchStartPoint = 0;    // NCC 전 영상에 ROI를 잡기 위해 원본 영상의 피라미드 단계 별로 시작하는 point
 
             EdgeCanny edge = new EdgeCanny();               // canny edge를 위한 변수
@@ -125,7 +125,7 @@ namespace ImageLib.Algorithm
                         nNowSearchStartPoint = 0;
 
                         // 첫 스캔
-                        if (bIsFrist == true)
+                        if (bIsFirst == true)
                         {
                             // ROI 전체
                             roi = new Rectangle(0, 0, nPyrMatchWidth, nPyrMatchHeight);
@@ -219,7 +219,7 @@ namespace ImageLib.Algorithm
                             match.Process(ptrSourceEdge, nPyrSearchWidth, nPyrSearchHeight, nPyrSearchWidth, ptrSearchEdge, nPyrTemplateWidth, nPyrTemplateHeight, nPyrTemplateWidth,
                                           roi, lookupTables.LookupTableDistanceMap, lookupTables.LookupTableAtan2);
 
-                            bIsFrist = false;
+                            bIsFirst = false;
                         }
                     }
 
