@@ -673,7 +673,7 @@ namespace ImageLib.Algorithm {
             int[] radians = new int[maxRadians];
             float[] vp = new float[7];
             int raCount = 0;
-            float radlius_result;
+            float radius_result;
             float[] k_value = new float[5];
             float[] gaus00 = { 0.1429f, -0.0714f, -0.1429f, -0.0714f, 0.1429f };
             float[] gaus01 = { -1.0571f, 0.3286f, 0.8571f, 0.5286f, -0.6571f };
@@ -727,7 +727,7 @@ namespace ImageLib.Algorithm {
             if (n == 0) {
                 return ERROR_MESSAGE.ERROR_CIRCLE_NOT_FOUND;
             }
-            radlius_result = n;
+            radius_result = n;
             if (raCount == 1) {
                 k_value[0] = (vp[0] + vp[1] + vp[2]) / 3;
                 k_value[1] = (vp[1] + vp[2] + vp[3]) / 3;
@@ -739,7 +739,7 @@ namespace ImageLib.Algorithm {
                 if (result0 != 0) {
                     subpixel = -result1 / (2 * result0);
                     subpixel = subpixel - 3;
-                    radlius_result = radlius_result + subpixel;
+                    radius_result = radius_result + subpixel;
                 }
             }
             
@@ -800,8 +800,8 @@ namespace ImageLib.Algorithm {
             workParam.CircleCenterX = x_center;
             workParam.CircleCenterY = y_center;
 
-            workParam.CircleRadius = (int)radlius_result;
-            workParam.ResultValue = (int)(radlius_result * 2);
+            workParam.CircleRadius = (int)radius_result;
+            workParam.ResultValue = (int)(radius_result * 2);
 
 
             cedge = null;
