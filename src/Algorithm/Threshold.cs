@@ -244,7 +244,7 @@ namespace ImageLib.Algorithm
             byte* pSrc = (byte*)desBmpData.Scan0.ToPointer();
             byte* pDes = (byte*)srcBmpData.Scan0.ToPointer();
 
-            var countorPt = workParam.SingleROI.AlignedPixelPoints;
+            var contourPt = workParam.SingleROI.AlignedPixelPoints;
 
             var shapeBounding = workParam.SingleROI.AlignedPixelPointsBound;
             int nRadii = shapeBounding.Width / 2;
@@ -256,7 +256,7 @@ namespace ImageLib.Algorithm
                     {
                         case ROI.ROI_TYPE.RECTANGLE:
                         case ROI.ROI_TYPE.POLYGON:
-                            List<Point>[] listPointInPolygon = PointInPolygon.ListPointInPolygon(countorPt, shapeBounding);
+                            List<Point>[] listPointInPolygon = PointInPolygon.ListPointInPolygon(contourPt, shapeBounding);
                             {
                                 for (j = 0; j < shapeBounding.Height; ++j)
                                 {
@@ -313,7 +313,7 @@ namespace ImageLib.Algorithm
                     {
                         case ROI.ROI_TYPE.RECTANGLE:
                         case ROI.ROI_TYPE.POLYGON:
-                            List<Point>[] listPointInPolygon = PointInPolygon.ListPointInPolygon(countorPt, shapeBounding);
+                            List<Point>[] listPointInPolygon = PointInPolygon.ListPointInPolygon(contourPt, shapeBounding);
                             {
                                 for (j = 0; j < shapeBounding.Height; ++j)
                                 {
