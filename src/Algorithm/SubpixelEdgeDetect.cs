@@ -27,8 +27,8 @@ namespace ImageLib.Algorithm
             double[] cosValues = new double[20];
             double[,] sSubMatrix = new double[4, 7];
             double FirstDerivativeValue = 0;
-            double SecondDrivativeValue = 0;
-            double ThirdDrivativeValue = 0;
+            double SecondDerivativeValue = 0;
+            double ThirdDerivativeValue = 0;
 
             //7*7模板免疫噪声矩阵,查表法
             sSubMatrix[0, 0] = 0.0084;
@@ -206,10 +206,10 @@ namespace ImageLib.Algorithm
                 FirstDerivativeValue = a*sSubMatrix[0, 0] + b*sSubMatrix[0, 1] + 
                     c*sSubMatrix[0, 2] + d*sSubMatrix[0, 3] + e*sSubMatrix[0, 4] + 
                     g*sSubMatrix[0, 5] + h*sSubMatrix[0, 6];
-                SecondDrivativeValue = a*sSubMatrix[1, 0] + b*sSubMatrix[1, 1] +
+                SecondDerivativeValue = a*sSubMatrix[1, 0] + b*sSubMatrix[1, 1] +
                     c*sSubMatrix[1, 2] + d*sSubMatrix[1, 3] + e*sSubMatrix[1, 4] +
                     g*sSubMatrix[1, 5] + h*sSubMatrix[1, 6];
-                ThirdDrivativeValue= a * sSubMatrix[2, 0] + b*sSubMatrix[2, 1] +
+                ThirdDerivativeValue= a * sSubMatrix[2, 0] + b*sSubMatrix[2, 1] +
                     c*sSubMatrix[2, 2] + d*sSubMatrix[2, 3] + e*sSubMatrix[2, 4] +
                     g*sSubMatrix[2, 5] + h*sSubMatrix[2, 6];
 
@@ -224,8 +224,8 @@ namespace ImageLib.Algorithm
                     for (IndexValue = 0; IndexValue < 7; IndexValue += 0.1)
                     {
                         CurveValue = 3 * FirstDerivativeValue * IndexValue
-                            * IndexValue + 2 * SecondDrivativeValue * IndexValue
-                            + ThirdDrivativeValue;
+                            * IndexValue + 2 * SecondDerivativeValue * IndexValue
+                            + ThirdDerivativeValue;
                         
                         if (CurveValue < Temp)
                         {
@@ -240,8 +240,8 @@ namespace ImageLib.Algorithm
                     for (IndexValue = 0; IndexValue < 7; IndexValue += 0.1)
                     {
                         CurveValue = 3 * FirstDerivativeValue * IndexValue
-                            * IndexValue + 2 * SecondDrivativeValue * IndexValue
-                            + ThirdDrivativeValue;
+                            * IndexValue + 2 * SecondDerivativeValue * IndexValue
+                            + ThirdDerivativeValue;
 
                         if (CurveValue > Temp)
                         {
