@@ -120,13 +120,13 @@ namespace ImageLib.Algorithm
 
                     for (j = 0; j < workParam.SingleROI.AlignedPixelPointsBound.Height; j++)
                     {
-                        List<Point> listPointColumn = listPointInRect[j];
+                        List<Point> listPointRow = listPointInRect[j];
 
-                        for (int c = 0; c < listPointColumn.Count; c += 2)
+                        for (int c = 0; c < listPointRow.Count; c += 2)
                         {
-                            int endPoint = listPointColumn[c + 1].X;
+                            int endPoint = listPointRow[c + 1].X;
 
-                            i = listPointColumn[c].X;
+                            i = listPointRow[c].X;
 
                             while (i <= endPoint)
                             {

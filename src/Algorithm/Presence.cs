@@ -50,13 +50,13 @@ namespace ImageLib.Algorithm
 
                     for (j = 0; j < nHeight; j++)
                     {
-                        List<Point> listPointColumn = listPointInRect[j];
+                        List<Point> listPointRow = listPointInRect[j];
 
-                        for (int s = 0; s < listPointColumn.Count; s += 2)
+                        for (int s = 0; s < listPointRow.Count; s += 2)
                         {
-                            int endPoint = listPointColumn[s + 1].X;
+                            int endPoint = listPointRow[s + 1].X;
 
-                            i = listPointColumn[s].X;
+                            i = listPointRow[s].X;
 
                             while (i <= endPoint)
                             {
