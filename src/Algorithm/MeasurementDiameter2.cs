@@ -227,7 +227,7 @@ namespace ImageLib.Algorithm {
 
                 
                 if (!(dx == 0 && dy == 0)) {
-                    double length = Math.Sqrt((double)(dx * dx + dy * dy));
+                    double length = Math.Sqrt(dx * dx + dy * dy);
                     int vx = (int)((dx * Weight) / length);
                     int vy = (int)((dy * Weight) / length);
 
