@@ -54,8 +54,8 @@ namespace ImageLib.Algorithm
             {
                 BitmapData srcDataLock = srcImage.LockBits(new Rectangle(0, 0, srcWidth, srcHeight), ImageLockMode.ReadWrite, srcImage.PixelFormat);
                 BitmapData pyramidDataLock = pyramid.LockBits(new Rectangle(0, 0, pyramid.Width, pyramid.Height), ImageLockMode.ReadWrite, pyramid.PixelFormat);
-                offset = (int)srcDataLock.Stride;
-                pyramidOffset = (int)pyramidDataLock.Stride;
+                offset = srcDataLock.Stride;
+                pyramidOffset = pyramidDataLock.Stride;
                 byte* pSrc = (byte*)srcDataLock.Scan0.ToPointer(),
                       pDes = (byte*)pyramidDataLock.Scan0.ToPointer();
                 {

@@ -55,9 +55,9 @@ namespace ImageLib.Algorithm
 
                     fps[l] = (float)(fmr[l + 1] - fmr[l - 1]) * 0.5f;//x方向梯度，矩阵transform
                     fpt[l] = (float)(fmr[l + stride] - fmr[l - stride]) * 0.5f;//y方向梯度
-                    fpm[l] = (float)Math.Abs(fps[l]);
-                    fpn[l] = (float)Math.Abs(fpt[l]);
-                    fpp[l] = (float)Math.Abs(fps[l]) + (float)Math.Abs(fpt[l]);//梯度模 |(Gx1,Gy1)|+|(Gx2,Gy2)|
+                    fpm[l] = Math.Abs(fps[l]);
+                    fpn[l] = Math.Abs(fpt[l]);
+                    fpp[l] = Math.Abs(fps[l]) + Math.Abs(fpt[l]);//梯度模 |(Gx1,Gy1)|+|(Gx2,Gy2)|
                 }
             }
 
