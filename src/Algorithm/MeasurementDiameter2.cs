@@ -147,7 +147,7 @@ namespace ImageLib.Algorithm {
             int index = 0;
             int U = 10;
             int Weight = 1 << U;
-            int[] Acummulator = new int[stride * height];
+            int[] accumulator = new int[stride * height];
             int highest_x = -1, highest_y = -1;
             int xc = width >> 1, yc = height >> 1;
             int deltax = 0, deltay = 0, r2 = 0;
@@ -227,7 +227,7 @@ namespace ImageLib.Algorithm {
 
                 
                 if (!(dx == 0 && dy == 0)) {
-                    double length = Math.Sqrt((double)(dx * dx + dy * dy));
+                    double length = Math.Sqrt(dx * dx + dy * dy);
                     int vx = (int)((dx * Weight) / length);
                     int vy = (int)((dy * Weight) / length);
 
@@ -242,10 +242,10 @@ namespace ImageLib.Algorithm {
                                 break;
                             }
 
-                            Acummulator[yy * stride + xx]++;
+                            accumulator[yy * stride + xx]++;
 
-                            if (highest < Acummulator[yy * stride + xx]) {
-                                highest = Acummulator[yy * stride + xx];
+                            if (highest < accumulator[yy * stride + xx]) {
+                                highest = accumulator[yy * stride + xx];
                                 highest_x = xx;
                                 highest_y = yy;
 
@@ -305,7 +305,7 @@ namespace ImageLib.Algorithm {
                     deltax = (highest_x - i) * (highest_x - i);
                     deltay = (highest_y - j) * (highest_y - j);
 
-                    if ((deltax + deltay) <= mollen * mollen && Acummulator[index] >= threshold) {
+                    if ((deltax + deltay) <= mollen * mollen && accumulator[index] >= threshold) {
 
                         for (k = minThreshold / 2; k < maxThreshold / 2; k++) {
                             radians[k] = 0;
@@ -673,7 +673,7 @@ namespace ImageLib.Algorithm {
             int[] radians = new int[maxRadians];
             float[] vp = new float[7];
             int raCount = 0;
-            float radlius_result;
+            float radius_result;
             float[] k_value = new float[5];
             float[] gaus00 = { 0.1429f, -0.0714f, -0.1429f, -0.0714f, 0.1429f };
             float[] gaus01 = { -1.0571f, 0.3286f, 0.8571f, 0.5286f, -0.6571f };
@@ -727,7 +727,7 @@ namespace ImageLib.Algorithm {
             if (n == 0) {
                 return ERROR_MESSAGE.ERROR_CIRCLE_NOT_FOUND;
             }
-            radlius_result = n;
+            radius_result = n;
             if (raCount == 1) {
                 k_value[0] = (vp[0] + vp[1] + vp[2]) / 3;
                 k_value[1] = (vp[1] + vp[2] + vp[3]) / 3;
@@ -739,7 +739,7 @@ namespace ImageLib.Algorithm {
                 if (result0 != 0) {
                     subpixel = -result1 / (2 * result0);
                     subpixel = subpixel - 3;
-                    radlius_result = radlius_result + subpixel;
+                    radius_result = radius_result + subpixel;
                 }
             }
             
@@ -800,8 +800,8 @@ namespace ImageLib.Algorithm {
             workParam.CircleCenterX = x_center;
             workParam.CircleCenterY = y_center;
 
-            workParam.CircleRadius = (int)radlius_result;
-            workParam.ResultValue = (int)(radlius_result * 2);
+            workParam.CircleRadius = (int)radius_result;
+            workParam.ResultValue = (int)(radius_result * 2);
 
 
             cedge = null;
