@@ -219,11 +219,11 @@ namespace ImageLib.Algorithm {
 
                 double dx = cedge.GX[index];
                 double dy = cedge.GY[index];
-                int rrr = -ATan2((int)dy, (int)dx);
-                if (rrr < 0) {
-                    rrr += Angles;
+                int gradientAngle = -ATan2((int)dy, (int)dx);
+                if (gradientAngle < 0) {
+                    gradientAngle += Angles;
                 }
-                rCount[rrr]++;
+                rCount[gradientAngle]++;
 
                 
                 if (!(dx == 0 && dy == 0)) {
@@ -285,16 +285,16 @@ namespace ImageLib.Algorithm {
 
             
 
-            int mollen = 25;
+            int searchRange = 25;
             
             int threshold = (int)(highest * 0.1);
 
-            int x_l = highest_x - mollen < 0 ? 0 : highest_x - mollen;
-            int x_h = highest_x + mollen >= width ? width - 1 : highest_x + mollen;
-            int y_l = highest_y - mollen < 0 ? 0 : highest_y - mollen;
-            int y_h = highest_y + mollen >= height ? height - 1 : highest_y + mollen;
-            int maxRadians = (int)Math.Sqrt(width * width + height * height);
-            int[] radians = new int[maxRadians];
+            int x_l = highest_x - searchRange < 0 ? 0 : highest_x - searchRange;
+            int x_h = highest_x + searchRange >= width ? width - 1 : highest_x + searchRange;
+            int y_l = highest_y - searchRange < 0 ? 0 : highest_y - searchRange;
+            int y_h = highest_y + searchRange >= height ? height - 1 : highest_y + searchRange;
+            int radiusLimit = (int)Math.Sqrt(width * width + height * height);
+            int[] radiusVotes = new int[radiusLimit];
 
             
             for (j = y_l; j <= y_h; j++) {
@@ -305,22 +305,22 @@ namespace ImageLib.Algorithm {
                     deltax = (highest_x - i) * (highest_x - i);
                     deltay = (highest_y - j) * (highest_y - j);
 
-                    if ((deltax + deltay) <= mollen * mollen && accumulator[index] >= threshold) {
+                    if ((deltax + deltay) <= searchRange * searchRange && accumulator[index] >= threshold) {
 
                         for (k = minThreshold / 2; k < maxThreshold / 2; k++) {
-                            radians[k] = 0;
+                            radiusVotes[k] = 0;
                         }
                         for (k = 0; k < Angles; k++) {
 
                             if ((pEdgeCenters[k].X != 0 || pEdgeCenters[k].Y != 0)) {
                                 r2 = (int)Math.Sqrt((i - pEdgeCenters[k].X) * (i - pEdgeCenters[k].X) + (j - pEdgeCenters[k].Y) * (j - pEdgeCenters[k].Y));
-                                radians[r2]++;
+                                radiusVotes[r2]++;
                             }
                         }
 
                         for (k = minThreshold / 2; k < maxThreshold / 2; k++) {
-                            if (maxVote < radians[k]) {
-                                maxVote = radians[k];
+                            if (maxVote < radiusVotes[k]) {
+                                maxVote = radiusVotes[k];
                                 n = k;
                                 sum1 = i;
                                 sum2 = j;
@@ -336,16 +336,16 @@ namespace ImageLib.Algorithm {
             
             List<Point> outPoints = new List<Point>();
             double outlength=0;
-            double outjulay=0;
+            double outDistance=0;
             double outfirstj=0, outfirstj1=0, FirstlineLength=0;
             for (k = 0; k < 360; k++) {
                 if (pEdgeCenters[k].X != 0 && pEdgeCenters[k].Y != 0) {
                     outfirstj = sum1 - pEdgeCenters[k].X;
                     outfirstj1 = sum2 - pEdgeCenters[k].Y;
-                    outjulay = Math.Sqrt(outfirstj * outfirstj + outfirstj1 * outfirstj1);
-                    if (outjulay>= n-2 && outjulay <= n+2) {
-                        if(FirstlineLength < outjulay)
-                            FirstlineLength = outjulay;
+                    outDistance = Math.Sqrt(outfirstj * outfirstj + outfirstj1 * outfirstj1);
+                    if (outDistance>= n-2 && outDistance <= n+2) {
+                        if(FirstlineLength < outDistance)
+                            FirstlineLength = outDistance;
                         outPoints.Add(new Point(pEdgeCenters[k].X,pEdgeCenters[k].Y));
                     }
                 }
@@ -355,8 +355,8 @@ namespace ImageLib.Algorithm {
             for (k = 2; k < outPoints.Count; k = k + 2) {
                 outfirstj = outPoints[k].X - outPoints[k - 2].X;
                 outfirstj1 = outPoints[k].Y - outPoints[k - 2].Y;
-                outjulay = Math.Sqrt(outfirstj * outfirstj + outfirstj1 * outfirstj1);
-                outlength += outjulay;
+                outDistance = Math.Sqrt(outfirstj * outfirstj + outfirstj1 * outfirstj1);
+                outlength += outDistance;
             }
 
             double roundness0 = (outlength*outlength * 100) / (39.47841760435743 * FirstlineLength*FirstlineLength);
@@ -630,11 +630,11 @@ namespace ImageLib.Algorithm {
 
                 double dx = cedge.GX[highest];
                 double dy = cedge.GY[highest];
-                int rrr = -ATan2((int)dy, (int)dx);
-                if (rrr < 0) {
-                    rrr += Angles;
+                int gradientAngle = -ATan2((int)dy, (int)dx);
+                if (gradientAngle < 0) {
+                    gradientAngle += Angles;
                 }
-                rCount[rrr]++;
+                rCount[gradientAngle]++;
             }
             double rcountMean = 0;
             double rcountStd = 0;
@@ -663,14 +663,14 @@ namespace ImageLib.Algorithm {
 
 
 
-            int mollen = 15;
+            int searchRange = 15;
 
-            int x_l = highest_x - mollen < 0 ? 0 : highest_x - mollen;
-            int x_h = highest_x + mollen >= width ? width - 1 : highest_x + mollen;
-            int y_l = highest_y - mollen < 0 ? 0 : highest_y - mollen;
-            int y_h = highest_y + mollen >= height ? height - 1 : highest_y + mollen;
-            int maxRadians = (int)Math.Sqrt(width * width + height * height);
-            int[] radians = new int[maxRadians];
+            int x_l = highest_x - searchRange < 0 ? 0 : highest_x - searchRange;
+            int x_h = highest_x + searchRange >= width ? width - 1 : highest_x + searchRange;
+            int y_l = highest_y - searchRange < 0 ? 0 : highest_y - searchRange;
+            int y_h = highest_y + searchRange >= height ? height - 1 : highest_y + searchRange;
+            int radiusLimit = (int)Math.Sqrt(width * width + height * height);
+            int[] radiusVotes = new int[radiusLimit];
             float[] vp = new float[7];
             int raCount = 0;
             float radius_result;
@@ -687,35 +687,35 @@ namespace ImageLib.Algorithm {
                     deltax = (highest_x - i) * (highest_x - i);
                     deltay = (highest_y - j) * (highest_y - j);
 
-                    if ((deltax + deltay) <= mollen * mollen) {
+                    if ((deltax + deltay) <= searchRange * searchRange) {
 
                         for (k = minThreshold / 2; k < maxThreshold / 2; k++) {
-                            radians[k] = 0;
+                            radiusVotes[k] = 0;
                         }
                         for (k = 0; k < Angles; k++) {
 
                             if ((pEdgeCenters[k].X != 0 || pEdgeCenters[k].Y != 0)) {
                                 dist = (int)Math.Sqrt((i - pEdgeCenters[k].X) * (i - pEdgeCenters[k].X) + (j - pEdgeCenters[k].Y) * (j - pEdgeCenters[k].Y));
                                 sqrtI2I(((i - pEdgeCenters[k].X) * (i - pEdgeCenters[k].X) + (j - pEdgeCenters[k].Y) * (j - pEdgeCenters[k].Y)));
-                                radians[dist]++;
+                                radiusVotes[dist]++;
                             }
                         }
 
                         for (k = minThreshold / 2; k < maxThreshold / 2; k++) {
-                            if (maxVote < radians[k]) {
-                                maxVote = radians[k];
+                            if (maxVote < radiusVotes[k]) {
+                                maxVote = radiusVotes[k];
                                 n = k;
                                 x_center = i;
                                 y_center = j;
                                 if(k>3)
                                 {
-                                    vp[0] = radians[k - 3];
-                                    vp[1] = radians[k - 2];
-                                    vp[2] = radians[k - 1];
-                                    vp[3] = radians[k];
-                                    vp[4] = radians[k + 1];
-                                    vp[5] = radians[k + 2];
-                                    vp[6] = radians[k + 3];
+                                    vp[0] = radiusVotes[k - 3];
+                                    vp[1] = radiusVotes[k - 2];
+                                    vp[2] = radiusVotes[k - 1];
+                                    vp[3] = radiusVotes[k];
+                                    vp[4] = radiusVotes[k + 1];
+                                    vp[5] = radiusVotes[k + 2];
+                                    vp[6] = radiusVotes[k + 3];
                                     raCount = 1;
                                 }
                             }
@@ -746,16 +746,16 @@ namespace ImageLib.Algorithm {
             List<Point> outPoints = new List<Point>();
             Point[] circlePoints = new Point[360];
             int outlength = 0;
-            int outjulay = 0;
+            int outDistance = 0;
             int outfirstj = 0, outfirstj1 = 0, FirstlineLength = 0;
             for (k = 0; k < 360; k++) {
                 if (pEdgeCenters[k].X != 0 && pEdgeCenters[k].Y != 0) {
                     outfirstj = x_center - pEdgeCenters[k].X;
                     outfirstj1 = y_center - pEdgeCenters[k].Y;
-                    outjulay = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
-                    if (outjulay >= n - 2 && outjulay <= n + 2) {
-                        if (FirstlineLength < outjulay)
-                            FirstlineLength = outjulay;
+                    outDistance = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
+                    if (outDistance >= n - 2 && outDistance <= n + 2) {
+                        if (FirstlineLength < outDistance)
+                            FirstlineLength = outDistance;
                         outPoints.Add(new Point(pEdgeCenters[k].X, pEdgeCenters[k].Y));
                         circlePoints[k] = new Point(pEdgeCenters[k].X, pEdgeCenters[k].Y);
                     }
@@ -767,13 +767,13 @@ namespace ImageLib.Algorithm {
             }
             outfirstj = outPoints[1].X - outPoints[outPoints.Count-1].X;
             outfirstj1 = outPoints[1].Y - outPoints[outPoints.Count-1].Y;
-            outjulay = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
-            outlength += outjulay;
+            outDistance = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
+            outlength += outDistance;
             for (k = 2; k < outPoints.Count; k = k + 2) {
                 outfirstj = outPoints[k].X - outPoints[k - 2].X;
                 outfirstj1 = outPoints[k].Y - outPoints[k - 2].Y;
-                outjulay = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
-                outlength += outjulay;
+                outDistance = sqrtI2I(outfirstj * outfirstj + outfirstj1 * outfirstj1);
+                outlength += outDistance;
             }
 
             double roundness0 = (outlength * outlength * 100) / (39.47841760435743 * FirstlineLength * FirstlineLength);
