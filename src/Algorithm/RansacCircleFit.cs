@@ -297,17 +297,17 @@ namespace ImageLib.Algorithm
 
             int tempValue;
             int tempValue2;
-            int tungx1 = ptSample[0].X;
-            int tungy1 = ptSample[0].Y;
-            int tungx2 = ptSample[1].X;
-            int tungy2 = ptSample[1].Y;
-            int tungx3 = ptSample[2].X;
-            int tungy3 = ptSample[2].Y;
+            int x1 = ptSample[0].X;
+            int y1 = ptSample[0].Y;
+            int x2 = ptSample[1].X;
+            int y2 = ptSample[1].Y;
+            int x3 = ptSample[2].X;
+            int y3 = ptSample[2].Y;
 
-            int tmpValue1 = tungx1 * tungx1 - tungx2 * tungx2 + (tungy1 * tungy1 - tungy2 * tungy2);
-            int tmpValue2 = tungx2 * tungx2 - tungx3 * tungx3 + (tungy2 * tungy2 - tungy3 * tungy3);
+            int tmpValue1 = x1 * x1 - x2 * x2 + (y1 * y1 - y2 * y2);
+            int tmpValue2 = x2 * x2 - x3 * x3 + (y2 * y2 - y3 * y3);
 
-            int denominator = 2 * ((tungy2 - tungy3) * (tungx1 - tungx2) - (tungx2 - tungx3) * (tungy1 - tungy2));
+            int denominator = 2 * ((y2 - y3) * (x1 - x2) - (x2 - x3) * (y1 - y2));
 
             int mod = Math.Abs(denominator);
             int inverseDenominator = adi_division32(cnKLargestReal, mod);
@@ -317,25 +317,25 @@ namespace ImageLib.Algorithm
                 inverseDenominator = -(inverseDenominator);
             }
 
-            tempValue = tungy2 - tungy3;
-            tempValue2 = tungy1 - tungy2;
+            tempValue = y2 - y3;
+            tempValue2 = y1 - y2;
 
             tempValue = (tempValue * tmpValue1) - (tempValue2 * tmpValue2);
 
             int nCenterX = adi_mult131_32bit(tempValue, inverseDenominator); // 圆的x坐标
 
-            tempValue = tungx1 - tungx2;
-            tempValue2 = tungx2 - tungx3;
+            tempValue = x1 - x2;
+            tempValue2 = x2 - x3;
 
             tempValue = (tempValue * tmpValue2) - (tempValue2 * tmpValue1);
 
             int nCenterY = adi_mult131_32bit(tempValue, inverseDenominator);// 圆的y坐标
 
-            tungx1 <<= 16;
-            tungy1 <<= 16;
+            x1 <<= 16;
+            y1 <<= 16;
 
-            tempValue = tungx1 - nCenterX;
-            tempValue2 = tungy1 - nCenterY;
+            tempValue = x1 - nCenterX;
+            tempValue2 = y1 - nCenterY;
             tempValue = adi_mult1616_1616_o32(tempValue, tempValue);
             tempValue += adi_mult1616_1616_o32(tempValue2, tempValue2);
 
