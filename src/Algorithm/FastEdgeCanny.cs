@@ -624,9 +624,9 @@ namespace ImageLib.Algorithm
             if (maxMagnitude <= 0)
                 return null;
             int k, m, n;
-            int tempi, tempj, distance;
-            tempi = Math.Abs(ghtleft + ghtright) / 2;
-            tempj = Math.Abs(ghttop + ghtbottom) / 2;
+            int centerX, centerY, distance;
+            centerX = Math.Abs(ghtleft + ghtright) / 2;
+            centerY = Math.Abs(ghttop + ghtbottom) / 2;
             if (bIsBlur)
             {
                 Buffer.BlockCopy(srcImage, 0, tempImage, 0, srcImage.Length);
@@ -726,7 +726,7 @@ namespace ImageLib.Algorithm
                                     tempGradient2 = (int)((magnitude[n - stride + 1]) * 255 / maxMagnitude);
                                     break;
                             }
-                            distance = (tempj - i) * (tempj - i) + (tempi - j) * (tempi - j);
+                            distance = (centerY - i) * (centerY - i) + (centerX - j) * (centerX - j);
 
                             if (ver_mag > tempGradient1 && ver_mag > tempGradient2 && (ver_mag > maxThreshold)
                                 && (distance <= maxDistance * maxDistance))
