@@ -160,7 +160,7 @@ namespace ImageLib.Algorithm
         // eEdgeContrast : Edge Point Extract Contrast Setting
         public ERROR_MESSAGE RegisterRTable(byte[] image, int width, int height, int stride, int left, int top, int right, int bottom, int ghtleft, int ghttop, int ghtright, int ghtbottom, int level, int minThreshold, int maxThreshold, EDGE_DIRECTION eEdgeDirection, EDGE_CONTRAST eEdgeContrast)
         {
-            bool coverLink = level <= 0 ? true : false;
+            bool bIsBlur = level <= 0;
 
             this._templateWidth = Math.Abs(right - left);
             this._templateHeight = Math.Abs(bottom - top);
@@ -187,7 +187,7 @@ namespace ImageLib.Algorithm
             }
             else
             {
-                image = tempFastEdgeCanny.ProcessGHT(image, width, height, stride, left, top, right, bottom, rotateROI, coverLink, minThreshold, maxThreshold, eEdgeDirection, _maxMagnitude);
+                image = tempFastEdgeCanny.ProcessGHT(image, width, height, stride, left, top, right, bottom, rotateROI, bIsBlur, minThreshold, maxThreshold, eEdgeDirection, _maxMagnitude);
             }
             Array.Copy(tempFastEdgeCanny.GradientHisto, _gradientHisto, _gradientHisto.Length);
 
@@ -359,16 +359,16 @@ namespace ImageLib.Algorithm
         {
             int i, j;
             double piOverTwo = Math.PI / 2;
-            bool coverLink = level <= 0 ? true : false;
+            bool bIsBlur = level <= 0;
             FastEdgeCanny fastEdgeCanny = new FastEdgeCanny();
 
             if (level == (int)MATCH_TYPE.LEVEL_BOUNDARY_BASE)
             {
-                image = fastEdgeCanny.ProcessGHT(image, width, height, stride, left, top, right, bottom, rotateROI, coverLink, minThreshold, maxThreshold, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, _maxMagnitude);
+                image = fastEdgeCanny.ProcessGHT(image, width, height, stride, left, top, right, bottom, rotateROI, bIsBlur, minThreshold, maxThreshold, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, _maxMagnitude);
             }
             else
             {
-                image = fastEdgeCanny.ProcessGHT(image, width, height, stride, left, top, right, bottom, rotateROI, coverLink, minThreshold, maxThreshold, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, _maxMagnitude);
+                image = fastEdgeCanny.ProcessGHT(image, width, height, stride, left, top, right, bottom, rotateROI, bIsBlur, minThreshold, maxThreshold, EDGE_DIRECTION.EDGE_DIRECTION_CURVE, _maxMagnitude);
             }
 
             _maxVote = 0;
@@ -766,21 +766,21 @@ namespace ImageLib.Algorithm
                 int indexHswap = 0;
                 int min = int.MaxValue;
                 int range = 10;
-                int where = minAngle - range;
-                int where2 = maxAngle + range;
-                if (where < 0)
+                int fromAngle = minAngle - range;
+                int toAngle = maxAngle + range;
+                if (fromAngle < 0)
                 {
-                    where += 360;
-                    where2 += 360;
+                    fromAngle += 360;
+                    toAngle += 360;
                 }
 
-                if (where > where2)
-                    where2 += 360;
+                if (fromAngle > toAngle)
+                    toAngle += 360;
 
-                if (where == where2)
-                    where2++;
+                if (fromAngle == toAngle)
+                    toAngle++;
 
-                int rangeLen = Math.Max(2 * range + 1, where2 - where + 1);
+                int rangeLen = Math.Max(2 * range + 1, toAngle - fromAngle + 1);
                 int[] Hswap = new int[rangeLen];
                 int[] HFinal = new int[rangeLen];
 
@@ -796,7 +796,7 @@ namespace ImageLib.Algorithm
                     GhtHisto[i] = fastEdgeCanny.GradientHisto[i - 1] + fastEdgeCanny.GradientHisto[i] + fastEdgeCanny.GradientHisto[i + 1];
                 }
 
-                for (i = where; i <= where2; i++)
+                for (i = fromAngle; i <= toAngle; i++)
                 {
                     int sum2 = 0;
                     for (j = 0; j < 360; j++)
@@ -805,7 +805,7 @@ namespace ImageLib.Algorithm
                         sum2 += Math.Abs(G2Histo[j] - GhtHisto[k]);
                     }
     
-                    Hswap[i - where] = sum2;
+                    Hswap[i - fromAngle] = sum2;
                 }
 
                 HFinal[0] = Hswap[0] + Hswap[1] + Hswap[2];
@@ -821,7 +821,7 @@ namespace ImageLib.Algorithm
                     {
                         min = HFinal[i];
                         indexHswap = i;
-                        maxHswap = (i + where) % 360;
+                        maxHswap = (i + fromAngle) % 360;
                     }
                 }
 
@@ -1001,11 +1001,11 @@ namespace ImageLib.Algorithm
         {
             int i, j;
             double piOverTwo = Math.PI / 2;
-            bool coverLink = level <= 0 ? true : false;
+            bool bIsBlur = level <= 0;
             double[] gradientImage = new double[stride * height];
 
             FastEdgeCanny fastEdgeCanny = new FastEdgeCanny();
-            image = fastEdgeCanny.Process(image, width, height, stride, left, top, right, bottom, ghtleft, ghttop, ghtright, ghtbottom, coverLink, minThreshold, maxThreshold, _eEdgeDirection, _maxMagnitude);
+            image = fastEdgeCanny.Process(image, width, height, stride, left, top, right, bottom, ghtleft, ghttop, ghtright, ghtbottom, bIsBlur, minThreshold, maxThreshold, _eEdgeDirection, _maxMagnitude);
             Array.Copy(fastEdgeCanny.Gradient, gradientImage, fastEdgeCanny.Gradient.Length);
 
             int[] HTable = new int[height * width];
@@ -1597,11 +1597,11 @@ namespace ImageLib.Algorithm
 
             int i, j;
             double piOverTwo = Math.PI / 2;
-            bool coverLink = level <= 0 ? true : false;
+            bool bIsBlur = level <= 0;
             double[] gradientImage = new double[stride * height];
 
             FastEdgeCanny fastEdgeCanny = new FastEdgeCanny();
-            image = fastEdgeCanny.Process(image, width, height, stride, left, top, right, bottom, ghtleft, ghttop, ghtright, ghtbottom, coverLink, minThreshold, maxThreshold, _eEdgeDirection, _maxMagnitude);
+            image = fastEdgeCanny.Process(image, width, height, stride, left, top, right, bottom, ghtleft, ghttop, ghtright, ghtbottom, bIsBlur, minThreshold, maxThreshold, _eEdgeDirection, _maxMagnitude);
             Array.Copy(fastEdgeCanny.Gradient, gradientImage, fastEdgeCanny.Gradient.Length);
 
             int halfWidth = width >> 1;
@@ -2101,13 +2101,13 @@ namespace ImageLib.Algorithm
                                 double matchX, double matchY, LookUpTables lookupTables)
         {
             int i, j, w, k;
-            bool coverLink = level <= 0 ? true : false;
+            bool bIsBlur = level <= 0;
             double degreeUnit = 2 * Math.PI / _entry;
 
             EdgeCanny edgeCanny = new EdgeCanny();
             Threshold threshold = new Threshold(edgeThreshold);
 
-            image = edgeCanny.Process(image, width, height, stride, left, top, right, bottom, coverLink);
+            image = edgeCanny.Process(image, width, height, stride, left, top, right, bottom, bIsBlur);
             image = threshold.Process(image, width, height, stride, left, top, right, bottom, COLOR_MODE.BRIGHT_ON_DARK);
 
             int[] HTable = new int[height * width];
