@@ -284,7 +284,7 @@ namespace ImageLib.Algorithm
 
 				int deltaX = endX - startX;
 				int deltaY = Math.Abs(endY - startY);
-				float fer = deltaX / 2f;
+				float error = deltaX / 2f;
 				int ystep = (startY < endY) ? 1 : -1;
 				y = startY;
 				int nDeltaX = endX;
@@ -466,11 +466,11 @@ namespace ImageLib.Algorithm
 							}
 						}
 
-						fer -= deltaY;
-						if (fer < 0)
+						error -= deltaY;
+						if (error < 0)
 						{
 							y += ystep;
-							fer += deltaX;
+							error += deltaX;
 						}
 					}
 
@@ -654,11 +654,11 @@ namespace ImageLib.Algorithm
 							}
 						}
 
-						fer -= deltaY;
-						if (fer < 0)
+						error -= deltaY;
+						if (error < 0)
 						{
 							y += ystep;
-							fer += deltaX;
+							error += deltaX;
 						}
 					}
 
