@@ -1517,16 +1517,16 @@ namespace ImageLib.Algorithm
                     _listBestMatch.Add(new BestMatch(x_index, y_index, theta, maxVote, votesX, votesY));
                 }
 
-                int maxv = 0;
-                int maxa = _listBestMatch[0].MaxVotes;
+                int bestIndex = 0;
+                int bestVotes = _listBestMatch[0].MaxVotes;
                 int count2 = _listBestMatch.Count;
 
                 for (i = 1; i < count2; i++)
                 {
-                    if (maxa < _listBestMatch[i].MaxVotes)
+                    if (bestVotes < _listBestMatch[i].MaxVotes)
                     {
-                        maxa = _listBestMatch[i].MaxVotes;
-                        maxv = i;
+                        bestVotes = _listBestMatch[i].MaxVotes;
+                        bestIndex = i;
                     }
                 }
 
@@ -1546,33 +1546,33 @@ namespace ImageLib.Algorithm
                 }
 
                 // Test if max value is left or right of center
-                if (maxv == 0)
+                if (bestIndex == 0)
                 {
                     m2[1, 1] = new Complex(_listBestMatch[count2 - 1].MaxVotes);
-                    m2[2, 1] = new Complex(_listBestMatch[maxv].MaxVotes);
-                    m2[3, 1] = new Complex(_listBestMatch[maxv + 1].MaxVotes);
+                    m2[2, 1] = new Complex(_listBestMatch[bestIndex].MaxVotes);
+                    m2[3, 1] = new Complex(_listBestMatch[bestIndex + 1].MaxVotes);
                 }
-                else if (maxv == (count2 - 1))
+                else if (bestIndex == (count2 - 1))
                 {
-                    m2[1, 1] = new Complex(_listBestMatch[maxv - 1].MaxVotes);
-                    m2[2, 1] = new Complex(_listBestMatch[maxv].MaxVotes);
+                    m2[1, 1] = new Complex(_listBestMatch[bestIndex - 1].MaxVotes);
+                    m2[2, 1] = new Complex(_listBestMatch[bestIndex].MaxVotes);
                     m2[3, 1] = new Complex(_listBestMatch[0].MaxVotes);
                 }
                 else
                 {
-                    m2[1, 1] = new Complex(_listBestMatch[maxv - 1].MaxVotes);
-                    m2[2, 1] = new Complex(_listBestMatch[maxv].MaxVotes);
-                    m2[3, 1] = new Complex(_listBestMatch[maxv + 1].MaxVotes);
+                    m2[1, 1] = new Complex(_listBestMatch[bestIndex - 1].MaxVotes);
+                    m2[2, 1] = new Complex(_listBestMatch[bestIndex].MaxVotes);
+                    m2[3, 1] = new Complex(_listBestMatch[bestIndex + 1].MaxVotes);
                 }
 
                 det = m1.Determinant();
 
                 if (det == Complex.Zero)
                 {
-                    _maxVote = _listBestMatch[maxv].MaxVotes;
-                    _dMatchX = _listBestMatch[maxv].X;
-                    _dMatchY = _listBestMatch[maxv].Y;
-                    _dAngle = _listBestMatch[maxv].Theta * _dAngleUnit;
+                    _maxVote = _listBestMatch[bestIndex].MaxVotes;
+                    _dMatchX = _listBestMatch[bestIndex].X;
+                    _dMatchY = _listBestMatch[bestIndex].Y;
+                    _dAngle = _listBestMatch[bestIndex].Theta * _dAngleUnit;
                     return;
                 }
 
@@ -1582,11 +1582,11 @@ namespace ImageLib.Algorithm
                 VTheta = m3[3, 1].Re;
                 x2x = -VY / (2 * VX);
                 x3x = x2x - 2;
-                VX = _listBestMatch[maxv].Theta + x3x;
+                VX = _listBestMatch[bestIndex].Theta + x3x;
 
-                _maxVote = _listBestMatch[maxv].MaxVotes;
-                _dMatchX = _listBestMatch[maxv].X;
-                _dMatchY = _listBestMatch[maxv].Y;
+                _maxVote = _listBestMatch[bestIndex].MaxVotes;
+                _dMatchX = _listBestMatch[bestIndex].X;
+                _dMatchY = _listBestMatch[bestIndex].Y;
                 _dAngle = VX * _dAngleUnit;
             }
         }
@@ -2008,16 +2008,16 @@ namespace ImageLib.Algorithm
                     _listBestMatch.Add(new BestMatch(x_index, y_index, theta, maxVote, votesX, votesY));
                 }
 
-                int maxv = 0;
-                int maxa = _listBestMatch[0].MaxVotes;
+                int bestIndex = 0;
+                int bestVotes = _listBestMatch[0].MaxVotes;
                 int count2 = _listBestMatch.Count;
 
                 for (i = 1; i < count2; i++)
                 {
-                    if (maxa < _listBestMatch[i].MaxVotes)
+                    if (bestVotes < _listBestMatch[i].MaxVotes)
                     {
-                        maxa = _listBestMatch[i].MaxVotes;
-                        maxv = i;
+                        bestVotes = _listBestMatch[i].MaxVotes;
+                        bestIndex = i;
                     }
                 }
 
@@ -2037,33 +2037,33 @@ namespace ImageLib.Algorithm
                     m1[i, 3] = new Complex(1);
                 }
 
-                if (maxv == 0)
+                if (bestIndex == 0)
                 {
                     m2[1, 1] = new Complex(_listBestMatch[count2 - 1].MaxVotes);
-                    m2[2, 1] = new Complex(_listBestMatch[maxv].MaxVotes);
-                    m2[3, 1] = new Complex(_listBestMatch[maxv + 1].MaxVotes);
+                    m2[2, 1] = new Complex(_listBestMatch[bestIndex].MaxVotes);
+                    m2[3, 1] = new Complex(_listBestMatch[bestIndex + 1].MaxVotes);
                 }
-                else if (maxv == (count2 - 1))
+                else if (bestIndex == (count2 - 1))
                 {
-                    m2[1, 1] = new Complex(_listBestMatch[maxv - 1].MaxVotes);
-                    m2[2, 1] = new Complex(_listBestMatch[maxv].MaxVotes);
+                    m2[1, 1] = new Complex(_listBestMatch[bestIndex - 1].MaxVotes);
+                    m2[2, 1] = new Complex(_listBestMatch[bestIndex].MaxVotes);
                     m2[3, 1] = new Complex(_listBestMatch[0].MaxVotes);
                 }
                 else
                 {
-                    m2[1, 1] = new Complex(_listBestMatch[maxv - 1].MaxVotes);
-                    m2[2, 1] = new Complex(_listBestMatch[maxv].MaxVotes);
-                    m2[3, 1] = new Complex(_listBestMatch[maxv + 1].MaxVotes);
+                    m2[1, 1] = new Complex(_listBestMatch[bestIndex - 1].MaxVotes);
+                    m2[2, 1] = new Complex(_listBestMatch[bestIndex].MaxVotes);
+                    m2[3, 1] = new Complex(_listBestMatch[bestIndex + 1].MaxVotes);
                 }
 
                 det = m1.Determinant();
 
                 if (det == Complex.Zero)
                 {
-                    _maxVote = _listBestMatch[maxv].MaxVotes;
-                    _dMatchX = _listBestMatch[maxv].X;
-                    _dMatchY = _listBestMatch[maxv].Y;
-                    _dAngle = _listBestMatch[maxv].Theta * _dAngleUnit;
+                    _maxVote = _listBestMatch[bestIndex].MaxVotes;
+                    _dMatchX = _listBestMatch[bestIndex].X;
+                    _dMatchY = _listBestMatch[bestIndex].Y;
+                    _dAngle = _listBestMatch[bestIndex].Theta * _dAngleUnit;
                     return;
                 }
 
@@ -2073,11 +2073,11 @@ namespace ImageLib.Algorithm
                 double VTheta = m3[3, 1].Re;
                 x2x = -VY / (2 * VX);
                 x3x = x2x - 2;
-                VX = _listBestMatch[maxv].Theta + x3x;
+                VX = _listBestMatch[bestIndex].Theta + x3x;
 
-                _maxVote = _listBestMatch[maxv].MaxVotes;
-                _dMatchX = _listBestMatch[maxv].X;
-                _dMatchY = _listBestMatch[maxv].Y;
+                _maxVote = _listBestMatch[bestIndex].MaxVotes;
+                _dMatchX = _listBestMatch[bestIndex].X;
+                _dMatchY = _listBestMatch[bestIndex].Y;
                 _dAngle = VX * _dAngleUnit;
 
             }
